@@ -1,0 +1,282 @@
+// The host: it plays the part of the Unity player for the game in src/. It builds each scene's root
+// objects with their root scripts (no scene files exist), runs frames at a fixed step of game time,
+// and takes the player's input as commands, one a line (see README).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public class GameHost
+{
+    private readonly TextWriter _out;
+
+    public GameHost(TextWriter output)
+    {
+        _out = output;
+        SceneManager.sceneLoaded += _buildScene;
+        // Scripts that a prefab holds and that no code adds.
+        Resources.PrefabScripts["Common/Setting"] = new[] { typeof(SettingController) };
+    }
+
+    /// <summary>
+    /// Loads the first scene and runs the frames that bring it up.
+    /// </summary>
+    public void Start(string scene = "Title")
+    {
+        SceneManager.LoadScene(scene);
+        Frames(2);
+    }
+
+    public bool Quit { get { return EngineLoop.QuitRequested; } }
+
+    /// <summary>
+    /// Reads commands until the end of input or until the game quits.
+    /// </summary>
+    public void Run(TextReader input)
+    {
+        string line;
+        while (!Quit && (line = input.ReadLine()) != null)
+        {
+            Execute(line);
+        }
+    }
+
+    public void Execute(string line)
+    {
+        line = line.Trim();
+        if (line.Length == 0 || line.StartsWith("#"))
+        {
+            return;
+        }
+        var space = line.IndexOf(' ');
+        var verb = space < 0 ? line : line.Substring(0, space);
+        var arg = space < 0 ? "" : line.Substring(space + 1).Trim();
+        switch (verb)
+        {
+            case "click": Click(arg); break;
+            case "call": Call(arg); break;
+            case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg)); Frames(1); break;
+            case "mouse": Input.PressMouseButton(int.Parse(arg)); Frames(1); break;
+            case "wait": Wait(float.Parse(arg, CultureInfo.InvariantCulture)); break;
+            case "show": Show(arg); break;
+            default: _out.WriteLine("unknown command: " + verb); break;
+        }
+    }
+
+    public void Frames(int count)
+    {
+        for (int i = 0; i < count && !Quit; i++)
+        {
+            EngineLoop.RunFrame();
+        }
+    }
+
+    public void Wait(float seconds)
+    {
+        Frames((int)Math.Ceiling(seconds / EngineLoop.FrameStep));
+    }
+
+    /// <summary>
+    /// Selects the object as a pointer click would and fires its Button or Toggle.
+    /// </summary>
+    public void Click(string path)
+    {
+        var go = Find(path);
+        if (go == null || !go.activeInHierarchy)
+        {
+            _out.WriteLine("no active object: " + path);
+            return;
+        }
+        EventSystem.current.SetSelectedGameObject(go);
+        var button = go.GetComponents<Component>().OfType<Button>().FirstOrDefault();
+        var toggle = go.GetComponents<Component>().OfType<Toggle>().FirstOrDefault();
+        if (button != null && button.interactable)
+        {
+            button.onClick.Invoke();
+        }
+        else if (toggle != null && toggle.interactable)
+        {
+            toggle.isOn = !toggle.isOn;
+        }
+        else
+        {
+            _out.WriteLine("not clickable: " + path);
+        }
+        Frames(1);
+    }
+
+    /// <summary>
+    /// Calls a public handler that a scene button would call: "Component[#n].Method args".
+    /// </summary>
+    public void Call(string arg)
+    {
+        var parts = arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+        var dot = parts[0].LastIndexOf('.');
+        var typeName = parts[0].Substring(0, dot);
+        var methodName = parts[0].Substring(dot + 1);
+        var index = 0;
+        var hash = typeName.IndexOf('#');
+        if (hash >= 0)
+        {
+            index = int.Parse(typeName.Substring(hash + 1));
+            typeName = typeName.Substring(0, hash);
+        }
+        var type = typeof(Title).Assembly.GetTypes().FirstOrDefault(t => t.Name == typeName);
+        var target = type == null ? null : UnityEngine.Object.FindObjectsOfType(type, false).ElementAtOrDefault(index);
+        var args = parts.Skip(1).ToArray();
+        var method = type == null ? null : type.GetMethods(BindingFlags.Public | BindingFlags.Instance)
+            .FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == args.Length);
+        if (target == null || method == null)
+        {
+            _out.WriteLine("no handler: " + parts[0]);
+            return;
+        }
+        var values = method.GetParameters()
+            .Select((p, i) => Convert.ChangeType(args[i], p.ParameterType, CultureInfo.InvariantCulture)).ToArray();
+        try
+        {
+            method.Invoke(target, values);
+        }
+        catch (TargetInvocationException e)
+        {
+            Debug.LogException(e.InnerException);
+        }
+        Frames(1);
+    }
+
+    /// <summary>
+    /// Prints the active texts under a path (all loaded scenes when empty), each with its path.
+    /// </summary>
+    public void Show(string path)
+    {
+        foreach (var pair in Texts(path))
+        {
+            _out.WriteLine(pair.Key + ": " + pair.Value);
+        }
+    }
+
+    public List<KeyValuePair<string, string>> Texts(string path)
+    {
+        var result = new List<KeyValuePair<string, string>>();
+        var roots = string.IsNullOrEmpty(path) ? Roots() : new[] { Find(path) }.Where(g => g != null);
+        foreach (var root in roots)
+        {
+            _collectTexts(root.transform, _pathOf(root.transform), result);
+        }
+        return result;
+    }
+
+    /// <summary>
+    /// The object on a path from a scene root, or null; unlike Transform.Find it makes nothing.
+    /// </summary>
+    public GameObject Find(string path)
+    {
+        var names = path.Split('/');
+        foreach (var root in Roots().Where(r => r.name == names[0]))
+        {
+            var current = root.transform;
+            foreach (var name in names.Skip(1))
+            {
+                current = current == null ? null : _children(current).FirstOrDefault(c => c.name == name);
+            }
+            if (current != null)
+            {
+                return current.gameObject;
+            }
+        }
+        return null;
+    }
+
+    public IEnumerable<GameObject> Roots()
+    {
+        for (int i = 0; i < SceneManager.sceneCount; i++)
+        {
+            foreach (var root in SceneManager.GetSceneAt(i).GetRootGameObjects())
+            {
+                yield return root;
+            }
+        }
+    }
+
+    private static IEnumerable<Transform> _children(Transform t)
+    {
+        for (int i = 0; i < t.childCount; i++)
+        {
+            yield return t.GetChild(i);
+        }
+    }
+
+    private static string _pathOf(Transform t)
+    {
+        return t.parent == null ? t.name : _pathOf(t.parent) + "/" + t.name;
+    }
+
+    private static void _collectTexts(Transform t, string path, List<KeyValuePair<string, string>> result)
+    {
+        if (!t.gameObject.activeInHierarchy)
+        {
+            return;
+        }
+        foreach (var text in t.gameObject.GetComponents<Component>().OfType<Text>())
+        {
+            result.Add(new KeyValuePair<string, string>(path, text.text));
+        }
+        foreach (var child in _children(t))
+        {
+            _collectTexts(child, path + "/" + child.name, result);
+        }
+    }
+
+    /// <summary>
+    /// What each scene file would hold: its root objects, tagged "Root" with a Canvas, and their root scripts.
+    /// </summary>
+    private void _buildScene(Scene scene, LoadSceneMode mode)
+    {
+        if (mode == LoadSceneMode.Single)
+        {
+            EventSystem.current = new GameObject("EventSystem").AddComponent<EventSystem>();
+        }
+        switch (scene.name)
+        {
+            case "Title": _root("Title", typeof(ExceptionHandler), typeof(Title)); break;
+            case "Select": _root("Select", typeof(Select)); break;
+            case "Main": _root("Main", typeof(Main)); break;
+            case "Battle": _child(_root("BattleRoot"), "Battle", typeof(BattleController)); break;
+            case "Fight": _child(_root("FightRoot"), "Fight", typeof(FightController)); break;
+            case "Duel":
+                new GameObject("Generals");
+                _child(_root("UI"), "Duel", typeof(DuelController));
+                break;
+            case "End": _root("End", typeof(EndController)); break;
+        }
+    }
+
+    private static GameObject _root(string name, params Type[] scripts)
+    {
+        var go = new GameObject(name);
+        go.tag = "Root";
+        go.AddComponent<Canvas>();
+        foreach (var script in scripts)
+        {
+            go.AddComponent(script);
+        }
+        return go;
+    }
+
+    private static GameObject _child(GameObject parent, string name, params Type[] scripts)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform);
+        foreach (var script in scripts)
+        {
+            go.AddComponent(script);
+        }
+        return go;
+    }
+}
