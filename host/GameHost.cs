@@ -94,8 +94,8 @@ public class GameHost
             return;
         }
         EventSystem.current.SetSelectedGameObject(go);
-        var button = go.GetComponents<Component>().OfType<Button>().FirstOrDefault();
-        var toggle = go.GetComponents<Component>().OfType<Toggle>().FirstOrDefault();
+        var button = go.GetComponents<Button>().FirstOrDefault();
+        var toggle = go.GetComponents<Toggle>().FirstOrDefault();
         if (button != null && button.interactable)
         {
             button.onClick.Invoke();
@@ -223,7 +223,7 @@ public class GameHost
         {
             return;
         }
-        foreach (var text in t.gameObject.GetComponents<Component>().OfType<Text>())
+        foreach (var text in t.gameObject.GetComponents<Text>())
         {
             result.Add(new KeyValuePair<string, string>(path, text.text));
         }

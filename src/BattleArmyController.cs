@@ -32,8 +32,8 @@ public class BattleArmyController : MonoBehaviour {
     /// side is chosen anew every frame.
     /// </summary>
     void _initInfo() {
-        _defenceSprite = EziUnity.Load<Sprite>("Battle/defencearmy" + (int)Army.General.ArmyType);
-        _attackSprite = EziUnity.Load<Sprite>("Battle/attackarmy" + (int)Army.General.ArmyType);
+        _defenceSprite = AlleriaUnity.Load<Sprite>("Battle/defencearmy" + (int)Army.General.ArmyType);
+        _attackSprite = AlleriaUnity.Load<Sprite>("Battle/attackarmy" + (int)Army.General.ArmyType);
         _image = this.GetComponent<Image>();
     }
 

@@ -70,7 +70,7 @@ public class BattleController : MonoBehaviour {
         var currentCorps = BattleLogic.CurrentBattle.GetCorpsBySide(currentSide);
         // 第30日攻击方撤退
         if (currentSide == BattleSide.Attack && BattleLogic.CurrentBattle.Date == 30) {
-            BattleLogic.CurrentBattle.AICorps.Flee(null);
+            BattleLogic.CurrentBattle.AttackCorps.Flee(null);
             BattleLogic.CurrentBattle.WinSide = BattleSide.Defence;
             BattleInstance.ShowEventResult(BattleEvent.DayOut, "久攻不下,攻击方撤退", _endBattle);
             return;
@@ -140,7 +140,7 @@ public class BattleController : MonoBehaviour {
         if (_lastSelectPlayerArmy != null &&
             _lastSelectPlayerArmy.Status == ArmyStatus.Active &&
             _lastSelectPlayerArmy.Corps.Side == BattleLogic.GetCurrentSide()) {
-            BattleInstance.ShowArmy(_lastSelectPlayerArmy, moveCamera:true);
+            BattleInstance.ShowArmy(_lastSelectPlayerArmy, forceCenter:true);
         } else {
             // 选择第一个主将的操作
             BattleInstance.MoveToMyLeader();

@@ -435,7 +435,7 @@ internal static class BattleInstance
                 var position = BattleFieldLogic.GetBattleFieldPosition(d.Reciever.Location);
                 // The effect prefab is chosen by the strategy's numeric value, for example
                 // "Battle/Strategy/Effect3" when the value is 3.
-                var effect = EziUnity.Instantiate<GameObject>("Battle/Strategy/Effect" + (int)strategy, _battleField,
+                var effect = AlleriaUnity.Instantiate<GameObject>("Battle/Strategy/Effect" + (int)strategy, _battleField,
                                                   position, true);
                 // Only the main target's effect carries the callback, so finalisation runs once
                 // however many armies are hit.
@@ -449,7 +449,7 @@ internal static class BattleInstance
         else
         {
             var position = BattleFieldLogic.GetBattleFieldPosition(_currentStrategyArmy.TargetArmy.Location);
-            var effect = EziUnity.Instantiate<GameObject>("Battle/Strategy/EffectDefence", _battleField,
+            var effect = AlleriaUnity.Instantiate<GameObject>("Battle/Strategy/EffectDefence", _battleField,
                                               position, true);
             var effectController = effect.GetComponent<EffectController>();
             effectController.CallBack = _finalizeStrategy;
@@ -541,7 +541,7 @@ internal static class BattleInstance
         _delayStategyCallback = delayCallBack;
 
         var position = BattleFieldLogic.GetBattleFieldPosition(delayDamage.Location);
-        var effect = EziUnity.Instantiate<GameObject>("Battle/Strategy/Effect" + (int)delayDamage.Strategy, _battleField,
+        var effect = AlleriaUnity.Instantiate<GameObject>("Battle/Strategy/Effect" + (int)delayDamage.Strategy, _battleField,
                                           position, true);
         var effectController = effect.GetComponent<EffectController>();
         effectController.CallBack = _finalizeDelayStrategy;

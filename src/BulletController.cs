@@ -58,7 +58,7 @@ public class BulletController : MonoBehaviour {
 		_attacker = attacker;
 		transform.localPosition = FightFieldLogic.GetFightFieldPosition(attacker.Location);
 		_targetPostion = FightFieldLogic.GetFightFieldPosition(_attacker.TargetUnit.Location);
-		var sprites =  EziUnity.LoadAll<Sprite>("Fight/" + (FightArmyLogic.HasStrategy(attacker.FightArmy,FightStrategy.FireArrow) ? "FireArrow" : "Arrow"));
+		var sprites =  AlleriaUnity.LoadAll<Sprite>("Fight/" + (FightArmyLogic.HasStrategy(attacker.FightArmy,FightStrategy.FireArrow) ? "FireArrow" : "Arrow"));
 		// Each sprite sheet holds four frames per direction, so direction 2 takes frames 4 to 7.
 		_currentSprites = sprites.Skip(((int)attacker.Direction - 1) * 4).Take(4).ToArray();
 
@@ -73,7 +73,7 @@ public class BulletController : MonoBehaviour {
 		FightUnitDirection direction = FightArmyLogic.GetForwardDirection(attacker.FightArmy);
 		// A bomb has no target unit; it lands two cells ahead in the army's forward direction.
 		_targetPostion = FightFieldLogic.GetFightFieldPosition(_attacker.Location + ((direction == FightUnitDirection.Left) ? Point.Left : Point.Right) * 2);
-		var sprites =  EziUnity.LoadAll<Sprite>("Fight/Bomb");
+		var sprites =  AlleriaUnity.LoadAll<Sprite>("Fight/Bomb");
 	   _currentSprites = sprites.Skip(((int)direction - 1) * 4).Take(4).ToArray();
 	}
 

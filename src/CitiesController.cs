@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Game;
 using Game.Data;
 using Game.Logic;
 using UnityEngine;

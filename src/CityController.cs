@@ -1,3 +1,4 @@
+using Game;
 using Game.Data;
 using Game.Logic;
 using UnityEngine;

@@ -83,7 +83,7 @@ public class FightCommandController : MonoBehaviour {
 					// the effect is not restarted every frame.
 					if(!strategy.gameObject.activeSelf) {
 						strategy.gameObject.SetActive(true);
-						strategy.GetComponent<Image>().sprite = EziUnity.Load<Sprite>( "Fight/Strategy"  + (int)strategies[j].Strategy);
+						strategy.GetComponent<Image>().sprite = AlleriaUnity.Load<Sprite>( "Fight/Strategy"  + (int)strategies[j].Strategy);
 						iTweenHelper.PunchScale(strategy.gameObject, Vector3.one * 0.9f,2f,0f,true);
 					}
 				}
@@ -158,7 +158,7 @@ public class FightCommandController : MonoBehaviour {
 
 	public void Talk(FightSide side,string message, float delay = 0f) {
 		// The delay lets a reply line show after the speaker's line.
-		EziUnity.Invoke(this,() => _talk(side,message),delay);
+		AlleriaUnity.Invoke(this,() => _talk(side,message),delay);
 	}
 
 	void _talk(FightSide side,string message) {

@@ -19,7 +19,7 @@ public class FightController : MonoBehaviour {
 		FightScene.HideFightInfo();
 		
 		Transform field = FightScene.FightField.Find("Background");
-		field.GetComponent<Image>().sprite = EziUnity.Load<Sprite>("Fight/fightback" + FightLogic.CurrentFight.Field.Id);
+		field.GetComponent<Image>().sprite = AlleriaUnity.Load<Sprite>("Fight/fightback" + FightLogic.CurrentFight.Field.Id);
 		FightScene.FightField.GetComponent<Button>().onClick.AddListener(Pause);
 		FightScene.FightInfo.Find("Resume").GetComponent<Button>().onClick.AddListener(Resume);
 
@@ -115,14 +115,14 @@ public class FightController : MonoBehaviour {
 		// Attacker units are generated and spawned before defender units.
 		FightArmyLogic.GenerateUnits(FightLogic.CurrentFight.Attacker);
 		foreach (FightUnit unit in FightLogic.CurrentFight.Attacker.Units) {
-			GameObject obj = EziUnity.Instantiate<GameObject>("Fight/FightUnit",FightScene.FightField);
+			GameObject obj = AlleriaUnity.Instantiate<GameObject>("Fight/FightUnit",FightScene.FightField);
 			FightUnitController ctrl = obj.GetComponent<FightUnitController>();
 			ctrl.Show(unit);
 		}
 		
 		FightArmyLogic.GenerateUnits(FightLogic.CurrentFight.Defender);
 		foreach (FightUnit unit in FightLogic.CurrentFight.Defender.Units) {
-			GameObject obj = EziUnity.Instantiate<GameObject>("Fight/FightUnit",FightScene.FightField);
+			GameObject obj = AlleriaUnity.Instantiate<GameObject>("Fight/FightUnit",FightScene.FightField);
 			FightUnitController ctrl = obj.GetComponent<FightUnitController>();
 			ctrl.Show(unit);
 		}

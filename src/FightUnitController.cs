@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Linq;
 using System;
 using UnityEngine.UI;
+using Game;
 using Game.Logic;
 
 /// <summary>

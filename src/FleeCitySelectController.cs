@@ -50,7 +50,7 @@ public class FleeCitySelectController : MonoBehaviour
             var city = cities[i];
             // Buttons are laid out 100 units apart starting at x = -238, so the third city sits at
             // x = -38.
-            var btnFleeCity = EziUnity.Instantiate<GameObject>("Battle/" + FLEE_CITY_NAME, transform, new Vector3(-238 + 100 * i, -3), true);
+            var btnFleeCity = AlleriaUnity.Instantiate<GameObject>("Battle/" + FLEE_CITY_NAME, transform, new Vector3(-238 + 100 * i, -3), true);
             // The city id is stored in the button name and parsed back on click.
             btnFleeCity.name = FLEE_CITY_NAME + city.Id;
             // Cities of the army's own kingdom are shown in lime; unowned ones in the default

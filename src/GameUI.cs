@@ -94,17 +94,17 @@ public static class GameUI {
         return Format(propFormat, prop); 
     }
 
-    public static string FormatSuccess(object content)
+    public static string FormatSuccess(this object content)
     {
         return Format(FORMAT_SUCCESS, content);
     }
 
-    public static string FormatWarning(object content)
+    public static string FormatWarning(this object content)
     {
         return Format(FORMAT_WARNING, content);
     }
 
-    public static string FormatDanger(object content)
+    public static string FormatDanger(this object content)
     {
         return Format(FORMAT_DANGER, content);
     }
@@ -130,7 +130,7 @@ public static class GameUI {
         var root = GetCurrentRootUI();
         if (root != null)
         {
-			var confirmBox = EziUnity.Instantiate<GameObject>("Common/ConfirmBox", root);
+			var confirmBox = AlleriaUnity.Instantiate<GameObject>("Common/ConfirmBox", root);
 			confirmBox.GetComponent<ConfirmBoxController>().Image = image;
 			confirmBox.GetComponent<ConfirmBoxController>().Show(message, yes, no);
         }
@@ -141,7 +141,7 @@ public static class GameUI {
         if (root != null)
         {
 
-            GameObject palSave = EziUnity.Instantiate<GameObject>("Title/palSave", root);
+            GameObject palSave = AlleriaUnity.Instantiate<GameObject>("Title/palSave", root);
             SaveSelectController controller = palSave.GetComponent<SaveSelectController>();
             controller.Show(SaveSelectController.Usage.Load);
         }
@@ -151,7 +151,7 @@ public static class GameUI {
         var root = GetCurrentRootUI();
         if (root != null)
         {
-            EziUnity.Instantiate<GameObject>("Common/Setting", root);
+            AlleriaUnity.Instantiate<GameObject>("Common/Setting", root);
         }
 	}
     #endregion
@@ -240,7 +240,7 @@ public static class GameUI {
     #endregion
 
     public static void PlaySound(GameObject go, string soundName) {
-		var sound = EziUnity.Load<AudioClip>(soundName);
+		var sound = AlleriaUnity.Load<AudioClip>(soundName);
 		if (sound != null)
 		{
 			AudioSource audio = go.GetComponent<AudioSource>();
@@ -270,16 +270,16 @@ public static class GameUI {
 	}
 
 	public static void PlayEffect(GameObject go, string effectName) {
-		EziUnity.Instantiate<GameObject>(effectName, go.transform);
+		AlleriaUnity.Instantiate<GameObject>(effectName, go.transform);
     }
 
     public static Sprite GetEquipmentImage(short id) {
-        var image = EziUnity.Load<Sprite>("Equipment/image" + id);
+        var image = AlleriaUnity.Load<Sprite>("Equipment/image" + id);
         return image;
     }
 
     public static Sprite GetGeneralImage(short id) {
-        var image = EziUnity.Load<Sprite>("Face/general" + id);
+        var image = AlleriaUnity.Load<Sprite>("Face/general" + id);
         return image;
     }
 }

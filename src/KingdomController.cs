@@ -1,4 +1,5 @@
 using System;
+using Game.Data;
 using UnityEngine;
 using UnityEngine.UI;
 

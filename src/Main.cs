@@ -423,7 +423,7 @@ public class Main : MonoBehaviour
 	{
 		// The sprite name is the season's integer value, so each season enum value needs a
 		// matching Main/WorldMap resource.
-		_palBack.GetComponent<Image>().sprite = EziUnity.Load<Sprite>("Main/WorldMap" + (int)GamePlayLogic.GetSeason(_gamePlay));
+		_palBack.GetComponent<Image>().sprite = AlleriaUnity.Load<Sprite>("Main/WorldMap" + (int)GamePlayLogic.GetSeason(_gamePlay));
 	}
 	
 	//win

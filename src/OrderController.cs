@@ -84,8 +84,8 @@ public class OrderController : MonoBehaviour
 		{
 			// Buttons sit 103 units apart starting from x = -208, so the fifth button (i = 4)
 			// lands at x = 204.
-			var obj = EziUnity.Instantiate<GameObject>("Main/btnOrder", transform, new Vector2(-208 + 103 * i, 0), true);
-			obj.GetComponent<Image>().sprite = EziUnity.Load<Sprite>("Main/Order/order" + orders[i].Id);
+			var obj = AlleriaUnity.Instantiate<GameObject>("Main/btnOrder", transform, new Vector2(-208 + 103 * i, 0), true);
+			obj.GetComponent<Image>().sprite = AlleriaUnity.Load<Sprite>("Main/Order/order" + orders[i].Id);
 			obj.name = ORDER_PREFIX + orders[i].Id;
 			obj.GetComponent<Button>().onClick.AddListener(EnterOrder);
 

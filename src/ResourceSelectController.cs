@@ -114,7 +114,7 @@ public class ResourceSelectController : MonoBehaviour
 
     private void _addResourceSlider(Vector3 positon, int index, string name, int max, int step)
     {
-        var obj = EziUnity.Instantiate<GameObject>("Main/objResourceSelect", transform, positon, true);
+        var obj = AlleriaUnity.Instantiate<GameObject>("Main/objResourceSelect", transform, positon, true);
         var res = obj.GetComponent<ResourceSelect>();
         res.ShowResourceSelect(name, max, step, 0);
 

@@ -130,7 +130,7 @@ public class Title : MonoBehaviour {
 	#endregion
 
 	public void ReportRecord() {
-        GameObject palSave = EziUnity.Instantiate<GameObject>("Title/palSave", transform);
+        GameObject palSave = AlleriaUnity.Instantiate<GameObject>("Title/palSave", transform);
         SaveSelectController controller = palSave.GetComponent<SaveSelectController>();
 		controller.Show(SaveSelectController.Usage.Report, _sendBadRecord);
     }

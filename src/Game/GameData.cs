@@ -485,7 +485,7 @@ namespace Game
             return list.ToArray();
         }
 
-        public static bool GetSpecialProperty<T>(string content, string name, out T outValue)
+        public static bool GetSpecialProperty<T>(this string content, string name, out T outValue)
         {
             var type = typeof(T);
             outValue = default(T);

@@ -41,6 +41,8 @@ namespace Game.Data {
     {
         [Description("任意")]
         Any = 0,
+        None = Any,
+        Normal = Any,
 
         [Description("跟随")]
         Folllow,
@@ -74,6 +76,7 @@ namespace Game.Data {
 
     public enum KingdomStatus
     {
+        None = 0,
         Running = 1,
         Exile,
         Extinct

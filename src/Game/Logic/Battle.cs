@@ -204,7 +204,7 @@ namespace Game.Logic {
     /// 敵方陣營
     /// </summary>
     /// <value>The AI side.</value>
-    public BattleSide AISide => this.PlayerSide == BattleSide.Attack ? BattleSide.Demense : BattleSide.Attack;
+    public BattleSide AISide => this.PlayerSide == BattleSide.Attack ? BattleSide.Defence : BattleSide.Attack;
 
     /// <summary>
     /// 玩家軍團

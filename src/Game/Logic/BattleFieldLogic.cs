@@ -52,7 +52,7 @@ namespace Game.Logic {
     /// <returns>The distance enemy amies.</returns>
     /// <param name="army">Army.</param>
     /// <param name="range">Range.</param>
-    public static BattleArmy[] GetDistanceEnemyAmies(BattleArmy army,int range) {
+    public static BattleArmy[] GetDistanceEnemyAmies(this BattleArmy army,int range) {
       return BattleLogic.CurrentBattle.AllActiveArmies.Where(b => b.Corps.Side != army.Corps.Side && Point.Distance(b.Location, army.Location) <= range).ToArray();
     }
 
@@ -86,7 +86,7 @@ namespace Game.Logic {
     /// </summary>
     /// <returns>The around enemy amies.</returns>
     /// <param name="army">Army.</param>
-    public static BattleArmy[] GetAroundEnemyAmies(BattleArmy army) {
+    public static BattleArmy[] GetAroundEnemyAmies(this BattleArmy army) {
       Point[] aroundPoints = GetAroundPoints(army.Location);
       return BattleLogic.CurrentBattle.AllActiveArmies.Where(b => b.Corps.Side != army.Corps.Side && aroundPoints.Contains(b.Location)).ToArray();
     }
@@ -139,7 +139,7 @@ namespace Game.Logic {
     /// </summary>
     /// <returns>The around points.</returns>
     /// <param name="point">Point.</param>
-    public static Point[] GetAroundPoints(Point point) {
+    public static Point[] GetAroundPoints(this Point point) {
       List<Point> pointList = new List<Point>();
 
       // Only the four orthogonal neighbours that lie inside the 32x20 grid are returned, so edge

@@ -26,7 +26,7 @@ namespace Game.Logic
             DelayDamages.Clear();
         }
 
-        public static bool CheckStrategyUsable(BattleArmy caster, BattleArmy target, BattleStrategy strategy)
+        public static bool CheckStrategyUsable(this BattleArmy caster, BattleArmy target, BattleStrategy strategy)
         {
             var isUsable = true;
             var targetTerrain = BattleFieldLogic.GetTerrainByPoint(BattleLogic.CurrentBattle.BattleField, target.Location);
@@ -113,7 +113,7 @@ namespace Game.Logic
             return GameMath.Rate(rate, 100);
         }
 
-        public static BattleStrategyDamage[] CalculateStrategyDamage(BattleArmy caster, BattleArmy target, BattleStrategy strategy)
+        public static BattleStrategyDamage[] CalculateStrategyDamage(this BattleArmy caster, BattleArmy target, BattleStrategy strategy)
         {
             var targetArmies = new List<BattleArmy>();
             var damages = new List<BattleStrategyDamage>();
@@ -313,7 +313,7 @@ namespace Game.Logic
             target.ChangeCorps(caster.Corps);
         }
 
-        public static BattleDelayStrategy GetDelayStrategy(BattleArmy army)
+        public static BattleDelayStrategy GetDelayStrategy(this BattleArmy army)
         {
             // Only effects cast by the other side apply. If several match, the first one is taken.
             return DelayDamages.Where(d => d.Location == army.Location && d.Caster.Corps.Side != army.Corps.Side).FirstOrDefault();

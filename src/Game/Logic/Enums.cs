@@ -171,6 +171,7 @@ namespace Game.Logic{
     {
         Single,
         Multiple,
+        Multi = Multiple,
         ArmyAdjust
     }
 

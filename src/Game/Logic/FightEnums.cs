@@ -198,7 +198,8 @@ namespace Game.Logic
         Flee,
         Surround,
         Strategy,
-        Defence
+        Defence,
+        Charge
     }
 
     /// <summary>
@@ -209,7 +210,8 @@ namespace Game.Logic
         Goose,
         Taper,
         Fish,
-        Castle
+        Castle,
+        ChangedYan = Castle // 玩家守城时自动采用的阵型,与 Castle 使用同一组站位
     }
 
     /// <summary>
@@ -280,6 +282,8 @@ namespace Game.Logic
         General = 1,
         Cavary,
         Archer,
-        Infantry
+        Infantry,
+        Knife,
+        Ladder
     }
 }

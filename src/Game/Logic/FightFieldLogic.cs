@@ -55,7 +55,7 @@ namespace Game.Logic {
 		/// </summary>
 		/// <returns>The square points.</returns>
 		/// <param name="center">Center.</param>
-		public static Point[] GetSquarePoints(Point center) {
+		public static Point[] GetSquarePoints(this Point center) {
 			List<Point> points = new List<Point>();
 			for(int x = -1; x <= 1; x++) {
 				for(int y = -1; y <= 1; y++) {
@@ -176,7 +176,7 @@ namespace Game.Logic {
 		/// </summary>
 		/// <returns>The best target.</returns>
 		/// <param name="current">Current.</param>
-		public static FightUnit FindBestTarget(FightUnit current, bool excludeGenetal = false, int addRange = 0) {
+		public static FightUnit FindBestTarget(this FightUnit current, bool excludeGenetal = false, int addRange = 0) {
 			FightUnit enemy = null;
 			FightArmy opponent = (current.FightArmy.Side == FightSide.Attacker) ? FightLogic.CurrentFight.Defender : FightLogic.CurrentFight.Attacker;
 			var enemies = opponent.Units.Where(u => u.Status != FightUnitStatus.Dead && u.Status != FightUnitStatus.Flee);
@@ -212,7 +212,7 @@ namespace Game.Logic {
 		/// </summary>
 		/// <returns>The attacking enemy.</returns>
 		/// <param name="current">Current.</param>
-		public static FightUnit[] FindAttackingEnemies(FightUnit current) {
+		public static FightUnit[] FindAttackingEnemies(this FightUnit current) {
 			FightArmy opponent = (current.FightArmy.Side == FightSide.Attacker) ? FightLogic.CurrentFight.Defender : FightLogic.CurrentFight.Attacker;
 			FightUnit[] enemies = opponent.Units.Where(u => u.Status != FightUnitStatus.Dead && u.Status != FightUnitStatus.Flee
 				&& (u.Location.X == current.Location.X || u.Location.Y == current.Location.Y) && Point.Range(u.Location, current.Location) <= u.AttackRange).ToArray();

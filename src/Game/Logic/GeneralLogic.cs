@@ -126,7 +126,7 @@ namespace Game.Logic
         }
 
         // 武将同士でアイテムをやり取りする
-        public static void GiveEquipment(this General sender, General receiver, bool isArmor)
+        public static void GiveEquipment(this General sender, General receiver, bool isArmor = false)
         {
             // 装備を渡す
             Equipment equip = isArmor ? sender.GetArmor() : sender.GetWeapon();
@@ -285,6 +285,25 @@ namespace Game.Logic
                 return left < right;
             else
                 return left == right;
+        }
+
+        // 特殊 条件判断
+        private static bool _checkSpecialCondition(General general, string str)
+        {
+            // ?F>80: each field letter (S, F, I, M as in _setSpecialAbility) must compare true
+            // against the number. A part without exactly one '>', '<' or '=', such as the WIN and
+            // LOSE keywords that RefreshSpecialAfterFight checks itself, passes.
+            str = str.Substring(1);
+            string[] parts = str.Split('>', '<', '=');
+            if (parts.Length != 2) return true;
+
+            char compareChar = str[parts[0].Length];
+            int val = int.Parse(parts[1]);
+            if (parts[0].Contains("S") && !_compareSpecialNumber(compareChar, general.Stamina, val)) return false;
+            if (parts[0].Contains("F") && !_compareSpecialNumber(compareChar, general.Force, val)) return false;
+            if (parts[0].Contains("I") && !_compareSpecialNumber(compareChar, general.Intelligence, val)) return false;
+            if (parts[0].Contains("M") && !_compareSpecialNumber(compareChar, general.Morality, val)) return false;
+            return true;
         }
 
         // 特殊 设置能力
