@@ -12,7 +12,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-public class GameHost
+public class GameHost : IDisposable
 {
     private readonly TextWriter _out;
 
@@ -22,6 +22,14 @@ public class GameHost
         SceneManager.sceneLoaded += _buildScene;
         // Scripts that a prefab holds and that no code adds.
         Resources.PrefabScripts["Common/Setting"] = new[] { typeof(SettingController) };
+    }
+
+    /// <summary>
+    /// Stops building scenes (tests start a new host after each run).
+    /// </summary>
+    public void Dispose()
+    {
+        SceneManager.sceneLoaded -= _buildScene;
     }
 
     /// <summary>
@@ -174,23 +182,25 @@ public class GameHost
 
     /// <summary>
     /// The object on a path from a scene root, or null; unlike Transform.Find it makes nothing.
+    /// A name may end in #n to pick the n-th (from 0) of the objects of that name there.
     /// </summary>
     public GameObject Find(string path)
     {
         var names = path.Split('/');
-        foreach (var root in Roots().Where(r => r.name == names[0]))
+        var current = _pick(Roots().Select(r => r.transform), names[0]);
+        foreach (var name in names.Skip(1))
         {
-            var current = root.transform;
-            foreach (var name in names.Skip(1))
-            {
-                current = current == null ? null : _children(current).FirstOrDefault(c => c.name == name);
-            }
-            if (current != null)
-            {
-                return current.gameObject;
-            }
+            current = current == null ? null : _pick(_children(current), name);
         }
-        return null;
+        return current == null ? null : current.gameObject;
+    }
+
+    private static Transform _pick(IEnumerable<Transform> candidates, string name)
+    {
+        var hash = name.LastIndexOf('#');
+        var index = hash < 0 ? 0 : int.Parse(name.Substring(hash + 1));
+        name = hash < 0 ? name : name.Substring(0, hash);
+        return candidates.Where(c => c.name == name).ElementAtOrDefault(index);
     }
 
     public IEnumerable<GameObject> Roots()
@@ -234,7 +244,8 @@ public class GameHost
     }
 
     /// <summary>
-    /// What each scene file would hold: its root objects, tagged "Root" with a Canvas, and their root scripts.
+    /// What each scene file would hold: its root objects, tagged "Root" with a Canvas, their root
+    /// scripts, and the few objects that no code looks up by a path that would make them.
     /// </summary>
     private void _buildScene(Scene scene, LoadSceneMode mode)
     {
@@ -244,17 +255,44 @@ public class GameHost
         }
         switch (scene.name)
         {
-            case "Title": _root("Title", typeof(ExceptionHandler), typeof(Title)); break;
+            case "Title": _buildTitle(); break;
             case "Select": _root("Select", typeof(Select)); break;
-            case "Main": _root("Main", typeof(Main)); break;
-            case "Battle": _child(_root("BattleRoot"), "Battle", typeof(BattleController)); break;
-            case "Fight": _child(_root("FightRoot"), "Fight", typeof(FightController)); break;
-            case "Duel":
-                new GameObject("Generals");
-                _child(_root("UI"), "Duel", typeof(DuelController));
-                break;
+            case "Main": _buildMain(); break;
+            case "Battle": _buildBattle(); break;
+            case "Fight": _buildFight(); break;
+            case "Duel": _buildDuel(); break;
             case "End": _root("End", typeof(EndController)); break;
         }
+    }
+
+    private static void _buildTitle()
+    {
+        _root("Title", typeof(ExceptionHandler), typeof(Title));
+    }
+
+    private static void _buildMain()
+    {
+        var main = _root("Main", typeof(Main));
+        _child(main, "palDomination", typeof(DominationController));
+        _child(main, "palResult", typeof(ResultController));
+        // The help line: a button whose first child holds the text.
+        _child(_child(main, "imgHelp", typeof(Button)), "Text", typeof(Text));
+    }
+
+    private static void _buildBattle()
+    {
+        _child(_root("BattleRoot"), "Battle", typeof(BattleController));
+    }
+
+    private static void _buildFight()
+    {
+        _child(_root("FightRoot"), "Fight", typeof(FightController));
+    }
+
+    private static void _buildDuel()
+    {
+        new GameObject("Generals");
+        _child(_root("UI"), "Duel", typeof(DuelController));
     }
 
     private static GameObject _root(string name, params Type[] scripts)
