@@ -21,7 +21,51 @@ public class GameHost : IDisposable
         _out = output;
         SceneManager.sceneLoaded += _buildScene;
         // Scripts that a prefab holds and that no code adds.
-        Resources.PrefabScripts["Common/Setting"] = new[] { typeof(SettingController) };
+        Resources.PrefabScripts["Common/Setting"] = new[] { typeof(SettingPrefab), typeof(SettingController) };
+        Resources.PrefabScripts["Title/btnSave"] = new[] { typeof(SaveButtonPrefab) };
+        Resources.PrefabScripts["Main/objResourceSelect"] = new[] { typeof(ResourceSelect) };
+    }
+
+    /// <summary>
+    /// What the slot button prefab holds: the "New" mark of the newest save, hidden until
+    /// SaveSelectController shows it.
+    /// </summary>
+    private class SaveButtonPrefab : MonoBehaviour
+    {
+        private void Awake()
+        {
+            var mark = _child(gameObject, "New", typeof(Text));
+            mark.GetComponent<Text>().text = "New";
+            mark.SetActive(false);
+        }
+    }
+
+    /// <summary>
+    /// What the Setting prefab holds under Options/FightSpeed: a toggle group of three speeds
+    /// (FightSpeed 0-2; the fight's wait is 0.3 - 0.1 x FightSpeed s), only one of them on.
+    /// </summary>
+    private class SettingPrefab : MonoBehaviour
+    {
+        private void Awake()
+        {
+            var group = transform.Find("Options/FightSpeed");
+            var toggles = new Toggle[3];
+            for (int i = 0; i < toggles.Length; i++)
+            {
+                toggles[i] = _child(group.gameObject, "Speed" + i, typeof(Toggle)).GetComponent<Toggle>();
+            }
+            foreach (var toggle in toggles)
+            {
+                var self = toggle;
+                self.onValueChanged.AddListener(on =>
+                {
+                    foreach (var other in toggles)
+                    {
+                        if (on && other != self) other.isOn = false;
+                    }
+                });
+            }
+        }
     }
 
     /// <summary>
@@ -272,16 +316,32 @@ public class GameHost : IDisposable
 
     private static void _buildMain()
     {
-        var main = _root("Main", typeof(Main));
+        var main = _root("Main");
         _child(main, "palDomination", typeof(DominationController));
-        _child(main, "palResult", typeof(ResultController));
+        // The message text sits on imgMessage itself, which the panel turns back on for each message.
+        _child(_child(main, "palResult", typeof(ResultController)), "imgMessage", typeof(Text), typeof(MessageController));
         // The help line: a button whose first child holds the text.
         _child(_child(main, "imgHelp", typeof(Button)), "Text", typeof(Text));
+        // Main last, so that DominationController.Start hides its panels before Main.Start
+        // deactivates palDomination (else it would run at the first city click and hide them).
+        main.AddComponent<Main>();
     }
 
     private static void _buildBattle()
     {
-        _child(_root("BattleRoot"), "Battle", typeof(BattleController));
+        var battle = _child(_root("BattleRoot"), "Battle");
+        // The turn banner, shown by BattleInstance.ShowAnnounce; the HUD, which nothing looks up.
+        var announce = _child(battle, "BattleAnnounce");
+        announce.SetActive(false);
+        announce.AddComponent<BattleAnnounceController>();
+        _child(battle, "BattleHUB", typeof(BattleHUBController));
+        // A button per stratagem, named Strategy{BattleStrategy value}.
+        var strategy = _child(battle, "BattleStrategy");
+        foreach (int n in Enum.GetValues(typeof(Game.Logic.BattleStrategy)))
+        {
+            if (n > 0) _child(strategy, "Strategy" + n, typeof(Button));
+        }
+        battle.AddComponent<BattleController>();
     }
 
     private static void _buildFight()

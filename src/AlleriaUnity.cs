@@ -44,8 +44,14 @@ public static class AlleriaUnity {
         return Resources.Load<TextAsset>(path).text;
     }
 
+    /// <summary>
+    /// Made at the scene root and then moved under the parent, so its scripts wake even under an
+    /// inactive panel (ResourceSelectController fills its sliders before it shows the panel).
+    /// </summary>
     public static T Instantiate<T>(string prefab, Transform parent) where T : UnityEngine.Object {
-        return UnityEngine.Object.Instantiate(Resources.Load<T>(prefab), parent);
+        var instance = UnityEngine.Object.Instantiate(Resources.Load<T>(prefab), null);
+        (instance as GameObject).transform.SetParent(parent, false);
+        return instance;
     }
 
     /// <summary>
@@ -79,12 +85,13 @@ public static class AlleriaUnity {
     }
 
     /// <summary>
-    /// Sets the object and all of its descendants active or inactive.
+    /// Sets the object and its direct children active or inactive (the callers' panels turn their
+    /// direct children back on one by one; deeper objects keep their own state).
     /// </summary>
     public static void SetActiveWithChiidren(this GameObject go, bool active) {
         go.SetActive(active);
         foreach (Transform child in go.transform) {
-            child.gameObject.SetActiveWithChiidren(active);
+            child.gameObject.SetActive(active);
         }
     }
 }

@@ -206,12 +206,12 @@ public class GeneralSelectController : MonoBehaviour
         // Ids are resolved back through GameData, so the callback gets the stored general objects
         // in the order they were picked.
         General[] generals = _selectGeneralIds.Select(g => GameData.GetGeneralById(g)).ToArray();
+        // Hide runs before the callback, so a next step that shows this list again keeps it open.
+        Hide();
         if (_onSelect != null)
         {
             _onSelect(generals);
         }
-        // Hide runs after the callback, so the buttons still exist while the callback runs.
-        Hide();
     }
     /// <summary>
     /// 清除所有武将按钮

@@ -174,6 +174,7 @@ public class Main : MonoBehaviour
 				// month always starts from the first kingdom and first event.
 				_currentEventIndex = 0;
 				_events = GamePlayLogic.StartMonth(_gamePlay);
+				UpdateHelp("<color=lime>月度事件开始</color>");
 
 				if (_gamePlay.Month == 1)
 				{
@@ -195,7 +196,6 @@ public class Main : MonoBehaviour
 					// PlayTurn.
 					_performMonthEvents();
 				}
-				UpdateHelp("<color=lime>月度事件开始</color>");
 			}
 		}
 

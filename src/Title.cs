@@ -87,7 +87,7 @@ public class Title : MonoBehaviour {
 			var entryDetail = new UnityEntryDetail() {
 				ProductName = Application.productName,
 				Platform = Application.platform.ToString(),
-				EntryTime = DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss"),
+				EntryTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"),
 				Version = Application.version,
 				DeviceIdentity = SystemInfo.deviceUniqueIdentifier,
 				DeviceModel = SystemInfo.deviceModel,
@@ -145,7 +145,7 @@ public class Title : MonoBehaviour {
         {
             ProductName = Application.productName,
 			Platform = Application.platform.ToString(),
-			ReportTime = DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss"),
+			ReportTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"),
 			Version = Application.version,
 			DeviceIdentity = SystemInfo.deviceUniqueIdentifier,
             Title = title,

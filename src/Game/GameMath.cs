@@ -39,7 +39,7 @@ namespace Game
         /// </summary>
         public static float Rand()
         {
-            return (float)_random.NextDouble();
+            return _random.NextSingle();
         }
 
         /// <summary>

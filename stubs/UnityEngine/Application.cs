@@ -146,7 +146,8 @@ namespace UnityEngine
     // Public fields, like Unity's.
     public static class JsonUtility
     {
-        static readonly JsonSerializerOptions _options = new JsonSerializerOptions { IncludeFields = true };
+        // Like Unity's, it writes non-ASCII text as it is.
+        static readonly JsonSerializerOptions _options = new JsonSerializerOptions { IncludeFields = true, Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
         public static string ToJson(object obj) { return obj == null ? "" : JsonSerializer.Serialize(obj, obj.GetType(), _options); }
         public static T FromJson<T>(string json) { return JsonSerializer.Deserialize<T>(json, _options); }
@@ -158,6 +159,7 @@ namespace UnityEngine
         static readonly HttpClient _http = new HttpClient();
 
         volatile bool _done;
+        readonly Task _request;
         string _error;
         string _text = "";
 
@@ -168,7 +170,7 @@ namespace UnityEngine
                 foreach (var header in headers)
                     if (!request.Headers.TryAddWithoutValidation(header.Key, header.Value))
                         request.Content.Headers.TryAddWithoutValidation(header.Key, header.Value);
-            Task.Run(async () =>
+            _request = Task.Run(async () =>
             {
                 try
                 {
@@ -194,6 +196,10 @@ namespace UnityEngine
         public string text { get { return _done ? _text : ""; } }
 
         internal bool isDone { get { return _done; } }
+
+        // The host runs frames faster than real time: a frame that waits on a request lets it
+        // take up to a frame step of real time, as a frame of the player would.
+        internal void WaitFrame() { _request.Wait(TimeSpan.FromSeconds(EngineLoop.FrameStep)); }
     }
 
     public class AsyncOperation

@@ -652,6 +652,7 @@ namespace UnityEngine
                 if (co.done) continue;
                 if (co.owner.destroyed) { co.done = true; continue; }
                 var www = co.routine.Current as WWW;
+                if (www != null && !www.isDone) www.WaitFrame();
                 if (www != null && !www.isDone) continue;
                 Step(co);
             }
