@@ -20,11 +20,20 @@ public class MapTurnTests : HostTest
 
     private static General General(short id) { return GameData.GetGeneralById(id); }
 
+    private bool InMain { get { return SceneManager.GetActiveScene().name == "Main" && Host.Find("Main/imgHelp/Text") != null; } }
+
     private bool MyTurn { get { return Text("Main/imgHelp/Text") == "请选择您管辖的城市"; } }
 
-    private bool ClickHint
+    private bool Typed { get { return !Host.Find("Main/palResult/imgMessage").GetComponent<MessageController>().Showing; } }
+
+    /// <summary>
+    /// The message is all shown and waits for a click.
+    /// </summary>
+    private bool ClickHint { get { var hint = Host.Find("Main/palResult/imgClick"); return hint != null && hint.activeInHierarchy && Typed; } }
+
+    private void WaitFor(Func<bool> done)
     {
-        get { var hint = Host.Find("Main/palResult/imgClick"); return hint != null && hint.activeInHierarchy; }
+        for (int i = 0; i < 200 && !done(); i++) Run("wait 0.2");
     }
 
     /// <summary>
@@ -39,23 +48,23 @@ public class MapTurnTests : HostTest
     }
 
     /// <summary>
-    /// Goes on at each message once it waits for its click, until the player may pick a city;
-    /// returns the messages passed, each as "help line|message".
+    /// Runs frame by frame, going on at each message once it waits for its click, until the
+    /// player may pick a city; returns each new help line, as "help line|message" for the
+    /// messages clicked past.
     /// </summary>
     private List<string> ToMyTurn()
     {
         var seen = new List<string>();
-        for (int i = 0; i < 400 && !MyTurn; i++)
+        for (int i = 0; i < 20000 && !(InMain && MyTurn); i++)
         {
-            if (ClickHint)
+            var help = InMain ? Text("Main/imgHelp/Text") : "";
+            if (help != "" && (seen.Count == 0 || seen.Last().Contains("|") || seen.Last() != help)) seen.Add(help);
+            if (help != "" && ClickHint)
             {
-                seen.Add(Text("Main/imgHelp/Text") + "|" + Text("Main/palResult/imgMessage"));
+                seen[seen.Count - 1] = help + "|" + Text("Main/palResult/imgMessage");
                 Run("mouse 0");
             }
-            else
-            {
-                Run("wait 0.2");
-            }
+            else Host.Frames(1);
         }
         Assert.True(MyTurn, string.Join("\n", seen));
         return seen;
@@ -67,10 +76,7 @@ public class MapTurnTests : HostTest
     private void Order(short city, params int[] orders)
     {
         Run("click Main/CitiesController/btnCity(Clone)#" + (city - 1));
-        foreach (var order in orders)
-        {
-            Run("click Main/palDomination/imgOrder/order" + order);
-        }
+        foreach (var order in orders) Run("click Main/palDomination/imgOrder/order" + order);
     }
 
     private void Pick(string name)
@@ -83,19 +89,16 @@ public class MapTurnTests : HostTest
     /// </summary>
     private void Resources(params int[] steps)
     {
-        for (int i = 0; i < steps.Length; i++)
-        {
-            Run("call SliderBar#" + i + ".ChangeValue " + steps[i]);
-        }
+        for (int i = 0; i < steps.Length; i++) Run("call SliderBar#" + i + ".ChangeValue " + steps[i]);
         Run("call ResourceSelectController.ConfirmSelect");
     }
 
     /// <summary>
-    /// OK on the confirm, then waits through the processing for the result and goes on from it;
-    /// returns the confirm text and the result text.
+    /// OK on the confirm, then on through the processing to the result; returns both texts.
     /// </summary>
     private string Confirm()
     {
+        WaitFor(() => Typed);
         var confirm = Text("Main/palResult/imgMessage");
         Run("click Main/palResult/btnOK");
         return confirm + "|" + Result();
@@ -103,29 +106,10 @@ public class MapTurnTests : HostTest
 
     private string Result()
     {
-        for (int i = 0; i < 100 && !ClickHint; i++)
-        {
-            Run("wait 0.2");
-        }
+        WaitFor(() => ClickHint);
         var result = Text("Main/palResult/imgMessage");
         Run("mouse 0");
         return result;
-    }
-
-    /// <summary>
-    /// Runs frames until the condition holds, collecting each new help line.
-    /// </summary>
-    private List<string> HelpLinesUntil(Func<bool> done, int frames = 3000)
-    {
-        var lines = new List<string>();
-        for (int i = 0; i < frames && !done(); i++)
-        {
-            var help = SceneManager.GetActiveScene().name == "Main" ? Text("Main/imgHelp/Text") : null;
-            if (help != null && (lines.Count == 0 || lines[lines.Count - 1] != help)) lines.Add(help);
-            Host.Frames(1);
-        }
-        Assert.True(done(), string.Join("\n", lines));
-        return lines;
     }
 
     [Fact]
@@ -133,20 +117,45 @@ public class MapTurnTests : HostTest
     {
         StartMain();
         Run("wait 1");
-        Assert.StartsWith("公元200年开始了,各地群雄并起,当前国内最大势力是:", Text("Main/palResult/imgMessage"));
+        Assert.StartsWith("公元", Text("Main/palResult/imgMessage"));
         Assert.Equal("月度事件开始", Text("Main/imgHelp/Text"));
-        Run("wait 10");
-        var start = Text("Main/palResult/imgMessage");
-        Assert.EndsWith("最大势力是:秦望舒军 最弱势力是:霍铮军", start);
 
         // 叶孤帆 follows 萧定远 in 200: his appearance is the next message, after the click.
         var seen = ToMyTurn();
-        Assert.Equal("月度事件开始|" + start, seen[0]);
+        Assert.Equal("月度事件开始|公元200年开始了,各地群雄并起,当前国内最大势力是:秦望舒军 最弱势力是:霍铮军", seen[0]);
         Assert.Equal("武将出仕|叶孤帆追随萧定远而来!", seen[1]);
         Assert.Equal(GeneralStatus.Employed, General(19).Status);
         Assert.Equal(2, General(19).CityId);
         Assert.Equal(3, Play.CommandCount);
         Assert.Equal("3", Text("Main/imgHeader/txtCommandNum"));
+    }
+
+    [Fact]
+    public void OwnCitiesShowTheirDataAndOrdersOthersOnlyTheHeader()
+    {
+        StartMain(() =>
+        {
+            General(11).CityId = 3;
+            General(12).CityId = 3;
+            General(16).Status = GeneralStatus.Employed;
+        });
+        ToMyTurn();
+        Run("click Main/CitiesController/btnCity(Clone)#2");
+        Assert.Equal("青川", Text("Main/palDomination/imgCityData/txtCityName"));
+        Assert.Equal("6", Text("Main/palDomination/imgCityData/txtGenerals"));
+        Assert.Equal("秦望舒军", Text("Main/imgHeader/txtKingName"));
+        Assert.Equal("请选择命令点击此处可以返回", Text("Main/imgHelp/Text"));
+        Assert.NotNull(Host.Find("Main/palDomination/imgOrder/order36"));
+        // Five generals a page: the second page holds the sixth.
+        Assert.Equal(5, Host.Texts("Main/palDomination/imgGeneralDetails").Count(t => t.Key.EndsWith("/txtName")));
+        Run("call GeneralDetailsController.PageDown", "wait 1");
+        Assert.Equal(1, Host.Texts("Main/palDomination/imgGeneralDetails").Count(t => t.Key.EndsWith("/txtName")));
+
+        Run("click Main/CitiesController/btnCity(Clone)#7", "wait 1");
+        Assert.Equal("赤沙", Text("Main/imgHeader/txtCityName"));
+        Assert.Equal("霍铮军", Text("Main/imgHeader/txtKingName"));
+        Assert.True(MyTurn);
+        Assert.False(Host.Find("Main/palDomination/imgOrder").activeInHierarchy);
     }
 
     [Fact]
@@ -209,10 +218,10 @@ public class MapTurnTests : HostTest
         Assert.True(c.Rule > rule);
         Assert.Equal(2, Play.CommandCount);
 
-        // Entrusting hands the rest of the turn to the city: the counters give 2 farm commands.
+        // Entrusting hands the rest of the turn to the city, with a plan of 2 farm commands.
         var farm = c.Farm;
         Order(3, 13, 16);
-        Assert.Equal("2", Text("Main/palDomination/AttorneyController/TotalCommand"));
+        Assert.Equal("3", Text("Main/palDomination/AttorneyController/TotalCommand"));
         Run("click Main/palDomination/AttorneyController/Commercial/Counter/Sub",
             "click Main/palDomination/AttorneyController/Farm/Counter/Add");
         Assert.Equal(2, Play.Attornery.FarmCommand);
@@ -237,7 +246,7 @@ public class MapTurnTests : HostTest
             Order(3, 1, 6);
             Pick("general8");
             Run("click Main/palResult/btnOK");
-            for (int j = 0; j < 100 && !ClickHint && !Host.Find("Main/palResult/btnOK").activeInHierarchy; j++) Run("wait 0.2");
+            WaitFor(() => ClickHint || Host.Find("Main/palResult/btnOK").activeInHierarchy);
             if (ClickHint)
             {
                 Assert.Matches("^(非常抱歉,什么也没有找到|经过四处寻访,我找到了.+!)$", Result());
@@ -347,5 +356,312 @@ public class MapTurnTests : HostTest
         Run("click Main/imgHelp");
         Assert.Equal("请选择命令点击此处可以返回", Text("Main/imgHelp/Text"));
         Assert.Equal(7, Play.CommandCount);
+    }
+
+    [Fact]
+    public void AttackTakesAnUnownedCityAtOnceAndOpensTheBattleForAnOwnedOne()
+    {
+        StartMain();
+        ToMyTurn();
+        // 南屏's two generals take 白鹿 with 100 gold and 200 food; 南屏 is left empty.
+        Order(6, 7, 8);
+        Run("click Main/CitiesController/btnCity(Clone)#4");
+        Pick("general11");
+        Pick("general12");
+        Run("click Main/palDomination/imgGeneralSelect/Confirm");
+        Resources(10, 20);
+        Assert.Equal("是否确认由江晚舟带领的武将2人,携带200石米和100两金,出征白鹿?\n该命令需要消耗1命令书|江晚舟率领的军队成功占领了白鹿!", Confirm());
+        Assert.Equal(3, City(5).KingdomId);
+        Assert.Equal(new short[] { 11, 12 }, City(5).GetGenerals().Select(g => g.Id).OrderBy(i => i));
+        Assert.Equal(new[] { 400, 1000 }, new[] { City(5).Gold, City(5).Food });
+        Assert.Equal(0, City(6).KingdomId);
+        Assert.Equal(2, Play.CommandCount);
+        Assert.True(MyTurn);
+
+        // 秦望舒 and 苏衡 attack 石门: the Battle scene opens with the player attacking.
+        Order(3, 7, 8);
+        Run("click Main/CitiesController/btnCity(Clone)#1");
+        Pick("general8");
+        Pick("general9");
+        Run("click Main/palDomination/imgGeneralSelect/Confirm");
+        Resources(10, 20);
+        Assert.EndsWith("|我军开始进攻石门", Confirm());
+        Run("wait 2");
+        Assert.Equal("Battle", SceneManager.GetActiveScene().name);
+        var battle = BattleLogic.CurrentBattle;
+        Assert.Equal(BattleSide.Attack, battle.PlayerSide);
+        Assert.Equal(2, battle.TargetCity.Id);
+        Assert.Equal(1, Play.CommandCount);
+
+        // Back from a won battle (as the Battle scene's result panel sends it): 萧定远军 is gone,
+        // and the player goes on with the last command.
+        battle.WinSide = BattleSide.Attack;
+        BattleLogic.FinalizeBattle(battle);
+        Play.Status = GamePlayStatus.BattleToMain;
+        GameUI.FadeOut("Main");
+        Run("wait 3");
+        Assert.Equal("Main", SceneManager.GetActiveScene().name);
+        Assert.Equal("势力灭亡", Text("Main/imgHelp/Text"));
+        Run("wait 5");
+        Assert.Equal("萧定远军退出历史舞台,永远消逝在历史的长河中!", Text("Main/palResult/imgMessage"));
+        Run("mouse 0");
+        Assert.Equal(3, City(2).KingdomId);
+        Order(3, 1, 2);
+        Pick("general10");
+        Assert.Matches("\\|青川的农业提高了\\d+点!$", Confirm());
+        // The last command ends the turn.
+        Assert.Equal(0, Play.CommandCount);
+        Assert.True(Play.CurrentKingdomIndex > 0);
+    }
+
+    [Fact]
+    public void DiplomacyOrdersMakeAlliancesAndWorkOnEnemyGenerals()
+    {
+        // With 南屏 given to 韩北辰军 it outweighs the player and turns any alliance down; 霍铮军 does not.
+        StartMain(() => City(6).KingdomId = 1);
+        ToMyTurn();
+        Assert.True(GameData.GetKingdomById(1).Score - Play.PlayerKingdom.Score > 400);
+        Assert.True(Play.PlayerKingdom.Score - GameData.GetKingdomById(4).Score > 100);
+        Play.CommandCount = 10;
+        Order(3, 22, 23);
+        Assert.Equal("同盟 --", Text("Main/palDomination/imgKingdomSelect/kingdom1/txtAlliance"));
+        Run("click Main/palDomination/imgKingdomSelect/kingdom3");
+        Assert.Contains("not clickable: Main/palDomination/imgKingdomSelect/kingdom3", Output.ToString());
+        Run("click Main/palDomination/imgKingdomSelect/kingdom1");
+        Pick("general10");
+        Assert.EndsWith("|非常遗憾,对方对同盟提议不感兴趣!", Confirm());
+        Assert.Equal(9, Play.CommandCount);
+        Assert.False(Play.PlayerKingdom.IsAlliance(GameData.GetKingdomById(1)));
+
+        var goods = City(3).Gold + City(3).Food;
+        Order(3, 22, 23);
+        Run("click Main/palDomination/imgKingdomSelect/kingdom4");
+        Pick("general10");
+        Run("click Main/palResult/btnOK");
+        WaitFor(() => Typed && Host.Find("Main/palResult/btnOK").activeInHierarchy);
+        Assert.Matches("^霍铮军同意同盟,但需要我们给出\\d+(两金|石米)以示诚意!", Text("Main/palResult/imgMessage"));
+        Run("click Main/palResult/btnOK");
+        Assert.Equal("同盟成功,霍铮军与我军达成了1年的同盟!", Result());
+        Assert.True(Play.PlayerKingdom.IsAlliance(GameData.GetKingdomById(4)));
+        Assert.True(GameData.GetKingdomById(4).IsAlliance(Play.PlayerKingdom));
+        Assert.InRange(goods - City(3).Gold - City(3).Food, 100, 200);
+        Assert.Equal(8, Play.CommandCount);
+        Order(3, 22, 23);
+        Assert.Equal("同盟 12个月", Text("Main/palDomination/imgKingdomSelect/kingdom4/txtAlliance"));
+        Run("mouse 1");
+
+        // Sow discord on 赤沙's 蓝启, then win over 祁山远: each either works or not.
+        var loyal = General(14).Loyal;
+        Order(3, 22, 24);
+        Run("click Main/CitiesController/btnCity(Clone)#7");
+        Pick("general14");
+        Pick("general10");
+        var sow = Confirm();
+        Assert.Matches("^是否确认派人离间赤沙的蓝启\\?\n该命令需要消耗1命令书\\|(离间成功,降低蓝启的忠诚度\\d+|非常遗憾,对方不为所动)!$", sow);
+        Assert.Equal(sow.Contains("离间成功"), General(14).Loyal < loyal);
+        Order(3, 22, 25);
+        Run("click Main/CitiesController/btnCity(Clone)#7");
+        Pick("general15");
+        Pick("general10");
+        var win = Confirm();
+        Assert.Matches("\\|(笼络成功,祁山远已经加入我军|非常遗憾,对方不为所动)!$", win);
+        Assert.Equal(win.Contains("笼络成功"), General(15).GetCity().KingdomId == 3);
+        Assert.Equal(6, Play.CommandCount);
+    }
+
+    [Fact]
+    public void MarketTradesAndEquipmentPurchases()
+    {
+        StartMain(() => City(3).Gold = 3000);
+        ToMyTurn();
+        Play.CommandCount = 10;
+        // 青川 sells food at 60 gold per 100 and buys at 140 food per 100 gold.
+        Order(3, 17, 20, 29);
+        Resources(10);
+        Assert.EndsWith("|通过卖出100石米换取了60两金!", Confirm());
+        Order(3, 17, 20, 30);
+        Resources(10);
+        Assert.EndsWith("|通过支付100两金换取了140石米!", Confirm());
+        Order(3, 17, 20, 31);
+        Resources(2);
+        Assert.Matches("\\|通过卖出2个宝换取了\\d+两金!$", Confirm());
+        Assert.Equal(2040, City(3).Food);
+        Assert.Equal(3, City(3).Treasure);
+        var gold = City(3).Gold;
+
+        // 苏衡 buys a blade, a sword, a spear and armour: each weapon replaces the last.
+        var buys = new[] { new[] { 32, 2 }, new[] { 33, 5 }, new[] { 34, 8 }, new[] { 35, 12 } };
+        foreach (var buy in buys)
+        {
+            Order(3, 17, 21, buy[0]);
+            Pick("general9");
+            Run("click Main/palDomination/imgEquipmentSelect/equipment" + buy[1]);
+            Assert.Equal("我已经装备了" + GameData.GetEquipmentById((short)buy[1]).Name + ",多谢主公!", Confirm().Split('|')[1]);
+        }
+        Assert.Equal(8, General(9).WeaponId);
+        Assert.Equal(12, General(9).ArmorId);
+        Assert.Equal(gold - 300 - 350 - 320 - 600, City(3).Gold);
+        Assert.Equal(3, Play.CommandCount);
+        // The armour now worn cannot be bought again.
+        Order(3, 17, 21, 35);
+        Pick("general9");
+        Run("click Main/palDomination/imgEquipmentSelect/equipment12");
+        Assert.Contains("not clickable: Main/palDomination/imgEquipmentSelect/equipment12", Output.ToString());
+    }
+
+    [Fact]
+    public void HistorySavesTheGameAndExitReturnsToTitle()
+    {
+        StartMain();
+        ToMyTurn();
+        Order(3, 17, 26);
+        Run("wait 3");
+        Assert.Equal("是否在史册上记录下我的历史?\n该命令不消耗命令书.", Text("Main/palResult/imgMessage"));
+        Run("click Main/palResult/btnOK", "wait 1");
+        Assert.Equal("2. 无记录", Text("Main/palDomination/palSave(Clone)/save1/Text"));
+        Run("click Main/palDomination/palSave(Clone)/save1");
+        Assert.Equal("我的历史事迹已经载入史册!", Result());
+        Assert.True(System.IO.File.Exists(System.IO.Path.Combine(SaveDir, "save1.dat")));
+        Assert.Equal(3, Play.CommandCount);
+
+        Order(3, 36);
+        Run("wait 2");
+        Assert.Equal("Title", SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void RefusedOrdersCostNothingAndRightClickStepsBack()
+    {
+        StartMain(() => City(3).Gold = 20);
+        ToMyTurn();
+        // Too little gold for any development: refused at once.
+        Order(3, 1, 2);
+        Assert.Equal("本城金钱不足,无法进行相关开发", Text("Main/imgHelp/Text"));
+        Assert.False(Host.Find("Main/palDomination/imgGeneralSelect").activeInHierarchy);
+        // A king cannot be won over: refused at the confirmation.
+        Order(3, 22, 25);
+        Run("click Main/CitiesController/btnCity(Clone)#7");
+        Pick("general13");
+        Pick("general10");
+        Assert.Equal("君主不能被笼络或离间!", Text("Main/imgHelp/Text"));
+        Assert.False(Host.Find("Main/palResult").activeInHierarchy);
+        Assert.Equal(new[] { 3, 20 }, new[] { Play.CommandCount, City(3).Gold });
+
+        // Right clicks: from the general list back to the orders, then out of a menu, then off the city.
+        City(3).Gold = 1000;
+        Order(3, 1, 2);
+        Assert.True(Host.Find("Main/palDomination/imgGeneralSelect").activeInHierarchy);
+        Run("mouse 1");
+        Assert.False(Host.Find("Main/palDomination/imgGeneralSelect").activeInHierarchy);
+        Assert.Equal("请选择命令点击此处可以返回", Text("Main/imgHelp/Text"));
+        Run("click Main/palDomination/imgOrder/order1", "mouse 1");
+        Assert.NotNull(Host.Find("Main/palDomination/imgOrder/order22"));
+        Run("mouse 1");
+        Assert.True(MyTurn);
+        // Cancel on the confirmation also leaves the order, at no cost.
+        var farm = City(3).Farm;
+        Order(3, 1, 2);
+        Pick("general8");
+        Run("wait 3", "click Main/palResult/btnCancel");
+        Assert.Equal("请选择命令点击此处可以返回", Text("Main/imgHelp/Text"));
+        Assert.Equal(new[] { 3, 1000, farm }, new[] { Play.CommandCount, City(3).Gold, City(3).Farm });
+    }
+
+    /// <summary>
+    /// Ends the player's turn with one farm order.
+    /// </summary>
+    private void EndMyTurn()
+    {
+        Play.CommandCount = 1;
+        Order(3, 1, 2);
+        Pick("general8");
+        Confirm();
+    }
+
+    [Fact]
+    public void AiKingdomsPlayTheirTurnsForTwoMonths()
+    {
+        // 萧定远军, allied with the player and very ambitious, attacks 韩北辰军's 北原; the others keep still.
+        StartMain(() =>
+        {
+            GameData.GetKingdomById(1).Ambitious = 0;
+            GameData.GetKingdomById(4).Ambitious = 0;
+            GameData.GetKingdomById(2).Ambitious = 300;
+            KingdomLogic.MakeAlliance(Play.PlayerKingdom, GameData.GetKingdomById(2), General(8), new CityResource());
+        });
+        ToMyTurn();
+        EndMyTurn();
+        var month1 = ToMyTurn();
+        Assert.Equal(2, Play.Month);
+        Assert.Contains("韩北辰军 战略中...", month1);
+        Assert.Contains("霍铮军 战略中...", month1);
+        var attack = month1.IndexOf("进攻他方城市");
+        Assert.True(attack >= 0, string.Join("\n", month1));
+        var outcome = month1[attack + 1];
+        Assert.Contains(outcome, new[] { "成功占领他方城市", "进攻他方城市失败" });
+        Assert.Equal(outcome == "成功占领他方城市" ? 2 : 1, City(1).KingdomId);
+
+        EndMyTurn();
+        var month2 = ToMyTurn();
+        Assert.Equal(3, Play.Month);
+        Assert.Contains("霍铮军 战略中...", month2);
+        Assert.Equal(3, Play.CommandCount);
+    }
+
+    [Fact]
+    public void AnAiAttackOnThePlayersCityOpensTheBattleWithThePlayerDefending()
+    {
+        StartMain(() =>
+        {
+            GameData.GetKingdomById(1).Ambitious = 0;
+            GameData.GetKingdomById(2).Ambitious = 0;
+            GameData.GetKingdomById(4).Ambitious = 300;
+        });
+        ToMyTurn();
+        EndMyTurn();
+        for (int i = 0; i < 400 && SceneManager.GetActiveScene().name == "Main"; i++) Host.Frames(1);
+        Run("wait 2");
+        Assert.Equal("Battle", SceneManager.GetActiveScene().name);
+        var battle = BattleLogic.CurrentBattle;
+        Assert.Equal(BattleSide.Defence, battle.PlayerSide);
+        Assert.Equal(6, battle.TargetCity.Id);
+        Assert.Equal(4, battle.SourceKingdom.Id);
+
+        // Back from a held city, the rest of the month goes on.
+        battle.WinSide = BattleSide.Defence;
+        BattleLogic.FinalizeBattle(battle);
+        Play.Status = GamePlayStatus.BattleToMain;
+        GameUI.FadeOut("Main");
+        var seen = ToMyTurn();
+        Assert.Equal("进攻他方城市失败", seen[0]);
+        Assert.Equal(2, Play.Month);
+        Assert.Equal(3, City(6).KingdomId);
+    }
+
+    [Fact]
+    public void TheLastKingdomLeftWinsAndTheCreditsLeadBackToTitle()
+    {
+        StartMain(() =>
+        {
+            foreach (short id in new short[] { 1, 2, 4 }) GameData.GetKingdomById(id).Status = KingdomStatus.Extinct;
+        });
+        Run("wait 8");
+        Assert.Equal("全国统一", Text("Main/imgHelp/Text"));
+        Assert.Matches("^秦望舒军于200年1月,扫荡群雄,统一华夏,当前统治度 \\d+ !$", Text("Main/palResult/imgMessage"));
+        Run("mouse 0", "wait 2");
+        Assert.Equal("End", SceneManager.GetActiveScene().name);
+        Run("wait 6");
+        Assert.Equal("Title", SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void APlayerWhoseKingdomFellReturnsToTitle()
+    {
+        StartMain(() => Play.PlayerKingdom.Status = KingdomStatus.Extinct);
+        Run("wait 6");
+        Assert.Equal("势力灭亡", Text("Main/imgHelp/Text"));
+        Assert.Equal("秦望舒军于200年1月被其他势力灭亡,退出历史舞台!", Text("Main/palResult/imgMessage"));
+        Run("mouse 0", "wait 2");
+        Assert.Equal("Title", SceneManager.GetActiveScene().name);
     }
 }

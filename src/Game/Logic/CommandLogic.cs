@@ -488,7 +488,7 @@ namespace Game.Logic
                 case GameOrder.ORDER_ASK_FOR_ALLY:
                     // First pass of an alliance: the other kingdom names its price, which is kept
                     // in Result, and Performed is cleared so that the player can confirm. On
-                    // refusal, only the message is set.
+                    // refusal, only the message is set (and the order is done).
                     if (command.Result == null)
                     {
                         CityResource needResource;
@@ -497,12 +497,12 @@ namespace Game.Logic
                         {
                             command.Result = needResource;
                             command.Description = string.Format("{0}同意同盟,但需要我们给出{1}以示诚意!", GameUI.FormatSuccess(command.TargetKingdom.Name), GameUI.FormatDanger(needResource));
+                            command.Performed = false;
                         }
                         else
                         {
                             command.ResultDescription = "非常遗憾,对方对同盟提议不感兴趣!";
                         }
-                        command.Performed = false;
                     }
                     else
                     {
