@@ -346,13 +346,77 @@ public class GameHost : IDisposable
 
     private static void _buildFight()
     {
-        _child(_root("FightRoot"), "Fight", typeof(FightController));
+        var fight = _child(_root("FightRoot"), "Fight");
+        // The command panel, whose parts FightCommandController hides as it wakes, until Show.
+        var command = _child(fight, "FightCommand");
+        FightCommandController panel = null;
+        _child(command, "GeneralLeft");
+        _child(command, "GeneralRight");
+        // It reaches these rows by index, one per unit type (General..Knife): the counts with two
+        // strategy marks on each side, and a button per command (Wait..Charge; the general's Flee
+        // is "Back") that sends "type:command".
+        var left = _child(command, "ArmyInfoLeft");
+        var right = _child(command, "ArmyInfoRight");
+        var control = _child(command, "ArmyControl");
+        for (var type = Game.Logic.FightUnitType.General; type <= Game.Logic.FightUnitType.Knife; type++)
+        {
+            foreach (var info in new[] { left, right })
+            {
+                var row = _child(info, type.ToString());
+                _child(row, "Status1").SetActive(false);
+                _child(row, "Status2").SetActive(false);
+            }
+            var buttons = _child(control, type.ToString());
+            for (var order = Game.Logic.FightCommand.Wait; order <= Game.Logic.FightCommand.Charge; order++)
+            {
+                var name = type == Game.Logic.FightUnitType.General && order == Game.Logic.FightCommand.Flee ? "Back" : order.ToString();
+                var arg = (int)type + ":" + (int)order;
+                _child(buttons, name, typeof(Button)).GetComponent<Button>().onClick.AddListener(() => panel.SendCommand(arg));
+            }
+        }
+        // The strategy panel: a button per strategy, Skill{FightStrategy value}.
+        var strategy = _child(command, "Strategy");
+        foreach (int n in Enum.GetValues(typeof(Game.Logic.FightStrategy)))
+        {
+            var arg = n.ToString();
+            if (n > 0) _child(strategy, "Skill" + n, typeof(Button)).GetComponent<Button>().onClick.AddListener(() => panel.SendStrategy(arg));
+        }
+        panel = command.AddComponent<FightCommandController>();
+        fight.AddComponent<FightController>();
     }
 
     private static void _buildDuel()
     {
-        new GameObject("Generals");
-        _child(_root("UI"), "Duel", typeof(DuelController));
+        // The two horsemen: each rides MoveOffset along x to strike (the right one leftward) and
+        // back, or flees the other way; the critical strike's effect is hidden until used.
+        var generals = new GameObject("Generals");
+        var sides = new[] { Game.Logic.DuelSide.Left, Game.Logic.DuelSide.Right };
+        var riders = new DuelGeneralController[2];
+        for (int i = 0; i < 2; i++)
+        {
+            riders[i] = _child(generals, sides[i] + "General", typeof(Animator)).AddComponent<DuelGeneralController>();
+            riders[i].Side = sides[i];
+            riders[i].MoveOffset = i == 0 ? 10 : -10;
+            riders[i].CriticalEffect = _child(riders[i].gameObject, "CriticalEffect");
+        }
+        // The camera whose field of view the opening zoom eases back to its own (60).
+        var camera = new GameObject("DuelCamera", typeof(Camera));
+        // DuelController reads its camera in Awake, so the panel wakes once it is set.
+        var duel = _child(_root("UI"), "Duel");
+        duel.SetActive(false);
+        for (int i = 0; i < 2; i++)
+        {
+            _child(duel, sides[i] + "General").AddComponent<DuelGeneralUIController>().Side = sides[i];
+        }
+        // The player's moves, Skill{DuelCommand value} (1 attack .. 5 flee).
+        var skills = _child(duel, "Skills");
+        for (int n = 1; n <= 5; n++)
+        {
+            var move = n;
+            _child(skills, "Skill" + n, typeof(Button)).GetComponent<Button>().onClick.AddListener(() => riders[0].PerformCommand(move));
+        }
+        duel.AddComponent<DuelController>().DuelCamera = camera;
+        duel.SetActive(true);
     }
 
     private static GameObject _root(string name, params Type[] scripts)

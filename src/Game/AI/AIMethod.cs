@@ -541,7 +541,7 @@ namespace Game.AI
                     {
                         // A defending or casting army next to an enemy that can use TurnKill with
                         // at least a 20 percent chance attacks that enemy first.
-                        if (CoreMethod.Battle_GetStrategiesByGeneral(attacker.General).Contains(BattleStrategy.TurnKill) && CoreMethod.Battle_StrategySuccessRate(attacker, army, BattleStrategy.TurnKill) >= 20)
+                        if (ai.ActionPoint >= 2 && CoreMethod.Battle_GetStrategiesByGeneral(attacker.General).Contains(BattleStrategy.TurnKill) && CoreMethod.Battle_StrategySuccessRate(attacker, army, BattleStrategy.TurnKill) >= 20)
                         {
                             army.AIStatus = BattleAIStatus.Attack;
                             army.TargetArmy = attacker;

@@ -105,8 +105,8 @@ namespace Game.Logic {
     }
 
     /// <summary>
-    /// 消耗行動力 of the side whose turn it is. An AI march or counter-attack may cost more than
-    /// is left; the points stop at 0, since path finding needs a budget of at least 0.
+    /// 消耗行動力 of the side whose turn it is. An AI march may cost more than is left; the
+    /// points stop at 0, since path finding needs a budget of at least 0.
     /// </summary>
     public static void SpendActionPoint(int points) {
       BattleCorps corps = CurrentBattle.GetCorpsBySide(GetCurrentSide());
