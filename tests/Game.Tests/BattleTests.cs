@@ -103,6 +103,22 @@ public class BattleTests : HostTest
     /// <summary>
     /// The path of an army's button on the field.
     /// </summary>
+    /// <summary>
+    /// An attack of 秦望舒 on the adjacent 唐素秋, confirmed: the Fight scene opens.
+    /// </summary>
+    private void ToFight()
+    {
+        Demo();
+        Attack(500, 300, 8, 9);
+        Deploy();
+        Army(7).Location = new Point(24, 9);
+        Army(8).Location = new Point(25, 9);
+        Run("click " + Cmd + "btnAttack");
+        Until(() => Said == "是否确认对唐素秋发起进攻?");
+        Run("click " + Cmd + "btnConfirm");
+        Until(() => SceneManager.GetSceneByName("Fight").isLoaded, 10);
+    }
+
     private string ArmyButton(short id)
     {
         var field = Host.Find(Field.TrimEnd('/')).transform;
@@ -266,15 +282,7 @@ public class BattleTests : HostTest
     [Fact]
     public void AttackOpensTheFightAndComesBackWithItsResult()
     {
-        Demo();
-        Attack(500, 300, 8, 9);
-        Deploy();
-        Army(7).Location = new Point(24, 9);
-        Army(8).Location = new Point(25, 9);
-        Run("click " + Cmd + "btnAttack");
-        Until(() => Said == "是否确认对唐素秋发起进攻?");
-        Run("click " + Cmd + "btnConfirm");
-        Until(() => SceneManager.GetSceneByName("Fight").isLoaded, 10);
+        ToFight();
         Assert.False(Host.Find("BattleRoot/Battle").activeSelf);
         Assert.Equal(8, FightLogic.CurrentFight.Attacker.BattleArmy.General.Id);
         Assert.Equal(7, FightLogic.CurrentFight.Defender.BattleArmy.General.Id);
@@ -452,15 +460,7 @@ public class BattleTests : HostTest
     [Fact]
     public void MyKingTakenInAFightNamesASuccessorAndTheArmyGoesHome()
     {
-        Demo();
-        Attack(500, 300, 8, 9);
-        Deploy();
-        Army(7).Location = new Point(24, 9);
-        Army(8).Location = new Point(25, 9);
-        Run("click " + Cmd + "btnAttack");
-        Until(() => Said == "是否确认对唐素秋发起进攻?");
-        Run("click " + Cmd + "btnConfirm");
-        Until(() => SceneManager.GetSceneByName("Fight").isLoaded, 10);
+        ToFight();
         Run("call FightController.SelectFormat 1");
         FightLogic.CurrentFight.PlayerArmy.Leader.Status = FightUnitStatus.Capture;
         Run("call FightController.Resume");

@@ -31,9 +31,23 @@ public abstract class HostTest : IDisposable
 
     public void Dispose()
     {
+        DefaultSettings();
         Host.Dispose();
         EngineLoop.Reset();
         Directory.Delete(SaveDir, true);
+    }
+
+    /// <summary>
+    /// The settings are statics: each test leaves them as a fresh start has them.
+    /// </summary>
+    protected static void DefaultSettings()
+    {
+        GameInstance.Music = true;
+        GameInstance.MapLine = true;
+        GameInstance.ArrowNeedGold = false;
+        GameInstance.FightSpeed = 0;
+        GameInstance.GeneralNeverDie = false;
+        GameInstance.SpecialGeneral = true;
     }
 
     /// <summary>

@@ -66,45 +66,6 @@ public class MapRuleTests : HostTest
     }
 
     [Fact]
-    public void SettingsSurviveTheSettingsFileIntoTheNextRun()
-    {
-        try
-        {
-            GameInstance.Music = false;
-            GameInstance.MapLine = false;
-            GameInstance.ArrowNeedGold = true;
-            GameInstance.FightSpeed = 2;
-            GameInstance.GeneralNeverDie = true;
-            GameInstance.SpecialGeneral = false;
-            GameInstance.SaveSetting();
-            _defaultSettings();
-
-            // Title reads the file when it opens.
-            Host.Start();
-            Assert.False(GameInstance.Music);
-            Assert.False(GameInstance.MapLine);
-            Assert.True(GameInstance.ArrowNeedGold);
-            Assert.Equal(2, GameInstance.FightSpeed);
-            Assert.True(GameInstance.GeneralNeverDie);
-            Assert.False(GameInstance.SpecialGeneral);
-        }
-        finally
-        {
-            _defaultSettings();
-        }
-    }
-
-    private static void _defaultSettings()
-    {
-        GameInstance.Music = true;
-        GameInstance.MapLine = true;
-        GameInstance.ArrowNeedGold = false;
-        GameInstance.FightSpeed = 0;
-        GameInstance.GeneralNeverDie = false;
-        GameInstance.SpecialGeneral = true;
-    }
-
-    [Fact]
     public void ElementsAreEqualByIdAcrossALoadAndNullOnlyToNull()
     {
         StartDemo();

@@ -13,27 +13,8 @@ using Xunit;
 /// Save (the History order), the autosave, loading from Title and from the Setting panel, and the
 /// settings.
 /// </summary>
-public class SaveLoadTests : HostTest, IDisposable
+public class SaveLoadTests : HostTest
 {
-    /// <summary>
-    /// The settings are statics: each test leaves them as a fresh start has them.
-    /// </summary>
-    public new void Dispose()
-    {
-        ResetSettings();
-        base.Dispose();
-    }
-
-    private static void ResetSettings()
-    {
-        GameInstance.Music = true;
-        GameInstance.MapLine = true;
-        GameInstance.ArrowNeedGold = false;
-        GameInstance.FightSpeed = 0;
-        GameInstance.GeneralNeverDie = false;
-        GameInstance.SpecialGeneral = true;
-    }
-
     /// <summary>
     /// A new game as 秦望舒军 (the strongest kingdom, so it plays first), up to the player's turn.
     /// </summary>
@@ -178,7 +159,7 @@ public class SaveLoadTests : HostTest, IDisposable
         Assert.False(Host.Find("Title").GetComponent<AudioSource>().isPlaying);
 
         // A new start reads them back.
-        ResetSettings();
+        DefaultSettings();
         Host.Start();
         Assert.False(GameInstance.Music);
         Assert.Equal(2, GameInstance.FightSpeed);
