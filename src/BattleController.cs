@@ -244,6 +244,8 @@ public class BattleController : MonoBehaviour {
     /// 战斗结束
     /// </summary>
     private void _endBattle() {
+        // A flight sets Finalize, so an event's callback may come after the battle has ended.
+        if (BattleLogic.CurrentBattle.CurrentStage == BattleStage.End) return;
         BattleInstance.ShowResult();
         BattleLogic.FinalizeBattle(BattleLogic.CurrentBattle);
     }

@@ -397,7 +397,7 @@ public class BattleTests : HostTest
     }
 
     [Fact]
-    public void TheThirtiethDayAndAnEmptyLarderSendTheAttackerHome()
+    public void TheThirtiethDayAndAnEmptyLarderEndTheBattleOnceNamingEachSide()
     {
         Demo();
         Attack(500, 300, 8, 9);
@@ -417,6 +417,21 @@ public class BattleTests : HostTest
         Assert.Equal(0, Battle.AttackCorps.Food);
         Assert.Equal(BattleSide.Defence, Battle.WinSide);
         Assert.Equal(1, Battle.Date);
+
+        // The defender's larder is empty and 白鹿 is taken: it is dismissed in 石门, and the panel,
+        // shown once, still names each side by its own kingdom after the event ends.
+        Run("click " + B + "BattleResult/Close");
+        Until(() => Host.Find("Main") != null && GameData.GetGamePlay().Status == GamePlayStatus.Running);
+        City(5).KingdomId = 1;
+        Attack(500, 300, 8, 9);
+        Battle.DefendCorps.Food = 0;
+        Deploy();
+        Run("click " + Cmd + "btnWait", "click " + Cmd + "btnConfirm");
+        Until(() => Text(B + "BattleResult/Defender/Result/Text") == "失败");
+        Run("wait 2");
+        Assert.Equal(3, City(2).KingdomId);
+        Assert.Equal("秦望舒军", Text(B + "BattleResult/Attacker/Name"));
+        Assert.Equal("萧定远军", Text(B + "BattleResult/Defender/Name"));
     }
 
     [Fact]
