@@ -300,7 +300,7 @@ public class GameHost : IDisposable
         switch (scene.name)
         {
             case "Title": _buildTitle(); break;
-            case "Select": _root("Select", typeof(Select)); break;
+            case "Select": _buildSelect(); break;
             case "Main": _buildMain(); break;
             case "Battle": _buildBattle(); break;
             case "Fight": _buildFight(); break;
@@ -312,6 +312,12 @@ public class GameHost : IDisposable
     private static void _buildTitle()
     {
         _root("Title", typeof(ExceptionHandler), typeof(Title));
+    }
+
+    private static void _buildSelect()
+    {
+        // Its Inspector's difficulty marks: blank frames, difficulty 1-4 then the random one.
+        _root("Select", typeof(Select)).GetComponent<Select>().Difficulty = AlleriaUnity.LoadAll<Sprite>("Select/Difficulty", true);
     }
 
     private static void _buildMain()

@@ -32,8 +32,6 @@ public class Select : MonoBehaviour
         _cities = GameData.GetAllCities();
         _gamePlay = GameData.GetGamePlay();
 		_randomHead = AlleriaUnity.Load<Sprite> ("Select/RandomHead");
-		// No scene sets this Inspector field here: blank sheet, difficulty 1-4 then the random one.
-		Difficulty = AlleriaUnity.LoadAll<Sprite> ("Select/Difficulty", true);
         _showAllCities();
 		_loadAllKingdomButtons ();
 

@@ -13,7 +13,6 @@ namespace ReportStub
     public class ReceivedReport
     {
         public string Kind;   // last path segment: reportentry, reportrecord or reporterror
-        public string Path;
         public string Body;
     }
 
@@ -102,7 +101,7 @@ namespace ReportStub
             using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
                 body = reader.ReadToEnd();
             lock (_reports)
-                _reports.Add(new ReceivedReport { Kind = kind, Path = path, Body = body });
+                _reports.Add(new ReceivedReport { Kind = kind, Body = body });
 
             string shown = body.Replace("\r", " ").Replace("\n", " ");
             if (shown.Length > PrintLength) shown = shown.Substring(0, PrintLength) + "...";

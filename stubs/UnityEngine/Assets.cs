@@ -113,8 +113,6 @@ namespace UnityEngine
         public void PlayDelayed(float delay) { isPlaying = true; }
         public void PlayOneShot(AudioClip clip) { }
         public void Stop() { isPlaying = false; }
-        public void Pause() { isPlaying = false; }
-        public void UnPause() { isPlaying = true; }
     }
 
     public sealed class Animator : Behaviour

@@ -140,11 +140,8 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        Escape = 27,
         F1 = 282,
-        F2 = 283,
-        F5 = 286,
-        F6 = 287
+        F2 = 283
     }
 
     public enum LogType

@@ -101,9 +101,6 @@ public class BattleTests : HostTest
     }
 
     /// <summary>
-    /// The path of an army's button on the field.
-    /// </summary>
-    /// <summary>
     /// An attack of 秦望舒 on the adjacent 唐素秋, confirmed: the Fight scene opens.
     /// </summary>
     private void ToFight()
@@ -119,6 +116,9 @@ public class BattleTests : HostTest
         Until(() => SceneManager.GetSceneByName("Fight").isLoaded, 10);
     }
 
+    /// <summary>
+    /// The path of an army's button on the field.
+    /// </summary>
     private string ArmyButton(short id)
     {
         var field = Host.Find(Field.TrimEnd('/')).transform;
@@ -143,10 +143,7 @@ public class BattleTests : HostTest
     {
         GameData.InitGame();
         Host.Start("Main");
-        for (int i = 0; i < 30 && Text("Main/imgHelp/Text") != "请选择您管辖的城市"; i++)
-        {
-            Run("wait 3", "mouse 0");
-        }
+        ToMyTurn();
         var qingchuan = City(3);
         int food = qingchuan.Food, gold = qingchuan.Gold;
         Run("click Main/CitiesController/btnCity(Clone)#2", "wait 1", "click Main/palDomination/imgOrder/order7", "wait 1",
@@ -408,9 +405,9 @@ public class BattleTests : HostTest
         Assert.Equal(BattleStage.End, Battle.CurrentStage);
         Assert.All(Battle.AttackCorps.AllArmies, a => Assert.Equal(ArmyStatus.Flee, a.Status));
 
-        // Again from the map, with food for one day only: the attacker eats it and leaves.
-        Run("click " + B + "BattleResult/Close");
-        Until(() => Host.Find("Main") != null && GameData.GetGamePlay().Status == GamePlayStatus.Running);
+        // Again on a new game (the AI's turn after a Close may attack first), with food for one
+        // day only: the attacker eats it and leaves.
+        Demo();
         Attack(4, 0, 8, 9);
         Run("click " + Cmd + "btnDeployment");
         Until(() => Text(B + "BattleResult/Attacker/Result/Text") == "失败");
@@ -420,8 +417,7 @@ public class BattleTests : HostTest
 
         // The defender's larder is empty and 白鹿 is taken: it is dismissed in 石门, and the panel,
         // shown once, still names each side by its own kingdom after the event ends.
-        Run("click " + B + "BattleResult/Close");
-        Until(() => Host.Find("Main") != null && GameData.GetGamePlay().Status == GamePlayStatus.Running);
+        Demo();
         City(5).KingdomId = 1;
         Attack(500, 300, 8, 9);
         Battle.DefendCorps.Food = 0;

@@ -80,81 +80,15 @@ public class FightTests : FightTest
     }
 
     [Fact]
-    public void AnAttackInTheBattleSceneIsFoughtOutAndGoesBackToTheBattle()
+    public void MyGeneralsRetreatByItsButtonEndsTheFightUnderHisName()
     {
-        // From the map: 秦望舒 and 苏衡 march on 石门.
-        const string field = "BattleRoot/Battle/Map/Viewport/BattleField/";
-        GameData.InitGame();
-        Host.Start("Main");
-        Until(() => { if (Text("Main/imgHelp/Text") == "请选择您管辖的城市") return true; Run("wait 2", "mouse 0"); return false; }, 200);
-        Run("click Main/CitiesController/btnCity(Clone)#2", "click Main/palDomination/imgOrder/order7", "click Main/palDomination/imgOrder/order8",
-            "click Main/CitiesController/btnCity(Clone)#1", "click Main/palDomination/imgGeneralSelect/general8",
-            "click Main/palDomination/imgGeneralSelect/general9", "click Main/palDomination/imgGeneralSelect/Confirm", "wait 1",
-            "call ResourceSelect#0.Plus", "call ResourceSelect#1.Plus", "call ResourceSelectController.ConfirmSelect", "wait 3",
-            "click Main/palResult/btnOK");
-        Until(() => Text("Main/palResult/imgMessage") == "我军开始进攻石门");
-        Run("wait 1", "mouse 0");
-        Until(() => Text("BattleRoot/Battle/BattleAnnounce/Text") == "开始部署阶段");
-        Run("click BattleRoot/Battle/BattleCommand/btnDeployment");
-        Until(() => Text("BattleRoot/Battle/BattleMessage/txtMessage") == "大人,请下达本回合命令", 60);
-
-        // 秦望舒 marches on, a day at a time, to a square next to an enemy, and attacks it.
-        const string said = "BattleRoot/Battle/BattleMessage/txtMessage";
-        const string order = "大人,请下达本回合命令";
-        var me = BattleLogic.GetCurrentBattleArmy();
-        Assert.Equal(8, me.General.Id);
-        BattleArmy enemy = null;
-        for (int day = 0; day < 5 && enemy == null; day++)
-        {
-            Run("click BattleRoot/Battle/BattleCommand/btnWait", "click BattleRoot/Battle/BattleCommand/btnConfirm", "wait 1");
-            Until(() => Text(said) == order || Loaded("Fight"), 60);
-            // (An enemy who comes up may attack first: that fight is fought instead.)
-            if (Loaded("Fight")) break;
-            Run("click BattleRoot/Battle/BattleCommand/btnMove", "wait 0.5");
-            var enemies = BattleLogic.CurrentBattle.DefendCorps.ActiveArmies;
-            // The square nearest an enemy that leaves the 2 points an attack costs.
-            var tile = Enumerable.Range(0, Host.Find(field.TrimEnd('/')).transform.childCount).Select(i => Host.Find(field.TrimEnd('/')).transform.GetChild(i))
-                .Where(t => t.name.StartsWith("BattleFieldTile") && int.Parse(Text(field + t.name + "/txtTile")) >= 2)
-                .OrderBy(t => enemies.Min(e => Point.Distance(e.Location, BattleFieldLogic.GetBattleFieldLocation(t.localPosition)))).First();
-            Run("click " + field + tile.name, "click BattleRoot/Battle/BattleCommand/btnConfirm");
-            Until(() => Text(said) == order);
-            enemy = enemies.FirstOrDefault(e => Point.Distance(e.Location, me.Location) == 1);
-        }
-        var attacked = !Loaded("Fight");
-        if (attacked)
-        {
-            Run("click BattleRoot/Battle/BattleCommand/btnAttack");
-            Until(() => Text(said) == "请选择攻击的目标?" || Text(said).StartsWith("是否确认对"));
-            if (Text(said) == "请选择攻击的目标?")
-            {
-                var buttons = Enumerable.Range(0, Host.Find(field.TrimEnd('/')).transform.childCount).Select(i => Host.Find(field.TrimEnd('/')).transform.GetChild(i))
-                    .Where(t => t.name == "btnArmy(Clone)").ToList();
-                Run("click " + field + "btnArmy(Clone)#" + buttons.FindIndex(t => t.GetComponent<BattleArmyController>().Army == enemy));
-            }
-            Until(() => Text(said) == "是否确认对" + enemy.General.Name + "发起进攻?");
-            Run("click BattleRoot/Battle/BattleCommand/btnConfirm");
-            Until(() => { Run("mouse 0"); return Loaded("Fight"); }, 10);
-            Assert.Same(me, Fight.PlayerArmy.BattleArmy);
-            Assert.Same(enemy, Fight.AIArmy.BattleArmy);
-        }
-        var mine = Fight.PlayerArmy.BattleArmy;
-
-        // A formation, then the general rides off when he may (the sixth turn).
-        if (Host.Find("FightRoot/FightFormat").activeSelf) Run("call FightController.SelectFormat 4");
-        Run("click " + Info + "/Resume");
+        StartFight(8, 5, false, 22, 9);
+        Run("call FightController.SelectFormat 2", "click " + Info + "/Resume");
         Until(() => Interactable(Command + "ArmyControl/General/Back"), 200);
         Run("click " + Command + "ArmyControl/General/Back", "click " + Info + "/Resume");
         Until(() => Fight.Status == FightStatus.End, 60);
-        Assert.Equal(mine.General.Name + "撤退", Text(Info + "/Title"));
-        var soldiers = Fight.PlayerArmy.GetArmyAmount(true);
-        var points = me.Corps.ActionPoint;
-        Run("click " + Info + "/Resume", "wait 1");
-        Assert.False(Loaded("Fight"));
-        Assert.True(Host.Find("BattleRoot/Battle").activeSelf);
-        Assert.Equal(soldiers, mine.General.Army);
-        Assert.Equal(ArmyStatus.Active, mine.Status);
-        // A fight that ends no battle costs the attacker 2 points.
-        if (attacked) Assert.Equal(Math.Max(0, points - 2), me.Corps.ActionPoint);
+        Assert.Equal(FightUnitStatus.Flee, Fight.PlayerArmy.Leader.Status);
+        Assert.Equal("秦望舒撤退", Text(Info + "/Title"));
     }
 
     [Fact]

@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Game;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 // The game keeps its state in statics, as a Unity game does: the tests run one at a time.
@@ -76,6 +78,40 @@ public abstract class HostTest : IDisposable
     protected string AllText(string path = null)
     {
         return string.Join("\n", Host.Texts(path).Select(t => Plain(t.Value)));
+    }
+
+    protected bool InMain { get { return SceneManager.GetActiveScene().name == "Main" && Host.Find("Main/imgHelp/Text") != null; } }
+
+    protected bool MyTurn { get { return Text("Main/imgHelp/Text") == "请选择您管辖的城市"; } }
+
+    protected bool Typed { get { return !Host.Find("Main/palResult/imgMessage").GetComponent<MessageController>().Showing; } }
+
+    /// <summary>
+    /// The message is all shown and waits for a click.
+    /// </summary>
+    protected bool ClickHint { get { var hint = Host.Find("Main/palResult/imgClick"); return hint != null && hint.activeInHierarchy && Typed; } }
+
+    /// <summary>
+    /// Runs frame by frame, going on at each message once it waits for its click, until the
+    /// player may pick a city; returns each new help line, as "help line|message" for the
+    /// messages clicked past.
+    /// </summary>
+    protected List<string> ToMyTurn()
+    {
+        var seen = new List<string>();
+        for (int i = 0; i < 20000 && !(InMain && MyTurn); i++)
+        {
+            var help = InMain ? Text("Main/imgHelp/Text") : "";
+            if (help != "" && (seen.Count == 0 || seen.Last().Contains("|") || seen.Last() != help)) seen.Add(help);
+            if (help != "" && ClickHint)
+            {
+                seen[seen.Count - 1] = help + "|" + Text("Main/palResult/imgMessage");
+                Run("mouse 0");
+            }
+            else Host.Frames(1);
+        }
+        Assert.True(MyTurn, string.Join("\n", seen));
+        return seen;
     }
 
     protected static string Plain(string text)

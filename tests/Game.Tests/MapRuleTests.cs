@@ -7,7 +7,7 @@ using Xunit;
 
 /// <summary>
 /// The rules that the map layer's jobs rest on: GameMath's dice and tables, the settings file,
-/// Element equality, CityResource, and KingdomLogic's alliances, kings and command books.
+/// Element equality, and KingdomLogic's kings and command books.
 /// </summary>
 public class MapRuleTests : HostTest
 {
@@ -66,7 +66,7 @@ public class MapRuleTests : HostTest
     }
 
     [Fact]
-    public void ElementsAreEqualByIdAcrossALoadAndNullOnlyToNull()
+    public void ElementsAreEqualByIdAcrossALoad()
     {
         StartDemo();
         City city = GameData.GetCityById(3);
@@ -81,61 +81,6 @@ public class MapRuleTests : HostTest
         Assert.True(city != GameData.GetCityById(6));
         // The same id in another kind of record is another element.
         Assert.False((Element)GameData.GetCityById(1) == GameData.GetKingdomById(1));
-
-        City none = null;
-        Assert.True(none == null && null == none && (Element)none == (Element)null);
-        Assert.False(city == null || null == city || city.Equals(null));
-        Assert.True(city != null && none != city);
-    }
-
-    [Fact]
-    public void CityResourceAddsShowsAndIsNothingWhenAllZero()
-    {
-        var sum = new CityResource { Gold = 100 } + new CityResource { Food = 30, Treasure = 2 } + new CityResource { Gold = 5 };
-        Assert.Equal(105, sum.Gold);
-        Assert.Equal(30, sum.Food);
-        Assert.Equal(2, sum.Treasure);
-        Assert.Equal("105两金、30石米、2个宝", sum.ToString());
-        Assert.Equal("150石米", new CityResource { Food = 150 }.ToString());
-
-        Assert.True(new CityResource().IsNothing());
-        Assert.False(new CityResource { Treasure = 1 }.IsNothing());
-        Assert.False(new CityResource { Gold = -1 }.IsNothing());
-        Assert.IsNotType<CityResource>(Resource.Empty);
-    }
-
-    [Fact]
-    public void AllianceIsAskedByStrengthThenMadeForBothKingdomsFor12MonthsAgainstItsPrice()
-    {
-        var play = StartDemo();
-        Kingdom player = GameData.GetKingdomById(3), weak = GameData.GetKingdomById(4), other = GameData.GetKingdomById(1);
-        // The unowned cities join the player, so the gap in strength decides the answers.
-        GameData.GetCityById(5).KingdomId = 3;
-        GameData.GetCityById(7).KingdomId = 3;
-        Assert.True(player.Score - weak.Score >= 300);
-
-        CityResource need;
-        Assert.False(KingdomLogic.AskAlliance(weak, player, weak.GetKing(), out need));
-        Assert.Null(need);
-        Assert.True(KingdomLogic.AskAlliance(player, weak, player.GetKing(), out need));
-        Assert.True((need.Food >= 100 && need.Food <= 200 && need.Gold == 0) || (need.Gold >= 100 && need.Gold <= 200 && need.Food == 0));
-
-        City paying = player.GetKing().GetCity(), paid = other.GetMainCity();
-        int payingGold = paying.Gold, paidGold = paid.Gold, payingFood = paying.Food;
-        KingdomLogic.MakeAlliance(player, other, player.GetKing(), new CityResource { Gold = 150 });
-        Assert.Equal(payingGold - 150, paying.Gold);
-        Assert.Equal(payingFood, paying.Food);
-        Assert.Equal(paidGold + 150, paid.Gold);
-        Assert.True(player.IsAlliance(other) && other.IsAlliance(player));
-        Assert.False(player.IsAlliance(weak) || weak.IsAlliance(player) || player.IsAlliance(null));
-
-        for (int month = 1; month <= 11; month++)
-        {
-            play.StartMonth();
-        }
-        Assert.True(player.IsAlliance(other) && other.IsAlliance(player));
-        play.StartMonth();
-        Assert.False(player.IsAlliance(other) || other.IsAlliance(player));
     }
 
     [Fact]

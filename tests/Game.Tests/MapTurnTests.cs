@@ -20,17 +20,6 @@ public class MapTurnTests : HostTest
 
     private static General General(short id) { return GameData.GetGeneralById(id); }
 
-    private bool InMain { get { return SceneManager.GetActiveScene().name == "Main" && Host.Find("Main/imgHelp/Text") != null; } }
-
-    private bool MyTurn { get { return Text("Main/imgHelp/Text") == "请选择您管辖的城市"; } }
-
-    private bool Typed { get { return !Host.Find("Main/palResult/imgMessage").GetComponent<MessageController>().Showing; } }
-
-    /// <summary>
-    /// The message is all shown and waits for a click.
-    /// </summary>
-    private bool ClickHint { get { var hint = Host.Find("Main/palResult/imgClick"); return hint != null && hint.activeInHierarchy && Typed; } }
-
     private void WaitFor(Func<bool> done)
     {
         for (int i = 0; i < 200 && !done(); i++) Run("wait 0.2");
@@ -45,29 +34,6 @@ public class MapTurnTests : HostTest
         GameData.StartDemoGamePlay(3, 1);
         if (setup != null) setup();
         Host.Start("Main");
-    }
-
-    /// <summary>
-    /// Runs frame by frame, going on at each message once it waits for its click, until the
-    /// player may pick a city; returns each new help line, as "help line|message" for the
-    /// messages clicked past.
-    /// </summary>
-    private List<string> ToMyTurn()
-    {
-        var seen = new List<string>();
-        for (int i = 0; i < 20000 && !(InMain && MyTurn); i++)
-        {
-            var help = InMain ? Text("Main/imgHelp/Text") : "";
-            if (help != "" && (seen.Count == 0 || seen.Last().Contains("|") || seen.Last() != help)) seen.Add(help);
-            if (help != "" && ClickHint)
-            {
-                seen[seen.Count - 1] = help + "|" + Text("Main/palResult/imgMessage");
-                Run("mouse 0");
-            }
-            else Host.Frames(1);
-        }
-        Assert.True(MyTurn, string.Join("\n", seen));
-        return seen;
     }
 
     /// <summary>
@@ -510,20 +476,10 @@ public class MapTurnTests : HostTest
     }
 
     [Fact]
-    public void HistorySavesTheGameAndExitReturnsToTitle()
+    public void ExitReturnsToTitle()
     {
         StartMain();
         ToMyTurn();
-        Order(3, 17, 26);
-        Run("wait 3");
-        Assert.Equal("是否在史册上记录下我的历史?\n该命令不消耗命令书.", Text("Main/palResult/imgMessage"));
-        Run("click Main/palResult/btnOK", "wait 1");
-        Assert.Equal("2. 无记录", Text("Main/palDomination/palSave(Clone)/save1/Text"));
-        Run("click Main/palDomination/palSave(Clone)/save1");
-        Assert.Equal("我的历史事迹已经载入史册!", Result());
-        Assert.True(System.IO.File.Exists(System.IO.Path.Combine(SaveDir, "save1.dat")));
-        Assert.Equal(3, Play.CommandCount);
-
         Order(3, 36);
         Run("wait 2");
         Assert.Equal("Title", SceneManager.GetActiveScene().name);

@@ -16,18 +16,6 @@ public class NewGameTests : HostTest
         Run("call Title.NewGame", "click Title/palScenario/scenario1", "wait 2");
     }
 
-    /// <summary>
-    /// Clicks through the monthly messages until the player may pick a city.
-    /// </summary>
-    private void ToMyTurn()
-    {
-        for (int i = 0; i < 30 && Text("Main/imgHelp/Text") != "请选择您管辖的城市"; i++)
-        {
-            Run("wait 4", "mouse 0");
-        }
-        Assert.Equal("请选择您管辖的城市", Text("Main/imgHelp/Text"));
-    }
-
     [Fact]
     public void NewGameListsTheScenariosAndTheAvailableOneLeadsToSelect()
     {
