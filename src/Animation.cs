@@ -38,7 +38,8 @@ public class Animation : MonoBehaviour {
 
 	public void Show() {
 		gameObject.SetActive (true);
-		_index = 0;
+		// No frame yet, so the next Update sets the sprite whatever frame it falls on.
+		_index = -1;
 		_animating = true;
 	}
 

@@ -480,8 +480,8 @@ internal static class BattleInstance
             // Remaining troops are summed over all receivers, read after FinalizeStrategy has
             // applied the losses.
             var currentArmy = _stragtegyDamages.Sum(d => d.Reciever.General.Army);
-            // These checks use >= 0, so a line is also added when the total is zero.
-            if (reducedArmy >= 0)
+            // A line is added only for what the stratagem took.
+            if (reducedArmy > 0)
             {
                 // For Ambush, the army figure is reported as soldiers placed rather than soldiers
                 // lost.
@@ -495,14 +495,14 @@ internal static class BattleInstance
                 }
             }
             var reducedStamina = _stragtegyDamages.Sum(d => d.StaminaReduce);
-            if (reducedStamina >= 0)
+            if (reducedStamina > 0)
             {
                 // Stamina and food left are shown for the main target only, even when the totals
                 // cover several armies.
                 message += string.Format("体力减少{0},还剩{1}.", reducedStamina.FormatDanger(), mainArmy.General.CurrentStamina.FormatWarning());
             }
             var reducedFood = _stragtegyDamages.Sum(d => d.FoodReduce);
-            if (reducedFood >= 0)
+            if (reducedFood > 0)
             {
                 message += string.Format("粮草损失{0},还剩{1}.", reducedFood.FormatDanger(), mainArmy.Corps.Food.FormatWarning());
             }

@@ -45,6 +45,8 @@ public class DominationController : MonoBehaviour
     }
 
     CommandStep _step;
+    // The army leader was picked without asking, so going back passes over his step.
+    bool _autoLeader;
     public CommandStep CurrentStep
     {
         get { return _step; }
@@ -180,6 +182,8 @@ public class DominationController : MonoBehaviour
                 // Steps at or past Confirmation are not re-shown on the way back; the index is
                 // restored so the command stays where it was.
                 TargetCommand.CurrentStepIndex--;
+                if(TargetCommand.CurrentStep == CommandStep.SelectSelfLeaderForArmy && _autoLeader)
+                    TargetCommand.CurrentStepIndex--;
                 if(TargetCommand.CurrentStep >= CommandStep.Confirmation)
                     TargetCommand.CurrentStepIndex++;
                 else
@@ -255,6 +259,7 @@ public class DominationController : MonoBehaviour
                 {
                     update = false;
                 }
+                _autoLeader = update;
 
                 if(!update)
                 {

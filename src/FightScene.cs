@@ -22,8 +22,8 @@ public static class FightScene {
 		FightFormat = root.Find("FightFormat");
 		FightCtrl = Fight.GetComponent<FightController>();
 		CommandCtrl = FightCommand.GetComponent<FightCommandController>();
-		// This subscribes on every Init without unsubscribing, so each scene load adds another
-		// handler.
+		// Each scene load subscribes again, so the handler from an earlier load is dropped first.
+		FightArmyLogic.OnUseStragegy -= FightArmyLogic_OnUseStragegy;
 		FightArmyLogic.OnUseStragegy += FightArmyLogic_OnUseStragegy;
 	}
 

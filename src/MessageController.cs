@@ -54,7 +54,7 @@ public class MessageController : MonoBehaviour {
 					if (newChar == "$") {
 						color = "red";
 					}
-					newChar = "<color=" + color + ">" + _message [currentLength] + "</color>";
+					newChar = currentLength < _message.Length ? "<color=" + color + ">" + _message [currentLength] + "</color>" : "";
 					_showLength++;
 				}
                 _text.text += newChar;
@@ -83,8 +83,10 @@ public class MessageController : MonoBehaviour {
 	 * hideParent, 消息显示完成后隐藏父物体
 	 */
 	public void ShowMessage(string message, Action callback = null, float time = 0, float delay = 0, bool hideParent = false) {
-		// Drops a pending callback from the previous message so restarting does not fire it.
+		// Drops a pending callback and start from the previous message so restarting does not fire
+		// them.
 		CancelInvoke ("_invokeCallback");
+		CancelInvoke ("_startShow");
 		_text.text = "";
 		_message = message;
 		_showLength = 0;
@@ -92,6 +94,7 @@ public class MessageController : MonoBehaviour {
 		_time = time;
 		_hideParent = hideParent;
 		// During the delay Showing stays false, so Update leaves the cleared text empty.
+		if (delay > 0) Showing = false;
 		Invoke ("_startShow", delay);
 	}
 

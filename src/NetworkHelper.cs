@@ -12,18 +12,20 @@ public static class NetworkHelper {
         var headers = new Dictionary<string, string>();
         headers.Add("Content-Type", "application/json");
 
-        WWW www = new WWW(url, Encoding.UTF8.GetBytes(jsonRequest), headers);
-        yield return www;
+        using (WWW www = new WWW(url, Encoding.UTF8.GetBytes(jsonRequest), headers))
+        {
+            yield return www;
 
-        if (!string.IsNullOrEmpty(www.error))
-        {
-            Debug.Log("Error Sending Error to Server: " + www.error);
-        }
-        else
-        {
-            Debug.Log(www.text);
-            if (callback != null) { 
-                callback(www.text);
+            if (!string.IsNullOrEmpty(www.error))
+            {
+                Debug.Log("Error Sending Error to Server: " + www.error);
+            }
+            else
+            {
+                Debug.Log(www.text);
+                if (callback != null) { 
+                    callback(www.text);
+                }
             }
         }
     }

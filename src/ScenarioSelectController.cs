@@ -36,12 +36,13 @@ public class ScenarioSelectController : MonoBehaviour
         transform.parent.FindChild("palBack").gameObject.SetActive(false);
         GameScenario[] scenarios = GameData.GetAllScenarios();
         Vector2 pos = new Vector2(0, 140);
+        // The buttons of an earlier Show go, so showing again does not stack a second set.
+        foreach (Transform child in transform)
+            if (child.name.StartsWith(SCENARIO_PREFIX)) Destroy(child.gameObject);
 
         for(int i=0;i<scenarios.Length;i++)
         {
             GameScenario scenario = scenarios[i];
-            // Buttons are added on every Show and never removed, so showing again stacks a second
-            // set on top.
             GameObject saveObject = AlleriaUnity.Instantiate<GameObject>("Title/btnSave", transform, new Vector2(pos.x, pos.y - 50*i), true);
             // The scenario Id is kept in the object name for _select to read back, for example
             // "scenario2" gives 2.

@@ -116,7 +116,12 @@ public class Title : MonoBehaviour {
             Debug.Log(r.Url);
         }
 
-        if (r != null && r.Version != null && r.Version.CompareTo(Application.version) > 0)
+        // Versions compare by their numbers (1.10 is newer than 1.9); only a web page is offered
+        // as the install page.
+        Version newVersion;
+        Uri installUri;
+        if (r != null && Version.TryParse(r.Version, out newVersion) && newVersion > new Version(Application.version)
+            && Uri.TryCreate(r.Url, UriKind.Absolute, out installUri) && (installUri.Scheme == Uri.UriSchemeHttp || installUri.Scheme == Uri.UriSchemeHttps))
         {
             _installUrl = r.Url;
             GameUI.ShowConfirmBox(String.Format("发现新的版本 {0} , 是否现在安装?", r.Version), _showInstallPage);

@@ -64,8 +64,9 @@ public class UIGraphicEffect : MonoBehaviour {
             float b = Mathf.MoveTowards(_graphic.color.b, TargetColor.b, EffectSpeed * Time.deltaTime);
             // Colour fades keep the original alpha.
             _graphic.color = new Color(r, g, b, _originalColor.a);
-            // The exact compare works because MoveTowards lands exactly on the target.
-            if (_graphic.color.Equals(TargetColor)) {
+            // The exact compare works because MoveTowards lands exactly on the target; the alpha
+            // compared is the kept one.
+            if (_graphic.color.Equals(new Color(TargetColor.r, TargetColor.g, TargetColor.b, _originalColor.a))) {
                 Type = Loop ? UIEffectType.FadeOutColor : UIEffectType.None;
             }
         } else if (Type == UIEffectType.FadeOutColor) {

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Cryptography;
 using UnityEngine;
@@ -169,6 +170,7 @@ namespace Game
             using (FileStream fs = new FileStream(GetSaveFilePath(index), FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 BinaryFormatter bf = new BinaryFormatter();
+                bf.Binder = new SaveBinder();
                 _gamePlay = (GamePlay)bf.Deserialize(fs);
 
                 //加载数据
@@ -256,6 +258,34 @@ namespace Game
                 _gamePlay.FightFields = _getFightFieldData(path + "FightField");
 
                 _gameOrders = _getData("Data/Orders").Select(p => new GameOrder(p)).ToArray();
+            }
+        }
+
+        /// <summary>
+        /// A save brings back only the game's own types and the values and generic collections
+        /// that they hold; any other type in the file is refused before it is made.
+        /// </summary>
+        private sealed class SaveBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                var type = Type.GetType(typeName + ", " + assemblyName);
+                if (type == null || !_isSaveType(type))
+                {
+                    throw new SerializationException("存档中含有非游戏数据: " + typeName);
+                }
+                return type;
+            }
+
+            static bool _isSaveType(Type type)
+            {
+                if (type.IsArray)
+                {
+                    return _isSaveType(type.GetElementType());
+                }
+                return type.Assembly == typeof(GamePlay).Assembly || type.IsPrimitive || type == typeof(string)
+                    || (type.IsGenericType && type.Namespace == "System.Collections.Generic" && type.Assembly == typeof(List<>).Assembly
+                        && type.GetGenericArguments().All(_isSaveType));
             }
         }
 

@@ -154,18 +154,19 @@ namespace UnityEngine
     }
 
     // A real HTTP POST, sent in the background; a coroutine that yields it waits until it is done.
-    public sealed class WWW
+    public sealed class WWW : IDisposable
     {
         static readonly HttpClient _http = new HttpClient();
 
         volatile bool _done;
+        readonly HttpRequestMessage _message;
         readonly Task _request;
         string _error;
         string _text = "";
 
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
-            var request = new HttpRequestMessage(HttpMethod.Post, url) { Content = new ByteArrayContent(postData ?? new byte[0]) };
+            var request = _message = new HttpRequestMessage(HttpMethod.Post, url) { Content = new ByteArrayContent(postData ?? new byte[0]) };
             if (headers != null)
                 foreach (var header in headers)
                     if (!request.Headers.TryAddWithoutValidation(header.Key, header.Value))
@@ -200,6 +201,9 @@ namespace UnityEngine
         // The host runs frames faster than real time: a frame that waits on a request lets it
         // take up to a frame step of real time, as a frame of the player would.
         internal void WaitFrame() { _request.Wait(TimeSpan.FromSeconds(EngineLoop.FrameStep)); }
+
+        // Releases the request and its body.
+        public void Dispose() { _message.Dispose(); }
     }
 
     public class AsyncOperation

@@ -89,9 +89,11 @@ namespace Game.AI
                     var army = Math.Min(1000, cityArmy);
                     general.Army = army;
                     cityArmy -= army;
+                    // Once the pool is spent, the generals after this one get 0: their troops
+                    // are in the pool already.
                     if (cityArmy == 0)
                     {
-                        break;
+                        continue;
                     }
                 }
                 totalArmy = cityArmy;
@@ -202,6 +204,7 @@ namespace Game.AI
                 sharedResource += reduce;
             }
             var totalGenerals = decisiveCities.Sum(c => c.GetGenerals().Length);
+            var totalTreasure = sharedResource.Treasure;
             foreach (var city in decisiveCities)
             {
                 var generalsCount = city.GetGenerals().Length;
@@ -210,7 +213,7 @@ namespace Game.AI
                 // decisive cities but none of them has generals.
                 city.Gold += sharedResource.Gold * generalsCount / totalGenerals;
                 city.Food += sharedResource.Food * generalsCount / totalGenerals;
-                var treasure = sharedResource.Treasure * generalsCount / totalGenerals;
+                var treasure = totalTreasure * generalsCount / totalGenerals;
                 city.Treasure += treasure;
                 sharedResource.Treasure -= treasure;
             }
@@ -768,7 +771,7 @@ namespace Game.AI
             // The AiIndex cycle takes two develop attempts and then one population attempt.
             // AiIndex values 0 and 1 develop; at 2 the loop stops, so population can be added.
             // Farm is favoured from month 4 to 10 and commerce in the other months. Each level
-            // band is 200 wide, up to 999.
+            // band is 200 wide, up to 998; a city at 999 is fully developed.
             var max = 999;
             var farmLow = play.Month >= 4 && play.Month <= 10;
             var entertainLow = !farmLow;
@@ -782,10 +785,10 @@ namespace Game.AI
                     if (!noFarm)
                     {
                         var j = 200;
-                        while (j < max)
+                        while (j - 200 < max)
                         {
                             var start = play.CommandCount;
-                            var city = kingdom.GetCities().Where(c => c.Farm <= j && c.Farm > j - 200).OrderBy(c => c.EnemyForceScore).FirstOrDefault();
+                            var city = kingdom.GetCities().Where(c => c.Farm <= j && c.Farm > j - 200 && c.Farm < max).OrderBy(c => c.EnemyForceScore).FirstOrDefault();
                             if (city == null)
                             {
                                 j += 200;
@@ -826,10 +829,10 @@ namespace Game.AI
                     if (!noEntertain)
                     {
                         var j = 200;
-                        while (j < max)
+                        while (j - 200 < max)
                         {
                             var start = play.CommandCount;
-                            var city = kingdom.GetCities().Where(c => c.Commerce <= j && c.Commerce > j - 200).OrderBy(c => c.EnemyForceScore).FirstOrDefault();
+                            var city = kingdom.GetCities().Where(c => c.Commerce <= j && c.Commerce > j - 200 && c.Commerce < max).OrderBy(c => c.EnemyForceScore).FirstOrDefault();
                             if (city == null)
                             {
                                 j += 200;

@@ -615,7 +615,7 @@ namespace Game.Core
             // The force gap, half the gap in leader amount, and one fortieth of the troop gap each
             // push the base down when the attacker is stronger. The result is then clamped to
             // 5..90.
-            int aZF = (base_zf - (g.Force - dg.Force) - ((attacker.Leader.Amount - defender.Leader.Amount) / 2) - (FightArmyLogic.GetArmyAmount(defender, false) - FightArmyLogic.GetArmyAmount(attacker, false)) / 40 + GameMath.Rand(-5, 5));
+            int aZF = (base_zf - (g.Force - dg.Force) - ((attacker.Leader.Amount - defender.Leader.Amount) / 2) - (FightArmyLogic.GetArmyAmount(attacker, false) - FightArmyLogic.GetArmyAmount(defender, false)) / 40 + GameMath.Rand(-5, 5));
             aZF = GameMath.Clamp(aZF, 5, 90);
 
             // A smart defender cuts the chance. Intelligence 100 rolls 30..50, so the chance keeps
@@ -781,6 +781,7 @@ namespace Game.Core
                     //武将党羽<50
                     else//(50~0)
                     {
+                        ambushRate = 0;
                         outRate = 500;
                         capturetRate = 500;
                     }
@@ -1431,8 +1432,8 @@ namespace Game.Core
         internal static int Kingdom_GetDominationRate(Kingdom source)
         {
             General king = source.GetKing();
-            //君主以外武将的平均忠诚
-            double a = source.GetGenerals().Where((g) => { return g != king; }).Average((g) => { return g.Loyal; });
+            //君主以外武将的平均忠诚 (0 when the king is the only general)
+            double a = source.GetGenerals().Where((g) => { return g != king; }).Select((g) => { return (double)g.Loyal; }).DefaultIfEmpty().Average();
             // The officer count is scaled by 100/130; for example, 13 officers give 10.
             int b = source.GetGenerals().Where((g) => { return g != king; }).Count() * 100 / 130;
             //全体城市的平均治安等级

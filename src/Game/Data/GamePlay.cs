@@ -80,6 +80,6 @@ namespace Game.Data
 
         public Attorney Attornery { get { return attornery; } set { attornery = value; } }
 
-        public List<short> CurrentMonthAttackCityIDs { get { return _currentMonthAttackCityIDs; } set { _currentMonthAttackCityIDs = new List<short>(); } }
+        public List<short> CurrentMonthAttackCityIDs { get { return _currentMonthAttackCityIDs; } set { _currentMonthAttackCityIDs = value; } }
     }
 }

@@ -15,7 +15,7 @@ namespace Game.Data
 		
 		public override int GetHashCode()
 		{
-			return base.GetHashCode ();
+			return X * 397 ^ Y;
 		}
 	
 		public override bool Equals(object obj)
@@ -110,8 +110,8 @@ namespace Game.Data
 		/// </summary>
 		public bool In(Point p1, Point p2)
 		{
-			return p1.X == p2.X && Y > Math.Min(p1.Y, p2.Y) && Y < Math.Max (p1.Y, p2.Y) || 
-			   p1.Y == p2.Y && X > Math.Min(p1.X, p2.X) && X < Math.Max(p1.X, p2.X);
+			return p1.X == p2.X && X == p1.X && Y > Math.Min(p1.Y, p2.Y) && Y < Math.Max (p1.Y, p2.Y) || 
+			   p1.Y == p2.Y && Y == p1.Y && X > Math.Min(p1.X, p2.X) && X < Math.Max(p1.X, p2.X);
 		}
 		
 		public static readonly Point Left = new Point(-1, 0);

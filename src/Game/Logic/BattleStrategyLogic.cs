@@ -359,8 +359,8 @@ namespace Game.Logic
                 if (delayDamage.Damage > 0)
                 {
                     target.General.Army -= delayDamage.Damage;
-                    // The experience goes to the army that takes the loss, not to the caster.
-                    CoreMethod.General_GetExperience(target.General, delayDamage.Damage);
+                    // The experience goes to the caster, as for a tactic's direct damage.
+                    CoreMethod.General_GetExperience(delayDamage.Caster.General, delayDamage.Damage);
                 }
                 delayDamage.Turn--;
                 delayDamage.AffectTurn = BattleLogic.CurrentBattle.Turn;

@@ -220,11 +220,12 @@ namespace Game.Logic
             target.Food += corps.Food;
             target.Gold += corps.Gold;
             foreach (var general in corps.Generals) general.CityId = target.Id;
-            // A source city left with no generals loses its owner. If the source's leader went
-            // with the corps, a new leader is picked from those who remain.
+            // A source city left with no generals loses its owner and leader. If the source's
+            // leader went with the corps, a new leader is picked from those who remain.
             if (source.GetGenerals().Length == 0)
             {
                 source.KingdomId = 0;
+                source.LeaderId = 0;
             }
             else if (corps.Generals.Contains(source.GetLeader()))
             {
