@@ -597,4 +597,11 @@ public class BattleTests : HostTest
         Assert.Equal(3, City(5).KingdomId);
         Assert.Equal(9, City(5).LeaderId);
     }
+
+    [Fact]
+    public void EqualPointsCountOnceInAUnionAsTheDefendersTilesDo()
+    {
+        var tiles = new[] { new Point(3, 4), new Point(4, 3) }.Union(new[] { new Point(3, 4) });
+        Assert.Equal(new[] { new Point(3, 4), new Point(4, 3) }, tiles);
+    }
 }

@@ -146,4 +146,33 @@ public class DuelTests : FightTest
             Assert.Equal(FightStatus.Fight, Fight.Status);
         }
     }
+
+    [Fact]
+    public void ChallengeAndInducementFollowTheirOdds()
+    {
+        StartFight(8, 5, false, 22, 9, () =>
+        {
+            G(8).Force = G(5).Force = 80;
+            G(8).Intelligence = 95;
+            G(8).Morality = 90;
+            G(5).Intelligence = 70;
+            G(5).Loyal = 30;
+        });
+        Run("call FightController.SelectFormat 2");
+        FightArmy me = Fight.PlayerArmy, him = Fight.AIArmy;
+        me.Leader.Amount = him.Leader.Amount = 30;
+        foreach (var unit in me.Units.Where(u => u.Type != FightUnitType.General)) unit.Amount = 1000;
+        foreach (var unit in him.Units.Where(u => u.Type != FightUnitType.General)) unit.Amount = 10;
+
+        // A challenge from a side with far more troops is seldom taken up.
+        Assert.InRange(Enumerable.Range(0, 100).Count(i => Game.Core.CoreMethod.Duel_JudgeSuccess(me, him)), 0, 20);
+
+        // A wise and upright persuader always moves a disloyal general with few followers: he
+        // flees or is taken, half and half, as the capture chance says.
+        float rate = 0;
+        var outcomes = Enumerable.Range(0, 200).Select(i => Game.Core.CoreMethod.Duel_Induce(me, him, out rate)).ToArray();
+        Assert.DoesNotContain(FightUnitStatus.Idle, outcomes);
+        Assert.Equal(0.5f, rate);
+        Assert.InRange(outcomes.Count(o => o == FightUnitStatus.Capture), 60, 140);
+    }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using Game;
 using Game.Data;
 using Game.Logic;
@@ -7,7 +8,7 @@ using Xunit;
 
 /// <summary>
 /// The rules that the map layer's jobs rest on: GameMath's dice and tables, the settings file,
-/// Element equality, and KingdomLogic's kings and command books.
+/// Element equality, KingdomLogic's kings and command books, and the AI kingdoms' steps.
 /// </summary>
 public class MapRuleTests : HostTest
 {
@@ -19,6 +20,14 @@ public class MapRuleTests : HostTest
         GameData.InitGame();
         GameData.StartDemoGamePlay(3, 1);
         return GameData.GetGamePlay();
+    }
+
+    /// <summary>
+    /// One of the steps that an AI kingdom's turn runs (AIMethod's internal methods).
+    /// </summary>
+    private static void AiStep(string method, params object[] args)
+    {
+        typeof(Game.AI.AIMethod).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args);
     }
 
     [Fact]
@@ -113,5 +122,35 @@ public class MapRuleTests : HostTest
             return player.GetCommandCount();
         });
         Assert.Equal(new[] { 0, 3, 3, 3, 4, 5, 7, 7, 7 }, books);
+    }
+
+    [Fact]
+    public void TheAiSharesItsTroopsOutWithoutMakingNewOnes()
+    {
+        StartDemo();
+        Kingdom kingdom = GameData.GetKingdomById(3);
+        foreach (var city in kingdom.GetCities()) city.Redif = 0;
+        foreach (var general in kingdom.GetGenerals()) general.Army = 400;
+        Func<int> soldiers = () => kingdom.GetCities().Sum(c => c.Redif) + kingdom.GetGenerals().Sum(g => g.Army);
+        var before = soldiers();
+        AiStep("Kingdom_AdjustArmy", kingdom);
+        Assert.Equal(before, soldiers());
+    }
+
+    [Fact]
+    public void TheAiDevelopsFarmsAbove800()
+    {
+        var play = StartDemo();
+        play.Month = 5;
+        play.CommandCount = 3;
+        Kingdom kingdom = GameData.GetKingdomById(1);
+        foreach (var city in kingdom.GetCities())
+        {
+            city.Farm = 900;
+            city.Commerce = 999;
+            city.Gold = 5000;
+        }
+        AiStep("City_DevelopCity", kingdom, play);
+        Assert.Contains(kingdom.GetCities(), c => c.Farm > 900);
     }
 }

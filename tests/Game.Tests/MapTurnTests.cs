@@ -521,6 +521,16 @@ public class MapTurnTests : HostTest
         Run("wait 3", "click Main/palResult/btnCancel");
         Assert.Equal("请选择命令点击此处可以返回", Text("Main/imgHelp/Text"));
         Assert.Equal(new[] { 3, 1000, farm }, new[] { Play.CommandCount, City(3).Gold, City(3).Farm });
+        // From the resources of an attack whose leader was picked without asking, back to its generals.
+        Order(6, 7, 8);
+        Run("click Main/CitiesController/btnCity(Clone)#4");
+        Pick("general11");
+        Pick("general12");
+        Run("click Main/palDomination/imgGeneralSelect/Confirm");
+        Assert.Equal("请选择命令需要的资源", Text("Main/imgHelp/Text"));
+        Run("mouse 1");
+        Assert.Equal("请选择执行出征的武将", Text("Main/imgHelp/Text"));
+        Assert.True(Host.Find("Main/palDomination/imgGeneralSelect").activeInHierarchy);
     }
 
     /// <summary>
@@ -608,6 +618,18 @@ public class MapTurnTests : HostTest
         Assert.Equal("End", SceneManager.GetActiveScene().name);
         Run("wait 6");
         Assert.Equal("Title", SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void AKingWhoWinsAloneIsGivenHisDominationRate()
+    {
+        StartMain(() =>
+        {
+            foreach (short id in new short[] { 1, 2, 4 }) GameData.GetKingdomById(id).Status = KingdomStatus.Extinct;
+            foreach (var general in Play.PlayerKingdom.GetGenerals().Where(g => !g.IsKing)) general.Status = GeneralStatus.Dismissed;
+        });
+        Run("wait 8");
+        Assert.Matches("^秦望舒军于200年1月,扫荡群雄,统一华夏,当前统治度 \\d+ !$", Text("Main/palResult/imgMessage"));
     }
 
     [Fact]

@@ -20,9 +20,9 @@ public class ReportTests : HostTest
         GameInstance.FirstEntry = false;
     }
 
-    private static ReportServer StartServer(string version)
+    private static ReportServer StartServer(string version, string url = "http://localhost:8888/download")
     {
-        var server = new ReportServer("http://127.0.0.1:8888/", version, "http://localhost:8888/download");
+        var server = new ReportServer("http://127.0.0.1:8888/", version, url);
         server.Start();
         return server;
     }
@@ -58,10 +58,12 @@ public class ReportTests : HostTest
         }
     }
 
-    [Fact]
-    public void EntryReportOfTheSameVersionAsksNothing()
+    [Theory]
+    [InlineData("1.0", "http://localhost:8888/download")]
+    [InlineData("1.1", "file:///tmp/setup.sh")]
+    public void EntryReportOfTheSameVersionOrWithNoWebPageAsksNothing(string version, string url)
     {
-        using (var server = StartServer("1.0"))
+        using (var server = StartServer(version, url))
         {
             Host.Start();
             Run("wait 1");

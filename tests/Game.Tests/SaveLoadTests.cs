@@ -123,6 +123,38 @@ public class SaveLoadTests : HostTest
     }
 
     [Fact]
+    public void ASaveHoldingATypeThatIsNotTheGamesIsNotLoaded()
+    {
+        // Slot 1 holds the demo game under a type of the tests' own.
+        GameData.InitGame();
+        GameData.StartDemoGamePlay(3, 1);
+        var play = GameData.GetGamePlay();
+        GameData.SaveGamePlay(0);
+        var foreign = new ForeignPlay { ScenarioId = play.ScenarioId, ScenarioName = play.ScenarioName, StartYear = play.StartYear,
+            Year = play.Year, Month = play.Month, PlayerKingdom = play.PlayerKingdom, Kingdoms = play.Kingdoms, Cities = play.Cities,
+            Generals = play.Generals, Equipments = play.Equipments, Attornery = play.Attornery, CurrentMonthAttackCityIDs = new System.Collections.Generic.List<short>() };
+        using (var file = File.Create(GameData.GetSaveFilePath(0)))
+        {
+            new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(file, foreign);
+        }
+
+        var logs = new StringWriter();
+        Application.LogCallback keep = (text, trace, type) => logs.WriteLine(text);
+        Application.logMessageReceived += keep;
+        Host.Start();
+        Run("call Title.LoadGame", "click Title/palSave(Clone)/save0", "wait 3");
+        Application.logMessageReceived -= keep;
+        Assert.Contains("存档中含有非游戏数据: SaveLoadTests+ForeignPlay", logs.ToString());
+        Assert.IsNotType<ForeignPlay>(GameData.GetGamePlay());
+        Assert.Equal("Title", SceneManager.GetActiveScene().name);
+    }
+
+    [Serializable]
+    public class ForeignPlay : GamePlay
+    {
+    }
+
+    [Fact]
     public void LoadWithNoSavesListsOnlyEmptySlots()
     {
         Host.Start();
