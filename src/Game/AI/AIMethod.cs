@@ -83,17 +83,18 @@ namespace Game.AI
                 // The city's current troops are added to the pool and then handed back out in
                 // blocks of 1000. For example, 3 generals holding 1500 with a pool of 2000 end up
                 // with 1000, 1000 and 1000, and a pool of 500 carries over.
+                // As with the peaceful leaders, troops that go into the pool leave their general,
+                // so those after the pool runs out are left with 0.
                 var cityArmy = generals.Sum(g => g.Army) + totalArmy;
+                foreach (var general in generals) general.Army = 0;
                 foreach (var general in generals)
                 {
                     var army = Math.Min(1000, cityArmy);
                     general.Army = army;
                     cityArmy -= army;
-                    // Once the pool is spent, the generals after this one get 0: their troops
-                    // are in the pool already.
                     if (cityArmy == 0)
                     {
-                        continue;
+                        break;
                     }
                 }
                 totalArmy = cityArmy;
