@@ -22,7 +22,7 @@ public class AttorneyController : MonoBehaviour
 	private void Awake()
     {
         var gamePlay = Game.GameData.GetGamePlay();
-        _attorney = gamePlay.Attornery;
+        _attorney = gamePlay.Attorney;
 
         _totalCommand = transform.Find("TotalCommand").GetComponent<Text>();
         _farm = transform.Find("Farm/Counter").GetComponent<CounterController>();
@@ -44,7 +44,7 @@ public class AttorneyController : MonoBehaviour
         _totalCommand.text = _attorney.TotalCommand.ToString();
 
         _farm.CurrentValue = _attorney.FarmCommand;
-        _commercial.CurrentValue = _attorney.CommerialCommand;
+        _commercial.CurrentValue = _attorney.CommercialCommand;
         _development.CurrentValue = _attorney.DevelopmentCommand;
         _antiDisaster.CurrentValue = _attorney.AntiDisasterCommand;
         // Counters may only increase while unassigned commands remain. LeftCommand stays current
@@ -77,7 +77,7 @@ public class AttorneyController : MonoBehaviour
         // Copied back every frame so LeftCommand, and with it the OnAdd checks, follow the
         // counters.
         _attorney.FarmCommand = _farm.CurrentValue;
-        _attorney.CommerialCommand = _commercial.CurrentValue;
+        _attorney.CommercialCommand = _commercial.CurrentValue;
         _attorney.DevelopmentCommand = _development.CurrentValue;
         _attorney.AntiDisasterCommand = _antiDisaster.CurrentValue;
         _attorney.AutoCure = _autoCure.isOn;

@@ -222,7 +222,7 @@ public class BattleCommandController : MonoBehaviour {
             BattleInstance.ShowOnlyMessage(GameUI.FormatWarning("没有足够的行动力进行攻击!"));
             return;
         }
-        var enemies = BattleFieldLogic.GetAroundEnemyAmies(currentArmy);
+        var enemies = BattleFieldLogic.GetAroundEnemyArmies(currentArmy);
         // 从周围的武将中寻找攻击的目标
         if (enemies.Length == 1) { // 敌人只有一个时
             // With exactly one adjacent enemy the confirm opens at once; with several, they are

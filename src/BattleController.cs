@@ -95,7 +95,7 @@ public class BattleController : MonoBehaviour {
         if (currentSide == BattleLogic.CurrentBattle.PlayerSide) {
             // 命令回合开始
             // 看看有没有未处理的计策效果
-            var strategies = BattleStrategyLogic.GetDelayStrategesBySide(currentSide);
+            var strategies = BattleStrategyLogic.GetDelayStrategiesBySide(currentSide);
             // Delayed strategies are copied into a queue and shown one at a time, each one's
             // callback showing the next, until the queue is empty and the player's turn begins.
             _playerDelayStrategies = new Queue<BattleDelayStrategy>(strategies);

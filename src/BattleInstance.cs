@@ -289,7 +289,7 @@ internal static class BattleInstance
         {
             // validEnemies is a deferred query. It is evaluated again by Count, by the foreach and
             // by each Contains inside the points filter.
-            var validEnemies = BattleFieldLogic.GetDistanceEnemyAmies(current, current.StrategyCastRange)
+            var validEnemies = BattleFieldLogic.GetDistanceEnemyArmies(current, current.StrategyCastRange)
                 .Where(e => BattleStrategyLogic.CheckStrategyUsable(current, e, strategy));
             var enemyPoints = validEnemies.Select(e => e.Location);
             var points = BattleFieldLogic.GetRangePoints(current.Location, current.StrategyCastRange);
@@ -432,7 +432,7 @@ internal static class BattleInstance
                                                                             _currentStrategyArmy.TargetArmy, strategy);
             foreach (var d in _stragtegyDamages)
             {
-                var position = BattleFieldLogic.GetBattleFieldPosition(d.Reciever.Location);
+                var position = BattleFieldLogic.GetBattleFieldPosition(d.Receiver.Location);
                 // The effect prefab is chosen by the strategy's numeric value, for example
                 // "Battle/Strategy/Effect3" when the value is 3.
                 var effect = AlleriaUnity.Instantiate<GameObject>("Battle/Strategy/Effect" + (int)strategy, _battleField,
@@ -469,7 +469,7 @@ internal static class BattleInstance
             BattleStrategyLogic.FinalizeStrategy(_currentStrategyArmy, _stragtegyDamages, _currentStrategy);
             // First throws if no damage entry is marked as the main target.
             var mainDamage = _stragtegyDamages.Where(s => s.IsMainTarget).First();
-            var mainArmy = mainDamage.Reciever;
+            var mainArmy = mainDamage.Receiver;
             var message = GameUI.FormatWarning(mainArmy.General.Name);
             // Two damage entries produce "等2名武将", a count that includes the main target.
             if (_stragtegyDamages.Length > 1)
@@ -479,7 +479,7 @@ internal static class BattleInstance
             var reducedArmy = _stragtegyDamages.Sum(d => d.ArmyReduce);
             // Remaining troops are summed over all receivers, read after FinalizeStrategy has
             // applied the losses.
-            var currentArmy = _stragtegyDamages.Sum(d => d.Reciever.General.Army);
+            var currentArmy = _stragtegyDamages.Sum(d => d.Receiver.General.Army);
             // A line is added only for what the stratagem took.
             if (reducedArmy > 0)
             {

@@ -48,7 +48,7 @@ public class FightController : MonoBehaviour {
 		GameUI.ToggleAudio(gameObject,_musicPlay);
 		if(FightLogic.CurrentFight.Status == FightStatus.Fight) {
 			FightLogic.CurrentFight.Time += Time.deltaTime;
-			FightCommand aiCommand = AIMethod.FIght_AICommand();
+			FightCommand aiCommand = AIMethod.Fight_AICommand();
 
 			// A speech line is shown only when the AI command changes, not every frame.
 			if(_aiCurrentCommand != aiCommand) {
@@ -127,7 +127,7 @@ public class FightController : MonoBehaviour {
 			ctrl.Show(unit);
 		}
 
-		AIMethod.FIght_AIPrepare();
+		AIMethod.Fight_AIPrepare();
 
 		FightScene.Talk(FightSide.Attacker,"各位将士,准备战斗!");
 

@@ -23,11 +23,11 @@ public static class FightScene {
 		FightCtrl = Fight.GetComponent<FightController>();
 		CommandCtrl = FightCommand.GetComponent<FightCommandController>();
 		// Each scene load subscribes again, so the handler from an earlier load is dropped first.
-		FightArmyLogic.OnUseStragegy -= FightArmyLogic_OnUseStragegy;
-		FightArmyLogic.OnUseStragegy += FightArmyLogic_OnUseStragegy;
+		FightArmyLogic.OnUseStrategy -= FightArmyLogic_OnUseStrategy;
+		FightArmyLogic.OnUseStrategy += FightArmyLogic_OnUseStrategy;
 	}
 
-	static void FightArmyLogic_OnUseStragegy (FightArmy army, FightStrategy strategy, bool success)
+	static void FightArmyLogic_OnUseStrategy (FightArmy army, FightStrategy strategy, bool success)
 	{
 		FightArmy opponentArmy = army.OpponentArmy;
 		switch(strategy) {

@@ -38,7 +38,7 @@ public class KingdomSelectController : MonoBehaviour
         // 1 and match the order of the flag sheet.
         _flags = AlleriaUnity.LoadAll<Sprite>(@"Scenario/KingdomFlags" + gamePlay.ScenarioId, true);
         //获取所有可用势力
-        var kingdoms = GameData.GetAllActiveKingdomsBySorce();
+        var kingdoms = GameData.GetAllActiveKingdomsByScore();
         var kindom = gamePlay.PlayerKingdom;
         _kingdomButtoms = new GameObject[kingdoms.Length];
         for (int i = 0; i < kingdoms.Length; i++)
@@ -54,7 +54,7 @@ public class KingdomSelectController : MonoBehaviour
             btnKingdom.transform.FindChild("txtGeneralNum").GetComponent<Text>().text = "x " + ki.GetGenerals().Length;
             // Only the first diplomacy entry toward this kingdom is used. If there is none, the
             // row counts as having no alliance.
-            var diplomacey = kindom.Diplomacies.Where(d => d.TagertKingdomId == ki.Id).FirstOrDefault();
+            var diplomacey = kindom.Diplomacies.Where(d => d.TargetKingdomId == ki.Id).FirstOrDefault();
             btnKingdom.transform.FindChild("txtAlliance").GetComponent<Text>().text = "同盟 "
                 + (diplomacey == null ? "--" : diplomacey.LeftMonths + "个月");
             //如果是自己,或者有同盟关系是不允许选择的

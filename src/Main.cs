@@ -101,7 +101,7 @@ public class Main : MonoBehaviour
 		UpdateHeader();
 		// Re-read every turn, because kingdoms can drop out during a month and the turn order
 		// comes from this array.
-		_kingdoms = GameData.GetAllActiveKingdomsBySorce();
+		_kingdoms = GameData.GetAllActiveKingdomsByScore();
 
 		//win
 		if (_kingdoms.Length == 1)

@@ -15,8 +15,8 @@ namespace Game
     public static class GameData
     {
         public static string SAVE_PATH = @".\savedata";
-        private static readonly char[] DATA_SEPERATER = new char[] { '\t' };
-        private static readonly char[] LINE_SEPERATER = new char[] { '\n', '\r' };
+        private static readonly char[] DATA_SEPARATOR = new char[] { '\t' };
+        private static readonly char[] LINE_SEPARATOR = new char[] { '\n', '\r' };
         private static Dictionary<string, List<string[]>> _dataCache = new Dictionary<string, List<string[]>>();
 
         private static GameScenario[] _gameScenarios;
@@ -86,7 +86,7 @@ namespace Game
             foreach (var city in cities)
             {
                 var genByCity = from g in generals
-                                where g.StartMothod != GeneralStartMethod.Normal && g.CityId == city.Id
+                                where g.StartMethod != GeneralStartMethod.Normal && g.CityId == city.Id
                                 orderby g.StartYear
                                 select g;
                 if (genByCity.Count() > 0)
@@ -95,7 +95,7 @@ namespace Game
                 }
                 foreach (var gen in genByCity)
                 {
-                    writer.WriteLine(gen.StartYear + " " + gen.Name + " " + gen.StartMothod.GetDescription());
+                    writer.WriteLine(gen.StartYear + " " + gen.Name + " " + gen.StartMethod.GetDescription());
                 }
             }
 
@@ -238,13 +238,13 @@ namespace Game
                 }
 
                 var commandCount = KingdomLogic.GetCommandCount(_gamePlay.PlayerKingdom);
-                if (_gamePlay.Attornery == null)
+                if (_gamePlay.Attorney == null)
                 {
-                    _gamePlay.Attornery = new Attorney(commandCount);
+                    _gamePlay.Attorney = new Attorney(commandCount);
                 }
                 else
                 {
-                    _gamePlay.Attornery.TotalCommand = commandCount;
+                    _gamePlay.Attorney.TotalCommand = commandCount;
                 }
 
                 if (_gamePlay.CurrentMonthAttackCityIDs == null)
@@ -296,7 +296,7 @@ namespace Game
 
         public static GameScenario GetScenarioById(short id)
         {
-            return _gameScenarios.Where(k => k.Id == id).FirstOrDefault();
+            return _gameScenarios.Where(s => s.Id == id).FirstOrDefault();
         }
 
         public static Kingdom[] GetAllKingdoms()
@@ -304,7 +304,7 @@ namespace Game
             return _gamePlay.Kingdoms.ToArray();
         }
 
-        public static Kingdom[] GetAllActiveKingdomsBySorce()
+        public static Kingdom[] GetAllActiveKingdomsByScore()
         {
             return _gamePlay.Kingdoms.Where(k => k.Status == KingdomStatus.Running).OrderByDescending(k => k.Score).ToArray();
         }
@@ -321,7 +321,7 @@ namespace Game
 
         public static City GetCityById(short id)
         {
-            return _gamePlay.Cities.Where(k => k.Id == id).FirstOrDefault();
+            return _gamePlay.Cities.Where(c => c.Id == id).FirstOrDefault();
         }
 
         public static General[] GetAllGenerals()
@@ -336,7 +336,7 @@ namespace Game
 
         public static General GetGeneralById(short id)
         {
-            return _gamePlay.Generals.Where(k => k.Id == id).FirstOrDefault();
+            return _gamePlay.Generals.Where(g => g.Id == id).FirstOrDefault();
         }
 
         public static Equipment[] GetEquipmentsByType(EquipmentGainMethod method, EquipmentType type = EquipmentType.All)
@@ -346,7 +346,7 @@ namespace Game
 
         public static Equipment GetEquipmentById(short id)
         {
-            return _gamePlay.Equipments.Where(k => k.Id == id).FirstOrDefault();
+            return _gamePlay.Equipments.Where(e => e.Id == id).FirstOrDefault();
         }
 
         public static GameOrder[] GetAllOrders()
@@ -366,17 +366,17 @@ namespace Game
 
         public static BattleField GetBattleFieldByCityId(short cityId)
         {
-            var guard = GameData.GetGamePlay().BattleFields.Where(b => b.CityId == cityId).FirstOrDefault();
-            if (guard == null)
-                guard = GameData.GetGamePlay().BattleFields.Where(b => b.CityId == 3).First();
-            return guard;
+            var field = GameData.GetGamePlay().BattleFields.Where(b => b.CityId == cityId).FirstOrDefault();
+            if (field == null)
+                field = GameData.GetGamePlay().BattleFields.Where(b => b.CityId == 3).First();
+            return field;
         }
 
         private static List<BattleField> _getBattleFieldData(string name)
         {
             var list = new List<BattleField>();
             var datas = AlleriaUnity.LoadText(name, false)
-                .Split(LINE_SEPERATER, StringSplitOptions.RemoveEmptyEntries);
+                .Split(LINE_SEPARATOR, StringSplitOptions.RemoveEmptyEntries);
             BattleField thisField = null;
             foreach (var str in datas)
             {
@@ -392,7 +392,7 @@ namespace Game
                 }
                 else if (thisField != null)
                 {
-                    var item = str.Split(DATA_SEPERATER, StringSplitOptions.RemoveEmptyEntries);
+                    var item = str.Split(DATA_SEPARATOR, StringSplitOptions.RemoveEmptyEntries);
                     if (item.Length == 0) continue;
                     //背景
                     if (item[0] == "terrain")
@@ -403,9 +403,9 @@ namespace Game
                     if (item[0] == "defence")
                     {
                         thisField.CastleLocation = GetPointByData(item[1]);
-                        var list3 = thisField.CastleLocation.GetAroundPoints(2).ToList();
-                        list3.Remove(thisField.CastleLocation);
-                        thisField.DefendLocations = list3.ToArray();
+                        var defendLocations = thisField.CastleLocation.GetAroundPoints(2).ToList();
+                        defendLocations.Remove(thisField.CastleLocation);
+                        thisField.DefendLocations = defendLocations.ToArray();
                     }
                     //攻方坐标
                     if (item[0] == "attack")
@@ -429,7 +429,7 @@ namespace Game
         {
             var list = new List<FightField>();
             var datas = AlleriaUnity.LoadText(name, false)
-                .Split(LINE_SEPERATER, StringSplitOptions.RemoveEmptyEntries);
+                .Split(LINE_SEPARATOR, StringSplitOptions.RemoveEmptyEntries);
             FightField thisField = null;
             foreach (var str in datas)
             {
@@ -445,7 +445,7 @@ namespace Game
                 }
                 else if (thisField != null)
                 {
-                    var item = str.Split(DATA_SEPERATER, StringSplitOptions.RemoveEmptyEntries);
+                    var item = str.Split(DATA_SEPARATOR, StringSplitOptions.RemoveEmptyEntries);
                     if (item.Length == 0) continue;
                     //背景
                     if (item[0] == "terrain")
@@ -480,12 +480,12 @@ namespace Game
             {
                 data = new List<string[]>();
                 var datas = AlleriaUnity.LoadText(name, false)
-                    .Split(LINE_SEPERATER, StringSplitOptions.RemoveEmptyEntries);
+                    .Split(LINE_SEPARATOR, StringSplitOptions.RemoveEmptyEntries);
                 for (int i = 1; i < datas.Length; i++) //首行是标题，不载入
                 {
                     var str = datas[i].Trim();
                     if (string.IsNullOrEmpty(str) || str.StartsWith("#")) continue;
-                    data.Add(str.Split(DATA_SEPERATER));
+                    data.Add(str.Split(DATA_SEPARATOR));
                 }
             }
             return data;
@@ -524,9 +524,9 @@ namespace Game
 
             var found = false;
             var infos = content.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
-            foreach (var i in infos)
+            foreach (var part in infos)
             {
-                var info = i.Trim();
+                var info = part.Trim();
                 if (info.StartsWith(name))
                 {
                     var data = info.Substring(name.Length);

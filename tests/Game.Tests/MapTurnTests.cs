@@ -130,14 +130,14 @@ public class MapTurnTests : HostTest
         StartMain(() =>
         {
             Play.Month = 4;
-            Play.PlayerKingdom.Diplomacies.Add(new KingdomDiplomacy { TagertKingdomId = 2, LeftMonths = 1 });
-            Play.PlayerKingdom.Diplomacies.Add(new KingdomDiplomacy { TagertKingdomId = 4, LeftMonths = 3 });
+            Play.PlayerKingdom.Diplomacies.Add(new KingdomDiplomacy { TargetKingdomId = 2, LeftMonths = 1 });
+            Play.PlayerKingdom.Diplomacies.Add(new KingdomDiplomacy { TargetKingdomId = 4, LeftMonths = 3 });
         });
         var gold = City(3).Gold;
         var seen = ToMyTurn();
         Assert.Equal("4月收金|全国各地开始征收税金", seen[0]);
         Assert.True(City(3).Gold > gold);
-        Assert.Equal(new[] { 4 }, Play.PlayerKingdom.Diplomacies.Select(d => (int)d.TagertKingdomId));
+        Assert.Equal(new[] { 4 }, Play.PlayerKingdom.Diplomacies.Select(d => (int)d.TargetKingdomId));
         Assert.Equal(2, Play.PlayerKingdom.Diplomacies[0].LeftMonths);
     }
 
@@ -190,7 +190,7 @@ public class MapTurnTests : HostTest
         Assert.Equal("3", Text("Main/palDomination/AttorneyController/TotalCommand"));
         Run("click Main/palDomination/AttorneyController/Commercial/Counter/Sub",
             "click Main/palDomination/AttorneyController/Farm/Counter/Add");
-        Assert.Equal(2, Play.Attornery.FarmCommand);
+        Assert.Equal(2, Play.Attorney.FarmCommand);
         Run("click Main/palDomination/AttorneyController/Confirm");
         Assert.Equal("是否委任我来执行青川本月的内政管理?\n该命令不消耗命令书.|青川在秦望舒的带领下,军民一心,蓬勃发展!", Confirm());
         Assert.True(c.Farm > farm);

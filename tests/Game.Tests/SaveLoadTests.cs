@@ -132,7 +132,7 @@ public class SaveLoadTests : HostTest
         GameData.SaveGamePlay(0);
         var foreign = new ForeignPlay { ScenarioId = play.ScenarioId, ScenarioName = play.ScenarioName, StartYear = play.StartYear,
             Year = play.Year, Month = play.Month, PlayerKingdom = play.PlayerKingdom, Kingdoms = play.Kingdoms, Cities = play.Cities,
-            Generals = play.Generals, Equipments = play.Equipments, Attornery = play.Attornery, CurrentMonthAttackCityIDs = new System.Collections.Generic.List<short>() };
+            Generals = play.Generals, Equipments = play.Equipments, Attorney = play.Attorney, CurrentMonthAttackCityIDs = new System.Collections.Generic.List<short>() };
         using (var file = File.Create(GameData.GetSaveFilePath(0)))
         {
             new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(file, foreign);

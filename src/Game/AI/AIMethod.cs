@@ -127,12 +127,12 @@ namespace Game.AI
                 // For example, a base force of 1000 with enemy scores of 300 and 100 gives targets
                 // of 750 and 250. decisiveForceScore is assumed to be the sum over these cities
                 // and greater than zero.
-                var rate = (double)baseForceScore * city.EnemyForceScore / decisiveForceScore;
+                var targetForce = (double)baseForceScore * city.EnemyForceScore / decisiveForceScore;
                 var force = city.ForceScore;
                 var generalQ = city.GetGenerals().Where(g => g.Id != city.LeaderId).OrderBy(g => g.ForceScore).ToList();
                 // Weakest generals leave first. Removal continues while the city is over its
                 // target, or while it still has 10 or more non-leader generals.
-                while (generalQ.Count > 0 && (force > rate || generalQ.Count >= 10))
+                while (generalQ.Count > 0 && (force > targetForce || generalQ.Count >= 10))
                 {
                     force -= generalQ[0].ForceScore;
                     allot.Add(generalQ[0]);
@@ -146,13 +146,13 @@ namespace Game.AI
                 {
                     continue;
                 }
-                var rate = (double)baseForceScore * city.EnemyForceScore / decisiveForceScore;
-                while (city.ForceScore < rate && allot.Count > 0)
+                var targetForce = (double)baseForceScore * city.EnemyForceScore / decisiveForceScore;
+                while (city.ForceScore < targetForce && allot.Count > 0)
                 {
                     // A general is not moved in if a quarter of his force would already push the
                     // city past its target. Because the list is sorted strongest first, this stops
                     // at the first general who is too strong, even if weaker ones might fit.
-                    if (city.ForceScore + allot[0].ForceScore / 4 > rate)
+                    if (city.ForceScore + allot[0].ForceScore / 4 > targetForce)
                     {
                         break;
                     }
@@ -187,7 +187,7 @@ namespace Game.AI
             {
                 var reduce = new CityResource
                 {
-                    Gold = city.Gold > (int)(200) ? Math.Min(city.Gold - (int)(200), (city.Gold / 2)) : 0,
+                    Gold = city.Gold > 200 ? Math.Min(city.Gold - 200, (city.Gold / 2)) : 0,
                     Food = city.Food
                 };
                 city.RemoveResource(reduce);
@@ -197,8 +197,8 @@ namespace Game.AI
             {
                 var reduce = new CityResource
                 {
-                    Gold = city.Gold > (int)(2000) ? city.Gold - (int)(2000) : 0,
-                    Food = city.Food > (int)(2000) ? city.Food - (int)(2000) : 0,
+                    Gold = city.Gold > 2000 ? city.Gold - 2000 : 0,
+                    Food = city.Food > 2000 ? city.Food - 2000 : 0,
                     Treasure = city.Treasure
                 };
                 city.RemoveResource(reduce);
@@ -222,32 +222,32 @@ namespace Game.AI
 
             foreach (var city in decisiveCities)
             {
-                if (city.Gold < (int)(200))
+                if (city.Gold < 200)
                 {
                     var rich = decisiveCities.OrderByDescending(c => c.Gold).FirstOrDefault();
-                    if (rich != null && rich.Gold > (int)(200))
+                    if (rich != null && rich.Gold > 200)
                     {
                         // A poor city gets from the richest decisive city the smaller of that
                         // city's gold above 200 and a third of its gold. For example, 900 gold
                         // gives min(700, 300) = 300.
-                        var give = Math.Min(rich.Gold - (int)(200), (rich.Gold / 3));
+                        var give = Math.Min(rich.Gold - 200, (rich.Gold / 3));
                         rich.Gold -= give;
                         city.Gold += give;
                     }
                 }
-                if (city.Food < (int)(200))
+                if (city.Food < 200)
                 {
                     var rich = decisiveCities.OrderByDescending(c => c.Food).FirstOrDefault();
-                    if (rich != null && rich.Food > (int)(200))
+                    if (rich != null && rich.Food > 200)
                     {
-                        var give = Math.Min(rich.Food - (int)(200), (rich.Food / 3));
+                        var give = Math.Min(rich.Food - 200, (rich.Food / 3));
                         rich.Food -= give;
                         city.Food += give;
                     }
                 }
-                if (city.Gold < 200 && city.Food > (int)(600))
+                if (city.Gold < 200 && city.Food > 600)
                 {
-                    var sell = Math.Min(200, city.Food - (int)(600));
+                    var sell = Math.Min(200, city.Food - 600);
                     city.SellFood(sell);
                 }
                 // Food is kept at no more than five times gold, with at most 200 sold per step.
@@ -256,10 +256,10 @@ namespace Game.AI
                     var sell = Math.Min(200, (city.Food - city.Gold * 5));
                     city.SellFood(sell);
                 }
-                if (city.Food < 200 && city.Gold > (int)(100))
+                if (city.Food < 200 && city.Gold > 100)
                 {
-                    var sell = Math.Min(200, city.Gold - (int)(100));
-                    city.BuyFood(sell);
+                    var buy = Math.Min(200, city.Gold - 100);
+                    city.BuyFood(buy);
                 }
                 if (city.Gold >= 200)
                 {
@@ -271,10 +271,10 @@ namespace Game.AI
                 }
             }
 
-            // Despite the name, this selects cities with less than 400 gold. Each one sells its
-            // treasure, then receives up to 200 gold from the richest city holding more than 400.
-            var richCities = cities.Where(c => c.Gold < 400);
-            foreach (var city in richCities)
+            // Cities with less than 400 gold each sell their treasure, then receive up to 200 gold
+            // from the richest city holding more than 400.
+            var poorCities = cities.Where(c => c.Gold < 400);
+            foreach (var city in poorCities)
             {
                 if (city.Treasure > 0)
                 {
@@ -283,7 +283,7 @@ namespace Game.AI
                 var richCity = cities.Where(c => c.Gold > 400).OrderByDescending(c => c.Gold).FirstOrDefault();
                 if (richCity != null)
                 {
-                    var give = Math.Min(richCity.Gold - (int)(400), 200);
+                    var give = Math.Min(richCity.Gold - 400, 200);
                     richCity.DeliveryResource(city, new CityResource { Gold = give });
                 }
                 else
@@ -291,16 +291,16 @@ namespace Game.AI
                     break;
                 }
             }
-            // Despite the name, this selects decisive cities with less than 400 food, which take
-            // up to 200 food from the city with the most food.
-            var fullCities = decisiveCities.Where(c => c.Food < (int)(400));
-            foreach (var city in fullCities)
+            // Decisive cities with less than 400 food take up to 200 food from the city with the
+            // most food.
+            var lowFoodCities = decisiveCities.Where(c => c.Food < 400);
+            foreach (var city in lowFoodCities)
             {
-                var greenCity = cities.Where(c => c.Food > (int)(400)).OrderByDescending(c => c.Food).FirstOrDefault();
-                if (greenCity != null)
+                var foodRichCity = cities.Where(c => c.Food > 400).OrderByDescending(c => c.Food).FirstOrDefault();
+                if (foodRichCity != null)
                 {
-                    var give = Math.Min(greenCity.Food - (int)(400), 200);
-                    greenCity.DeliveryResource(city, new CityResource { Food = give });
+                    var give = Math.Min(foodRichCity.Food - 400, 200);
+                    foodRichCity.DeliveryResource(city, new CityResource { Food = give });
                 }
                 else
                 {
@@ -311,11 +311,11 @@ namespace Game.AI
             // near zero.
             foreach (var city in cities.Where(c => c.Gold < 100))
             {
-                city.Gold += (int)GameMath.Int(100 * GameInstance.Difficulty);
+                city.Gold += GameMath.Int(100 * GameInstance.Difficulty);
             }
             foreach (var city in decisiveCities.Where(c => c.Food < 100))
             {
-                city.Food += (int)GameMath.Int(100 * GameInstance.Difficulty);
+                city.Food += GameMath.Int(100 * GameInstance.Difficulty);
             }
         }
         /// <summary>
@@ -342,18 +342,18 @@ namespace Game.AI
                     if (!army.IsLeader)
                     {
                         army.AICommand = BattleAICommand.Forward;
-                        var ws = army.GetDistanceEnemyAmies(16);
-                        if (ws.Length > 0)
+                        var enemies = army.GetDistanceEnemyArmies(16);
+                        if (enemies.Length > 0)
                         {
                             // An enemy leader gets a 9999 bonus, so it comes ahead of any
                             // ForceScore when choosing a target.
-                            army.TargetArmy = ws
+                            army.TargetArmy = enemies
                                 .OrderByDescending(e => (e.IsLeader ? 9999 : 0) + e.General.ForceScore)
                                 .First();
                         }
                     }
                 }
-                var distanceEnemies = ai.Leader.GetDistanceEnemyAmies(16);
+                var distanceEnemies = ai.Leader.GetDistanceEnemyArmies(16);
                 if (distanceEnemies.Length > 0)
                 {
                     foreach (var army in ai.ActiveArmies)
@@ -377,7 +377,7 @@ namespace Game.AI
                 }
                 foreach (var army in ai.ActiveArmies)
                 {
-                    var enemies = army.GetDistanceEnemyAmies(10);
+                    var enemies = army.GetDistanceEnemyArmies(10);
                     if (enemies.Length > 0)
                     {
                         army.TargetArmy = enemies
@@ -385,15 +385,15 @@ namespace Game.AI
                             .First();
                     }
                 }
-                var de = ai.Leader.GetDistanceEnemyAmies(10);
-                if (de.Length > 0)
+                var distanceEnemies = ai.Leader.GetDistanceEnemyArmies(10);
+                if (distanceEnemies.Length > 0)
                 {
                     foreach (var army in ai.ActiveArmies)
                     {
                         if (!army.IsLeader)
                         {
                             army.AICommand = BattleAICommand.Back;
-                            army.TargetArmy = de
+                            army.TargetArmy = distanceEnemies
                                 .OrderBy(e => Point.Distance(ai.Leader.Location, e.Location))
                                 .First();
                         }
@@ -442,9 +442,9 @@ namespace Game.AI
                 min = 0.0F;
             }
             // Ambush is never chosen by the AI.
-            var ss = CoreMethod.Battle_GetStrategiesByGeneral(army.General).Where(s => s != BattleStrategy.Ambush).OrderByDescending(s => s);
-            var distanceEnemies = army.GetDistanceEnemyAmies(army.StrategyCastRange).OrderBy(a => a.General.ForceScore);
-            foreach (var s in ss)
+            var strategies = CoreMethod.Battle_GetStrategiesByGeneral(army.General).Where(s => s != BattleStrategy.Ambush).OrderByDescending(s => s);
+            var distanceEnemies = army.GetDistanceEnemyArmies(army.StrategyCastRange).OrderBy(a => a.General.ForceScore);
+            foreach (var s in strategies)
             {
                 if (army.Corps.ActionPoint < CoreMethod.Battle_GetStrategyCost(s))
                 {
@@ -540,7 +540,7 @@ namespace Game.AI
                 }
                 if (army.AICommand == BattleAICommand.Defence || army.AICommand == BattleAICommand.Strategy)
                 {
-                    var attacking = army.GetAroundEnemyAmies();
+                    var attacking = army.GetAroundEnemyArmies();
                     foreach (var attacker in attacking)
                     {
                         // A defending or casting army next to an enemy that can use TurnKill with
@@ -570,7 +570,7 @@ namespace Game.AI
                 }
                 if (army.AICommand == BattleAICommand.Forward || army.AICommand == BattleAICommand.Wait || army.AICommand == BattleAICommand.Back)
                 {
-                    var around = army.GetAroundEnemyAmies();
+                    var around = army.GetAroundEnemyArmies();
                     if (around.Length > 0 && ai.ActionPoint >= 2)
                     {
                         army.AIStatus = BattleAIStatus.Attack;
@@ -591,15 +591,15 @@ namespace Game.AI
                         {
                             continue;
                         }
-                        var at = spot.SpotPoint.GetAroundPoints();
-                        var pa = allPlayers.Where(e => at.Contains(e.Location)).ToArray();
-                        var pt = pa.Sum(a => (a.IsLeader ? 10000 : 0) + a.General.Intelligence.ScoreProperty() * 1.5f + a.General.Force.ScoreProperty());
-                        var mt = maxAttack.Sum(a => (a.IsLeader ? 10000 : 0) + a.General.Intelligence.ScoreProperty() * 1.5f + a.General.Force.ScoreProperty());
+                        var aroundPoints = spot.SpotPoint.GetAroundPoints();
+                        var nearPlayers = allPlayers.Where(e => aroundPoints.Contains(e.Location)).ToArray();
+                        var nearValue = nearPlayers.Sum(a => (a.IsLeader ? 10000 : 0) + a.General.Intelligence.ScoreProperty() * 1.5f + a.General.Force.ScoreProperty());
+                        var maxValue = maxAttack.Sum(a => (a.IsLeader ? 10000 : 0) + a.General.Intelligence.ScoreProperty() * 1.5f + a.General.Force.ScoreProperty());
                         // A spot must touch a higher-value group of player armies, with a leader
                         // worth 10000, and lie within Force/10 of the army.
-                        if (pa.Length > 0 && pt > mt && Point.Distance(spot.SpotPoint, army.Location) < AttackRange)
+                        if (nearPlayers.Length > 0 && nearValue > maxValue && Point.Distance(spot.SpotPoint, army.Location) < AttackRange)
                         {
-                            maxAttack = pa;
+                            maxAttack = nearPlayers;
                             army.Destination = spot;
                         }
                     }
@@ -688,36 +688,36 @@ namespace Game.AI
         {
             foreach (var city in kingdom.GetCities())
             {
-                var search = city.GetGenerals().OrderByDescending(g => g.Morality + g.Intelligence).FirstOrDefault();
-                var research = CoreMethod.City_Search(city, search);
-                if (research is GeneralResource)
+                var searcher = city.GetGenerals().OrderByDescending(g => g.Morality + g.Intelligence).FirstOrDefault();
+                var found = CoreMethod.City_Search(city, searcher);
+                if (found is GeneralResource)
                 {
-                    city.RecruitGeneral(research as GeneralResource);
+                    city.RecruitGeneral(found as GeneralResource);
                 }
-                else if (research is CityResource)
+                else if (found is CityResource)
                 {
-                    city.AddResource(research as CityResource);
+                    city.AddResource(found as CityResource);
                 }
             }
         }
         internal static void City_Prevention(Kingdom kingdom, GamePlay play)
         {
-            // Despite the name, this holds every city, ordered from least to most threatened.
-            var decisiveCities = kingdom.GetCities().OrderBy(c => c.EnemyForceScore);
+            // Every city, ordered from least to most threatened.
+            var cities = kingdom.GetCities().OrderBy(c => c.EnemyForceScore);
             int GivePeopleCount = 0;
-            foreach (var city in decisiveCities)
+            foreach (var city in cities)
             {
                 var leader = city.GetLeader();
                 // Gold or food is given to people only where rule is under 50 and the leader's
                 // Morality is under 80.
-                if (city.Rule < (int)(50) && leader.Morality < 80)
+                if (city.Rule < 50 && leader.Morality < 80)
                 {
                     CityResource cr = new CityResource();
-                    if (city.Gold >= (int)(300))
+                    if (city.Gold >= 300)
                     {
                         cr.Gold = 100;
                     }
-                    else if (city.Food >= (int)(500))
+                    else if (city.Food >= 500)
                     {
                         cr.Food = 100;
                     }
@@ -729,11 +729,11 @@ namespace Game.AI
                 }
             }
             int DevelopAntiDisasterCount = 0;
-            foreach (var city in decisiveCities)
+            foreach (var city in cities)
             {
                 var manager = city.GetGenerals().OrderByDescending(g => g.Morality).FirstOrDefault();
                 var cost = CoreMethod.City_DevelopmentFee(manager);
-                if ((city.AntiDisaster < (int)(50) && city.Gold >= cost + 100) || (city.AntiDisaster < (int)(90) && (CoreMethod.AI_Kingdom_Posible(city.GetKingdom(), 0.25f) && city.Gold >= cost + 200)))
+                if ((city.AntiDisaster < 50 && city.Gold >= cost + 100) || (city.AntiDisaster < 90 && (CoreMethod.AI_Kingdom_Possible(city.GetKingdom(), 0.25f) && city.Gold >= cost + 200)))
                 {
                     if (city.DevelopAntiDisaster(manager, cost) > 0)
                     {
@@ -742,23 +742,23 @@ namespace Game.AI
                 }
             }
             int RewardGeneralCount = 0;
-            foreach (var city in decisiveCities)
+            foreach (var city in cities)
             {
-                var generals = city.GetGenerals().Where(g => g.Loyal < (int)(75)).OrderByDescending(g => g.Loyal).ToArray();
+                var generals = city.GetGenerals().Where(g => g.Loyal < 75).OrderByDescending(g => g.Loyal).ToArray();
                 foreach (var general in generals)
                 {
                     CityResource cr = new CityResource();
-                    if (city.Treasure > (int)(0))
+                    if (city.Treasure > 0)
                     {
                         cr.Treasure = 1;
                     }
-                    else if (city.Gold >= (int)(300))
+                    else if (city.Gold >= 300)
                     {
                         cr.Gold = 100;
                     }
                     if (!cr.IsNothing())
                     {
-                        if (CoreMethod.AI_Kingdom_Posible(city.GetKingdom(), 1f))
+                        if (CoreMethod.AI_Kingdom_Possible(city.GetKingdom(), 1f))
                         {
                             city.RewardGeneral(general, cr);
                             RewardGeneralCount++;
@@ -775,13 +775,13 @@ namespace Game.AI
             // band is 200 wide, up to 998; a city at 999 is fully developed.
             var max = 999;
             var farmLow = play.Month >= 4 && play.Month <= 10;
-            var entertainLow = !farmLow;
+            var commerceLow = !farmLow;
             var noFarm = kingdom.GetCities().Where(c => c.Farm < max).Count() == 0;
-            var noEntertain = kingdom.GetCities().Where(c => c.Commerce < max).Count() == 0;
+            var noCommerce = kingdom.GetCities().Where(c => c.Commerce < max).Count() == 0;
             while (play.CommandCount > 0)
             {
                 var executed = play.CommandCount;
-                if (farmLow || noEntertain)
+                if (farmLow || noCommerce)
                 {
                     if (!noFarm)
                     {
@@ -825,9 +825,9 @@ namespace Game.AI
                         }
                     }
                 }
-                if (entertainLow || noFarm)
+                if (commerceLow || noFarm)
                 {
-                    if (!noEntertain)
+                    if (!noCommerce)
                     {
                         var j = 200;
                         while (j - 200 < max)
@@ -865,7 +865,7 @@ namespace Game.AI
                         }
                     }
                 }
-                if (noEntertain && noFarm)
+                if (noCommerce && noFarm)
                 {
                     if (play.CommandCount > 0)
                     {
@@ -902,7 +902,7 @@ namespace Game.AI
         }
         internal static void City_StudyGenerals(Kingdom kingdom)
         {
-            if (CoreMethod.AI_Kingdom_Posible(kingdom, 0.25f))
+            if (CoreMethod.AI_Kingdom_Possible(kingdom, 0.25f))
             {
                 var general = kingdom.GetGenerals().Where(g => g.Intelligence < 70).OrderByDescending(g => g.Force).FirstOrDefault();
                 if (general != null)
@@ -916,7 +916,7 @@ namespace Game.AI
             var generals = kingdom.GetGenerals().OrderByDescending(g => g.Score);
             foreach (var general in generals)
             {
-                if (!CoreMethod.AI_Kingdom_Posible(kingdom, 0.25f) || general.GetCity().Gold < 2000)
+                if (!CoreMethod.AI_Kingdom_Possible(kingdom, 0.25f) || general.GetCity().Gold < 2000)
                 {
                     continue;
                 }
@@ -950,53 +950,54 @@ namespace Game.AI
             var g = ai.BattleArmy.General;
             var t = player.BattleArmy.General;
             int WinRate = 50;
-            // For example, Force 80 against 70 with a roll of 0 gives r = 60 and d = 40.
-            var r = GameMath.Clamp(WinRate + (g.Force - t.Force) + GameMath.Rand(-10, 10), 0, 100);
-            var d = 100 - r;
-            var q = 0;
-            var i = 0;
-            var s = 0;
+            // For example, Force 80 against 70 with a roll of 0 gives attackWeight = 60 and
+            // heavyWeight = 40.
+            var attackWeight = GameMath.Clamp(WinRate + (g.Force - t.Force) + GameMath.Rand(-10, 10), 0, 100);
+            var heavyWeight = 100 - attackWeight;
+            var criticalWeight = 0;
+            var induceWeight = 0;
+            var fleeWeight = 0;
             if (ai.Leader.Amount < g.Stamina / 3)
             {
-                r -= 20;
-                d -= 10;
-                q = 30;
+                attackWeight -= 20;
+                heavyWeight -= 10;
+                criticalWeight = 30;
             }
             else if (ai.Leader.Amount < g.Stamina / 2)
             {
-                r -= 10;
-                d -= 10;
-                q = 20;
+                attackWeight -= 10;
+                heavyWeight -= 10;
+                criticalWeight = 20;
             }
             var induceRate = 0.0F;
             CoreMethod.Duel_Induce(ai, player, out induceRate);
             if (induceRate >= 0.25F)
             {
-                i = 20 + q;
-                r -= 10;
-                d -= 10;
-                q = 0;
+                induceWeight = 20 + criticalWeight;
+                attackWeight -= 10;
+                heavyWeight -= 10;
+                criticalWeight = 0;
             }
             if (ai.Leader.Amount <= g.Stamina / 3 && player.Leader.Amount >= t.Stamina / 2)
             {
-                s = 20;
-                r -= 10;
-                d -= 10;
+                fleeWeight = 20;
+                attackWeight -= 10;
+                heavyWeight -= 10;
             }
-            var p = GameMath.Possibility(r, d, q, i, s);
-            return (DuelCommand)(p + 1);
+            var choice = GameMath.Possibility(attackWeight, heavyWeight, criticalWeight, induceWeight, fleeWeight);
+            return (DuelCommand)(choice + 1);
         }
         /// <summary>
         /// The turn markers start at 999, meaning the state has not been entered yet.
         /// </summary>
-        internal static void FIght_AIPrepare()
+        internal static void Fight_AIPrepare()
         {
             _AI_Fight_InDanger = false;
             _AI_Fight_EnterDangerTurn = 999;
             _AI_Fight_Leader_Dying = false;
             _AI_Fight_EnterDyingTurn = 999;
         }
-        internal static FightCommand FIght_AICommand()
+        internal static FightCommand Fight_AICommand()
         {
             var fight = FightLogic.CurrentFight;
             var player = fight.PlayerArmy;
@@ -1008,7 +1009,7 @@ namespace Game.AI
             var aa = ai.GetArmyAmount();
             var pa = player.GetArmyAmount();
 
-            var rate = (float)ag.Force / (float)pg.Force;
+            var rate = (float)ag.Force / pg.Force;
             // Surround means the AI's total, scaled by the force ratio, is more than double the
             // player's. Bows and fire are held back while this is true.
             var surround = (aa + al.Amount) * rate > (pa + pl.Amount) * 2;
@@ -1180,10 +1181,10 @@ namespace Game.AI
                 }
             }
 
-            var general = ai.Units.FirstOrDefault(u => u.Type != FightUnitType.General);
+            var firstUnit = ai.Units.FirstOrDefault(u => u.Type != FightUnitType.General);
             // The corps command is taken from its first non-general unit, unless the leader is
             // fleeing.
-            return al.Command == FightCommand.Flee ? FightCommand.Flee : (general == null ? al.Command : general.Command);
+            return al.Command == FightCommand.Flee ? FightCommand.Flee : (firstUnit == null ? al.Command : firstUnit.Command);
         }
         internal static FightFormat Fight_AI_SelectFormat()
         {
@@ -1210,9 +1211,9 @@ namespace Game.AI
         {
             GamePlayLogic.CheckAndAdapt(play);
             var events = _kingdom_Strategy(kingdom, play);
-            Kingdome_AI_Adjustment(kingdom);
+            Kingdom_AI_Adjustment(kingdom);
             _kingdom_AI_Admin(kingdom, play);
-            Kingdome_AI_Adjustment(kingdom);
+            Kingdom_AI_Adjustment(kingdom);
             GamePlayLogic.CheckAndAdapt(play);
             var battles = _kingdom_Battle_OtherCity(kingdom, play);
             if (battles.Length == 0)
@@ -1271,10 +1272,10 @@ namespace Game.AI
         static GameEvent[] _kingdom_Strategy(Kingdom kingdom, GamePlay play)
         {
             var result = new List<GameEvent>();
-            var eventArgs = Kingdom_SowDiscort(kingdom, play);
-            if (eventArgs != null)
+            var sowEvent = Kingdom_SowDiscord(kingdom, play);
+            if (sowEvent != null)
             {
-                result.Add(eventArgs);
+                result.Add(sowEvent);
             }
             return result.ToArray();
         }
@@ -1288,7 +1289,7 @@ namespace Game.AI
             City_StudyGenerals(kingdom);
             City_BuyEquipments(kingdom);
         }
-        internal static void Kingdome_AI_Adjustment(Kingdom kingdom)
+        internal static void Kingdom_AI_Adjustment(Kingdom kingdom)
         {
             Kingdom_AssignCityLeader(kingdom);
             Kingdom_BalanceCityGenerals(kingdom);
@@ -1302,7 +1303,7 @@ namespace Game.AI
         /// an enemy general stationed in a bordering city. First it looks for someone disloyal
         /// enough to defect; failing that, it tries to lower someone's loyalty.
         /// </summary>
-        internal static GameEvent Kingdom_SowDiscort(Kingdom kingdom, GamePlay play)
+        internal static GameEvent Kingdom_SowDiscord(Kingdom kingdom, GamePlay play)
         {
             if (play.CommandCount <= 0)
             {
@@ -1317,17 +1318,17 @@ namespace Game.AI
             GameEvent result = null;
             var rate = kingdom.Ambitious / 100.0F;
             // First() assumes the kingdom has at least one general.
-            var iq = kingdom.GetGenerals().OrderByDescending(g => g.Intelligence).First();
+            var strategist = kingdom.GetGenerals().OrderByDescending(g => g.Intelligence).First();
             // The loyalty threshold grows with Ambitious. At Ambitious 100 generals below 31
             // qualify, and at 0 those below 21 do.
             var betrayLoyal = GameMath.Int(30 - 10 * (1.0F - rate) + 1);
-            var loyalGeneral = GameData.GetAllGenerals().Where(g => kingdomConnectedCityIds.Contains(g.CityId) && g.Status == GeneralStatus.Employed && g.GetCity().KingdomId != kingdom.Id && g.Loyal < betrayLoyal).OrderBy(g => g.Loyal).FirstOrDefault();
-            if (CoreMethod.AI_Kingdom_Posible(kingdom, 1.0F) && loyalGeneral != null)
+            var betrayGeneral = GameData.GetAllGenerals().Where(g => kingdomConnectedCityIds.Contains(g.CityId) && g.Status == GeneralStatus.Employed && g.GetCity().KingdomId != kingdom.Id && g.Loyal < betrayLoyal).OrderBy(g => g.Loyal).FirstOrDefault();
+            if (CoreMethod.AI_Kingdom_Possible(kingdom, 1.0F) && betrayGeneral != null)
             {
-                var kg = loyalGeneral.GetKingdom();
-                if (GeneralLogic.InstigateDefection(iq, loyalGeneral))
+                var formerKingdom = betrayGeneral.GetKingdom();
+                if (GeneralLogic.InstigateDefection(strategist, betrayGeneral))
                 {
-                    result = new GameEvent(GameEventType.Instigate, "策反他方武将") { Description = string.Format("{0}已经成功策反{1}的{2},{2}加入{0}!", kingdom.Name.FormatWarning(), kg.Name.FormatWarning(), loyalGeneral.Name.FormatDanger()) };
+                    result = new GameEvent(GameEventType.Instigate, "策反他方武将") { Description = string.Format("{0}已经成功策反{1}的{2},{2}加入{0}!", kingdom.Name.FormatWarning(), formerKingdom.Name.FormatWarning(), betrayGeneral.Name.FormatDanger()) };
                     play.CommandCount--;
                 }
             }
@@ -1337,9 +1338,9 @@ namespace Game.AI
                 // at 0.
                 var dangerLoyal = GameMath.Int(75 - 10 * (1.0F - rate) + 1);
                 var dangerGeneral = GameData.GetAllGenerals().Where(g => kingdomConnectedCityIds.Contains(g.CityId) && g.Status == GeneralStatus.Employed && g.GetCity().KingdomId != kingdom.Id && g.Loyal < dangerLoyal).OrderBy(g => g.Loyal).FirstOrDefault();
-                if (CoreMethod.AI_Kingdom_Posible(kingdom, 1.0F) && dangerGeneral != null)
+                if (CoreMethod.AI_Kingdom_Possible(kingdom, 1.0F) && dangerGeneral != null)
                 {
-                    if (GeneralLogic.SowDiscord(iq, dangerGeneral) > 0)
+                    if (GeneralLogic.SowDiscord(strategist, dangerGeneral) > 0)
                     {
                         // A sowing event is reported only when the target belongs to the player.
                         // Against other kingdoms the command is still used up, silently.
@@ -1397,8 +1398,8 @@ namespace Game.AI
             if (emptyCity != null)
             {
                 var attackGenerals = new List<General>();
-                var connectedEnemies = kingdom.GetCities().OrderByDescending(c => c.ForceScore).ToArray();
-                foreach (var city in connectedEnemies)
+                var ownCities = kingdom.GetCities().OrderByDescending(c => c.ForceScore).ToArray();
+                foreach (var city in ownCities)
                 {
                     var force = city.ForceScore;
                     var connect = city.TopEnemyCity;
@@ -1432,14 +1433,14 @@ namespace Game.AI
                 if (attackGenerals.Count > 0 && totalAttk * adjustRate > min * finalAttk)
                 {
                     UnityEngine.Debug.Log(string.Format("{0} 考虑对空城 {1} 发起攻击!", kingdom.Name, emptyCity.Name));
-                    if (CoreMethod.AI_Kingdom_Posible(kingdom, 0.25F))
+                    if (CoreMethod.AI_Kingdom_Possible(kingdom, 0.25F))
                     {
                         // The source city is found independently of where the chosen generals are
                         // stationed.
                         var sourceCity = emptyCity.GetConnectedCities().Where(c => c.KingdomId == kingdom.Id).OrderByDescending(c => c.ForceScore).First();
                         var leader = attackGenerals.OrderByDescending(g => g.LeaderScore).First();
-                        var ca = attackGenerals.ToArray();
-                        var AttackCorps = new BattleCorps(BattleSide.Attack, 0, 0, leader, ca);
+                        var corpsGenerals = attackGenerals.ToArray();
+                        var AttackCorps = new BattleCorps(BattleSide.Attack, 0, 0, leader, corpsGenerals);
                         battle = new Battle(sourceCity, emptyCity, AttackCorps, null, BattleSide.None);
                         battle.WinSide = BattleSide.Attack;
                     }
@@ -1473,18 +1474,18 @@ namespace Game.AI
             var sourceCity = (City)null;
             var attackGenerals = new List<General>();
             var attackCities = allConnectedCities.Distinct().Select(c => GameData.GetCityById(c)).Where(c => c.KingdomId != 0 && c.KingdomId != kingdom.Id && !kingdom.IsAlliance(c.GetKingdom()));
-            foreach (var targetCity2 in attackCities)
+            foreach (var candidateCity in attackCities)
             {
-                var targetGenerals = new List<General>();
-                var connectedEnemies = kingdom.GetCities().OrderByDescending(c => c.ForceScore).ToArray();
-                foreach (var city in connectedEnemies)
+                var candidateGenerals = new List<General>();
+                var ownCities = kingdom.GetCities().OrderByDescending(c => c.ForceScore).ToArray();
+                foreach (var city in ownCities)
                 {
                     var force = city.ForceScore;
                     // The target city itself is left out of this neighbour threat. The reserve
                     // each source city must keep is measured only against its other enemy
                     // neighbours.
-                    var connect = city.GetConnectedCities().Where(c => c.KingdomId != kingdom.Id && c.KingdomId != 0 && c.Id != targetCity2.Id);
-                    var other = connect.Count() == 0 ? 0.0F : connect.Max(c => (float)(c.ForceScore * CoreMethod.AI_Kingdom_AdjustRate(c.GetKingdom(), 1)));
+                    var connect = city.GetConnectedCities().Where(c => c.KingdomId != kingdom.Id && c.KingdomId != 0 && c.Id != candidateCity.Id);
+                    var other = connect.Count() == 0 ? 0.0F : connect.Max(c => c.ForceScore * CoreMethod.AI_Kingdom_AdjustRate(c.GetKingdom(), 1));
                     var generalQ = city.GetGenerals().Where(g => g.Id != city.LeaderId).OrderByDescending(g => g.ForceScore);
                     foreach (var general in generalQ)
                     {
@@ -1492,9 +1493,9 @@ namespace Game.AI
                         // general who would drop the city's remaining force below the strongest
                         // other threat, or who leads 100 troops or fewer, or once 10 generals have
                         // been chosen.
-                        if (((force - general.ForceScore) * rate) > other * finalDef && force - general.ForceScore > 0 && general.Army > 100 && targetGenerals.Count < 10)
+                        if (((force - general.ForceScore) * rate) > other * finalDef && force - general.ForceScore > 0 && general.Army > 100 && candidateGenerals.Count < 10)
                         {
-                            targetGenerals.Add(general);
+                            candidateGenerals.Add(general);
                             force -= general.ForceScore;
                         }
                         else
@@ -1506,21 +1507,21 @@ namespace Game.AI
                 // The defending troops are capped at 10000 when estimating their food need. A
                 // target short on food then counts as proportionally weaker, in the same way as in
                 // Kingdom_EmulateBattle.
-                var generalCount = GameMath.Min(targetCity2.GetGenerals().Sum(g => g.Army), 10000);
-                var monthFood = CoreMethod.Army_MonthlyArmyFood(generalCount) * 2.0F / 3.0F;
-                var foodRate = monthFood > 0 && targetCity2.Food < monthFood ? targetCity2.Food / monthFood : 1.0F;
-                var adjustRate2 = CoreMethod.AI_Kingdom_AdjustRate(targetCity2.GetKingdom(), 1);
-                var force2 = targetCity2.ForceScore * foodRate * adjustRate2;
-                var attk = targetGenerals.Sum(g => g.ForceScore) * rate - force2 * finalAttk;
+                var defendArmy = GameMath.Min(candidateCity.GetGenerals().Sum(g => g.Army), 10000);
+                var monthFood = CoreMethod.Army_MonthlyArmyFood(defendArmy) * 2.0F / 3.0F;
+                var foodRate = monthFood > 0 && candidateCity.Food < monthFood ? candidateCity.Food / monthFood : 1.0F;
+                var targetAdjustRate = CoreMethod.AI_Kingdom_AdjustRate(candidateCity.GetKingdom(), 1);
+                var targetForce = candidateCity.ForceScore * foodRate * targetAdjustRate;
+                var attk = candidateGenerals.Sum(g => g.ForceScore) * rate - targetForce * finalAttk;
                 if (attk > maxAttk)
                 {
                     maxAttk = attk;
-                    targetCity = targetCity2;
+                    targetCity = candidateCity;
                     // The source is the kingdom's strongest city bordering the target. First()
                     // cannot fail here, because the target was only found through a neighbour that
                     // belongs to this kingdom.
-                    sourceCity = targetCity2.GetConnectedCities().Where(c => c.KingdomId == kingdom.Id).OrderByDescending(c => c.ForceScore).First();
-                    attackGenerals = targetGenerals;
+                    sourceCity = candidateCity.GetConnectedCities().Where(c => c.KingdomId == kingdom.Id).OrderByDescending(c => c.ForceScore).First();
+                    attackGenerals = candidateGenerals;
                 }
             }
             if (targetCity != null && sourceCity != null && attackGenerals.Count > 0)
@@ -1533,25 +1534,25 @@ namespace Game.AI
                 if (sourceCity.Food >= min)
                 {
                     UnityEngine.Debug.LogWarning(string.Format("{0} 考虑对 {1} 发起攻击!", kingdom.Name, targetCity.Name));
-                    if (CoreMethod.AI_Kingdom_Posible(kingdom, 0.50F))
+                    if (CoreMethod.AI_Kingdom_Possible(kingdom, 0.50F))
                     {
                         var leader = attackGenerals.OrderByDescending(g => g.LeaderScore).First();
-                        var ca = attackGenerals.OrderByDescending(g => g.ForceScore).Take(10).ToArray();
+                        var corpsGenerals = attackGenerals.OrderByDescending(g => g.ForceScore).Take(10).ToArray();
                         // The attack takes a full month of food if the city can afford it.
                         // Otherwise it takes the larger of the minimum and the city's food less
                         // 200.
-                        var food2 = sourceCity.Food >= food ? food : GameMath.Max(new int[]
+                        var corpsFood = sourceCity.Food >= food ? food : GameMath.Max(new int[]
                     {
                         min,
                         sourceCity.Food - 200
                     });
                         var gold = Math.Min(sourceCity.Gold / 2, 200);
-                        var AttackCorps = new BattleCorps(BattleSide.Attack, food2, gold, leader, ca);
-                        var leader2 = targetCity.GetLeader();
-                        var da = targetCity.TopGenerals;
-                        var food3 = targetCity.Food;
-                        var gold2 = targetCity.Gold;
-                        var DefendCorps = new BattleCorps(BattleSide.Defence, food3, gold2, leader2, da);
+                        var AttackCorps = new BattleCorps(BattleSide.Attack, corpsFood, gold, leader, corpsGenerals);
+                        var defendLeader = targetCity.GetLeader();
+                        var defendGenerals = targetCity.TopGenerals;
+                        var defendFood = targetCity.Food;
+                        var defendGold = targetCity.Gold;
+                        var DefendCorps = new BattleCorps(BattleSide.Defence, defendFood, defendGold, defendLeader, defendGenerals);
                         var playerKingdom = GameData.GetGamePlay().PlayerKingdom;
                         // The battle's player side is Defence only when the player owns the target
                         // city. Otherwise it is None, and the battle is simulated rather than
@@ -1569,11 +1570,11 @@ namespace Game.AI
             // scaled by each kingdom's adjust rate and by how well each side is fed.
             var attacker = battle.SourceKingdom;
             var defender = battle.TargetKingdom;
-            var candidateRate = CoreMethod.AI_Kingdom_AdjustRate(attacker, 1);
+            var attackRate = CoreMethod.AI_Kingdom_AdjustRate(attacker, 1);
             var targetRate = CoreMethod.AI_Kingdom_AdjustRate(defender, 1);
             var reduceRate = CoreMethod.AI_Kingdom_ReduceRate(attacker, 1);
             var targetReduce = CoreMethod.AI_Kingdom_ReduceRate(defender, 1);
-            var attackForce = battle.AttackCorps.AllArmies.Sum(g => g.General.ForceScore) * candidateRate;
+            var attackForce = battle.AttackCorps.AllArmies.Sum(g => g.General.ForceScore) * attackRate;
             var defendForce = battle.DefendCorps.AllArmies.Sum(g => g.General.ForceScore) * targetRate;
             var attackFood = (CoreMethod.Army_MonthlyArmyFood(battle.AttackCorps.TotalArmy) * 2.0F / 3.0F) * reduceRate;
             // If a corps holds less than two thirds of a month's food for its troops, its force is
@@ -1586,77 +1587,77 @@ namespace Game.AI
             // clear margin to win. With equal forces and full food the defender always wins, since
             // 1.0 is never above 1.1.
             battle.WinSide = attackForce * attackFoodRate > defendForce * defendFoodRate * GameMath.Rand(1.1F, 1.3F) ? BattleSide.Attack : BattleSide.Defence;
-            UnityEngine.Debug.Log(string.Format("Attack Force:{0} Attack Food Rate:{1} Attack Adjust Rate: {4} <=> Defence Force: {2} Defence Food Rate:{3} Defence Adjust Rate: {5}", attackForce, attackFoodRate, defendForce, defendFoodRate, candidateRate, targetRate));
+            UnityEngine.Debug.Log(string.Format("Attack Force:{0} Attack Food Rate:{1} Attack Adjust Rate: {4} <=> Defence Force: {2} Defence Food Rate:{3} Defence Adjust Rate: {5}", attackForce, attackFoodRate, defendForce, defendFoodRate, attackRate, targetRate));
             var attackTotal = battle.AttackCorps.TotalArmy;
             var defendTotal = battle.DefendCorps.TotalArmy;
-            foreach (var defender2 in battle.AttackCorps.Generals)
+            foreach (var attackGeneral in battle.AttackCorps.Generals)
             {
                 // The winner keeps 11 to 50 percent of each general's troops and the loser keeps 0
                 // to 10 percent. Both sides lose troops either way. With 1000 troops and a roll of
                 // 30, the general keeps 300.
-                defender2.Army = defender2.Army * ((battle.WinSide == BattleSide.Attack) ? GameMath.Rand(11, 50) : GameMath.Rand(0, 10)) / 100;
+                attackGeneral.Army = attackGeneral.Army * ((battle.WinSide == BattleSide.Attack) ? GameMath.Rand(11, 50) : GameMath.Rand(0, 10)) / 100;
             }
-            foreach (var attacker2 in battle.DefendCorps.Generals)
+            foreach (var defendGeneral in battle.DefendCorps.Generals)
             {
-                attacker2.Army = attacker2.Army * ((battle.WinSide == BattleSide.Defence) ? GameMath.Rand(11, 50) : GameMath.Rand(0, 10)) / 100;
+                defendGeneral.Army = defendGeneral.Army * ((battle.WinSide == BattleSide.Defence) ? GameMath.Rand(11, 50) : GameMath.Rand(0, 10)) / 100;
             }
             // Each side's losses are measured against the totals taken before the cuts. That is
             // why attackTotal and defendTotal are read before the two loops above.
             var defendLost = defendTotal - battle.DefendCorps.TotalArmy;
-            foreach (var attacker3 in battle.AttackCorps.Generals)
+            foreach (var attackGeneral in battle.AttackCorps.Generals)
             {
                 // Experience is the enemy's total losses split evenly across this side's generals,
                 // using integer division. 950 lost across 4 generals gives each of them 237.
-                CoreMethod.General_GetExperience(attacker3, defendLost / battle.AttackCorps.Generals.Length);
+                CoreMethod.General_GetExperience(attackGeneral, defendLost / battle.AttackCorps.Generals.Length);
             }
             var attackLost = attackTotal - battle.AttackCorps.TotalArmy;
-            foreach (var defender3 in battle.DefendCorps.Generals)
+            foreach (var defendGeneral in battle.DefendCorps.Generals)
             {
-                CoreMethod.General_GetExperience(defender3, attackLost / battle.DefendCorps.Generals.Length);
+                CoreMethod.General_GetExperience(defendGeneral, attackLost / battle.DefendCorps.Generals.Length);
             }
             // Remaining food is scaled by a random fraction between half and all of the loss
             // ratio. If 80 percent of the defenders were lost, 40 to 80 percent of their food
             // remains.
-            var winr = defendLost / (float)defendTotal;
-            battle.DefendCorps.Food = GameMath.Int(battle.DefendCorps.Food * GameMath.Rand(winr / 2, winr));
-            var lossr = attackLost / (float)attackTotal;
-            battle.AttackCorps.Food = GameMath.Int(battle.AttackCorps.Food * GameMath.Rand(lossr / 2, lossr));
+            var defendLossRate = defendLost / (float)defendTotal;
+            battle.DefendCorps.Food = GameMath.Int(battle.DefendCorps.Food * GameMath.Rand(defendLossRate / 2, defendLossRate));
+            var attackLossRate = attackLost / (float)attackTotal;
+            battle.AttackCorps.Food = GameMath.Int(battle.AttackCorps.Food * GameMath.Rand(attackLossRate / 2, attackLossRate));
             // Loot is taken after the food scaling above, so it comes out of food that has already
             // been reduced. The winning attacker takes 30 to 50 percent; a losing attacker gives
             // up 10 to 30 percent.
             if (battle.WinSide == BattleSide.Attack)
             {
-                var loss = battle.DefendCorps.Gold * GameMath.Rand(30, 50) / 100;
-                battle.DefendCorps.Gold -= loss;
-                battle.AttackCorps.Gold += loss;
-                var loss2 = battle.DefendCorps.Food * GameMath.Rand(30, 50) / 100;
-                battle.DefendCorps.Food -= loss2;
-                battle.AttackCorps.Food += loss2;
+                var goldLoot = battle.DefendCorps.Gold * GameMath.Rand(30, 50) / 100;
+                battle.DefendCorps.Gold -= goldLoot;
+                battle.AttackCorps.Gold += goldLoot;
+                var foodLoot = battle.DefendCorps.Food * GameMath.Rand(30, 50) / 100;
+                battle.DefendCorps.Food -= foodLoot;
+                battle.AttackCorps.Food += foodLoot;
             }
             else
             {
-                var loss3 = battle.AttackCorps.Gold * GameMath.Rand(10, 30) / 100;
-                battle.AttackCorps.Gold -= loss3;
-                battle.DefendCorps.Gold += loss3;
-                int loss2 = battle.AttackCorps.Food * GameMath.Rand(10, 30) / 100;
-                battle.AttackCorps.Food -= loss2;
-                battle.DefendCorps.Food += loss2;
+                var goldLoot = battle.AttackCorps.Gold * GameMath.Rand(10, 30) / 100;
+                battle.AttackCorps.Gold -= goldLoot;
+                battle.DefendCorps.Gold += goldLoot;
+                int foodLoot = battle.AttackCorps.Food * GameMath.Rand(10, 30) / 100;
+                battle.AttackCorps.Food -= foodLoot;
+                battle.DefendCorps.Food += foodLoot;
             }
             // Only the losing side's generals can be captured, and the king of each general's own
             // kingdom is always skipped.
-            var catpures = battle.WinSide == BattleSide.Attack ? battle.DefendCorps.AllArmies : battle.AttackCorps.AllArmies;
-            foreach (var general4 in catpures)
+            var captures = battle.WinSide == BattleSide.Attack ? battle.DefendCorps.AllArmies : battle.AttackCorps.AllArmies;
+            foreach (var army in captures)
             {
-                if (general4.General.Equals(general4.General.GetKingdom().GetKing()))
+                if (army.General.Equals(army.General.GetKingdom().GetKing()))
                 {
                     continue;
                 }
                 // The capture chance out of 1000 is 200 minus the higher of Force and
                 // Intelligence, minus Loyal. A general with stats of 90 and loyalty 80 has a 30 in
                 // 1000 chance. If the result is zero or below, the general is never captured.
-                if (GameMath.Rate(200 - GameMath.Max(general4.General.Force, general4.General.Intelligence) - general4.General.Loyal, 1000))
+                if (GameMath.Rate(200 - GameMath.Max(army.General.Force, army.General.Intelligence) - army.General.Loyal, 1000))
                 {
-                    general4.Capture();
+                    army.Capture();
                 }
             }
             // A losing attacker falls back to the city it set out from. A losing defender retreats
@@ -1667,10 +1668,10 @@ namespace Game.AI
             }
             else
             {
-                var desination = CoreMethod.Battle_GetBestRetreatCity(battle.TargetCity);
-                if (desination != null)
+                var destination = CoreMethod.Battle_GetBestRetreatCity(battle.TargetCity);
+                if (destination != null)
                 {
-                    battle.DefendCorps.Flee(desination);
+                    battle.DefendCorps.Flee(destination);
                 }
                 else
                 {

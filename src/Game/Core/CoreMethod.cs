@@ -41,12 +41,12 @@ namespace Game.Core
             double moFix = 250 - mo / 2;//武将道德修正
 
             double rFix = _getRuleParameter(city.Rule);
-            float a4 = 0.375f;
+            float goldBaseRate = 0.375f;
 
             // Worked example: rule 100 gives a factor of 2. With population 10000, commerce 100
             // and morality 100, that is 2 * 0.375 * 10000 / 100 * 1.5 = 112.5, truncated to 112
             // gold.
-            double amount = rFix * a4 * city.Population / 100 * (1 + city.Commerce / moFix);
+            double amount = rFix * goldBaseRate * city.Population / 100 * (1 + city.Commerce / moFix);
             return (int)amount;
         }
 
@@ -62,10 +62,10 @@ namespace Game.Core
             double moFix = 250 - mo / 2;//武将道德修正
 
             double rFix = _getRuleParameter(city.Rule);
-            float a3 = 0.5f;
+            float foodBaseRate = 0.5f;
             // Same shape as gold income but with a 0.5 base. Farm takes the place of commerce, so
             // the same city yields a third more food than gold.
-            double amount = rFix * a3 * city.Population / 100 * (1 + city.Farm / moFix);
+            double amount = rFix * foodBaseRate * city.Population / 100 * (1 + city.Farm / moFix);
             return (int)amount;
         }
 
@@ -160,7 +160,7 @@ namespace Game.Core
         /// </summary>
         /// <param name="source"></param>
         /// <returns></returns>
-        internal static bool AI_Kingdom_Posible(Kingdom source, float rate = 1)
+        internal static bool AI_Kingdom_Possible(Kingdom source, float rate = 1)
         {
             // The chance grows with ambition and difficulty. An ambition of 150 at difficulty 1
             // and rate 1 gives a weight of 1.
@@ -249,25 +249,24 @@ namespace Game.Core
         internal static int Army_MoveActionPoint(ArmyType army, TerrainType terrain)
         {
             // Terrains not listed cost 6 for every army type.
-            int[] factor = new int[] { 6, 6, 6 };
+            int[] costs = new int[] { 6, 6, 6 };
             switch (terrain)
             {
                 case TerrainType.Plain:
-                    factor = new int[] { 2, 3, 3 };
+                    costs = new int[] { 2, 3, 3 };
                     break;
                 case TerrainType.Forest:
-                    factor = new int[] { 3, 5, 5 };
+                    costs = new int[] { 3, 5, 5 };
                     break;
                 case TerrainType.Mounain:
-                    factor = new int[] { 5, 3, 6 };
+                    costs = new int[] { 5, 3, 6 };
                     break;
                 case TerrainType.River:
-                    factor = new int[] { 5, 6, 3 };
+                    costs = new int[] { 5, 6, 3 };
                     break;
             }
             // ArmyType values are expected to be 1 to 3 and index the three columns above.
-            int ap = factor[(int)army - 1];
-            return ap;
+            return costs[(int)army - 1];
         }
         #endregion
 
@@ -317,8 +316,8 @@ namespace Game.Core
                 }
                 else
                 {
-                    int temp = levelFix * 2 + (caster.General.Morality + caster.General.Intelligence) / 10 + loyalFix;
-                    rate = GameMath.Clamp(temp, 5, 95);
+                    int rawRate = levelFix * 2 + (caster.General.Morality + caster.General.Intelligence) / 10 + loyalFix;
+                    rate = GameMath.Clamp(rawRate, 5, 95);
                 }
             }
             else
@@ -327,18 +326,18 @@ namespace Game.Core
                 // takes 2.5; for example, distance 2 gives +10.
                 float disFix = (Point.Distance(caster.Location, target.Location) / 2f - 3f) * -5f;
                 // Only an intelligence edge counts, scaled down by difficulty.
-                float interFix = GameMath.ClampF(caster.General.Intelligence - target.General.Intelligence, 0f, 99999f) * 1.5f / GameInstance.Difficulty;
+                float intelligenceFix = GameMath.ClampF(caster.General.Intelligence - target.General.Intelligence, 0f, 99999f) * 1.5f / GameInstance.Difficulty;
 
-                float temp = disFix + interFix + levelFix * 2 + 10;
+                float rawRate = disFix + intelligenceFix + levelFix * 2 + 10;
                 if (!caster.Corps.IsAI)
                 {
                     // Only the player's side is divided by difficulty again, so AI casters keep
                     // the full rate.
-                    temp /= GameInstance.Difficulty;
+                    rawRate /= GameInstance.Difficulty;
                 }
 
                 // The final rate is held to 5..95, so no tactic is certain or hopeless.
-                rate = GameMath.Clamp(GameMath.Int(temp), 5, 95);
+                rate = GameMath.Clamp(GameMath.Int(rawRate), 5, 95);
             }
             return rate;
         }
@@ -351,9 +350,9 @@ namespace Game.Core
         public static BattleStrategy[] Battle_GetStrategiesByGeneral(General general)
         {
             List<BattleStrategy> list = new List<BattleStrategy>();
-            // Relies on the enum values Fire through 6 being consecutive; every general gets these
-            // six.
-            for (BattleStrategy s = BattleStrategy.Fire; (int)s <= 6; s += 1)
+            // Relies on the enum values Fire through FireArrow being consecutive; every general
+            // gets these six.
+            for (BattleStrategy s = BattleStrategy.Fire; s <= BattleStrategy.FireArrow; s += 1)
             {
                 list.Add(s);
             }
@@ -394,8 +393,7 @@ namespace Game.Core
         {
             // Indexed by enum value minus one, so the table must keep one entry per strategy in
             // enum order.
-            int cost = _strategyCosts[(int)strategy - 1];
-            return cost;
+            return _strategyCosts[(int)strategy - 1];
         }
 
         private static readonly int[] _strategyCosts = new int[]
@@ -436,14 +434,12 @@ namespace Game.Core
         {
             // fee * morality / 100 is truncated before the roll. For example, fee 20 and morality
             // 80 give 16, and a roll of 13 gives 16*13/10 = 20.
-            int develop = fee * operater.Morality / 100 * GameMath.Rand(DIFFICULTY_FIX, 17) / 10;
-            return develop;
+            return fee * operater.Morality / 100 * GameMath.Rand(DIFFICULTY_FIX, 17) / 10;
         }
 
         internal static int City_AntiDisaster(General operater, int fee)
         {
-            int result = fee * operater.Morality / 100 * GameMath.Rand(6, 10) / 10;
-            return result;
+            return fee * operater.Morality / 100 * GameMath.Rand(6, 10) / 10;
         }
 
 
@@ -452,12 +448,11 @@ namespace Game.Core
         /// </summary>
         /// <param name="operater"></param>
         /// <param name="fee"></param>
-        internal static int City_AddPopuliation(General operater, int fee)
+        internal static int City_AddPopulation(General operater, int fee)
         {
             // The result is always a multiple of 100. For example, fee 20, morality 80 and a roll
             // of 13 give 16*13 = 208, then /10 = 20, /2 = 10, and *100 = 1000.
-            int amount = fee * operater.Morality / 100 * GameMath.Rand(DIFFICULTY_FIX, 17) / DIFFICULTY_FIX / 2 * 100;
-            return amount;
+            return fee * operater.Morality / 100 * GameMath.Rand(DIFFICULTY_FIX, 17) / DIFFICULTY_FIX / 2 * 100;
         }
         #endregion
 
@@ -475,17 +470,17 @@ namespace Game.Core
             int type = 7;
             // Rows are checked in order, and only the first row whose morality and intelligence
             // ranges both hold is used.
-            foreach (SearchData item in _methodMatrix)
+            foreach (SearchData item in _searchTable)
             {
                 if (operater.Morality >= item.MinMorality && operater.Morality <= item.MaxMorality &&
                     operater.Intelligence >= item.MinIntelligence && operater.Intelligence <= item.MaxIntelligence)
                 {
-                    float rate = GameMath.Rand();
+                    float roll = GameMath.Rand();
                     for (int i = 0; i < item.Rates.Length; i++)
                     {
                         // Rates are cumulative cut-offs. A zero entry can never be hit, and the
                         // trailing 1 catches every roll of at least the last positive cut-off.
-                        if (rate < item.Rates[i])
+                        if (roll < item.Rates[i])
                         {
                             type = i;
                             break;
@@ -495,7 +490,7 @@ namespace Game.Core
                 }
             }
             // Types 4 and 5 find an officer; 5 also sets a recruitment fee.
-            if ((type == 4 || type == 5))
+            if (type == 4 || type == 5)
             {
                 GeneralResource reward = City_SearchGeneral(city, operater);
                 if (reward == null)
@@ -537,40 +532,39 @@ namespace Game.Core
             bool isAI = kingdom.IsAI();
             General king = kingdom.GetKing();
             General[] generals = GameData.GetAllGenerals();
-            var cGendas = generals.Where((g) =>
+            var candidates = generals.Where((g) =>
             {
                 // Dismissed officers in the city always qualify. Unemployed ones qualify by start
                 // method, and those with no start method qualify only in this city.
                 return g.CityId == city.Id && (g.Status == GeneralStatus.Dismissed || (g.Status == GeneralStatus.NotEmployed
-                    && (g.StartMothod == GeneralStartMethod.None
-                    || (g.StartMothod == GeneralStartMethod.Persuade && g.StartRelatedId == operater.Id)
-                    || (g.StartMothod == GeneralStartMethod.Join && g.StartRelatedId == kingdom.Id)
-                    || (isAI && g.StartMothod == GeneralStartMethod.Persuade && g.StartRelatedId == king.Id)
-                    || (!isAI && g.StartMothod == GeneralStartMethod.Special && operater.IsKing))))
+                    && (g.StartMethod == GeneralStartMethod.None
+                    || (g.StartMethod == GeneralStartMethod.Persuade && g.StartRelatedId == operater.Id)
+                    || (g.StartMethod == GeneralStartMethod.Join && g.StartRelatedId == kingdom.Id)
+                    || (isAI && g.StartMethod == GeneralStartMethod.Persuade && g.StartRelatedId == king.Id)
+                    || (!isAI && g.StartMethod == GeneralStartMethod.Special && operater.IsKing))))
                     ;
             });
             // The neighbour search drops the no-start-method case, so free officers never come
             // from adjacent cities.
-            if (cGendas.Count() == 0)
+            if (candidates.Count() == 0)
             {
                 //查找相邻城市
                 short[] connectedCityIds = city.GetConnectedCities().Select((c) => { return c.Id; }).ToArray();
 
-                cGendas = generals.Where((g) =>
+                candidates = generals.Where((g) =>
                 {
                     return connectedCityIds.Contains(g.CityId) && (g.Status == GeneralStatus.Dismissed || (g.Status == GeneralStatus.NotEmployed
-                        && ((g.StartMothod == GeneralStartMethod.Persuade && g.StartRelatedId == operater.Id)
-                        || (g.StartMothod == GeneralStartMethod.Join && g.StartRelatedId == kingdom.Id)
-                        || (isAI && g.StartMothod == GeneralStartMethod.Persuade && g.StartRelatedId == king.Id)
-                        || (!isAI && g.StartMothod == GeneralStartMethod.Special && operater.IsKing))))
+                        && ((g.StartMethod == GeneralStartMethod.Persuade && g.StartRelatedId == operater.Id)
+                        || (g.StartMethod == GeneralStartMethod.Join && g.StartRelatedId == kingdom.Id)
+                        || (isAI && g.StartMethod == GeneralStartMethod.Persuade && g.StartRelatedId == king.Id)
+                        || (!isAI && g.StartMethod == GeneralStartMethod.Special && operater.IsKing))))
                         ;
                 });
             }
-            if (cGendas.Count() > 0)
+            if (candidates.Count() > 0)
             {
                 // Each Count and ToArray call runs the Where again over all officers.
-                GeneralResource reward = new GeneralResource { General = cGendas.ToArray()[GameMath.Rand(0, cGendas.Count() - 1)] };
-                return reward;
+                return new GeneralResource { General = candidates.ToArray()[GameMath.Rand(0, candidates.Count() - 1)] };
             }
             return null;
         }
@@ -581,9 +575,7 @@ namespace Game.Core
         {
             // For example, food 100, gold 100 and morality 80 give 200*80/2000 = 8, times a roll
             // of 13 over 10 = 10.
-            int a = (given.Food + given.Gold) * leader.Morality / 2000 * GameMath.Rand(DIFFICULTY_FIX, 16) / 10;
-
-            return a;
+            return (given.Food + given.Gold) * leader.Morality / 2000 * GameMath.Rand(DIFFICULTY_FIX, 16) / 10;
         }
         #endregion
 
@@ -591,15 +583,13 @@ namespace Game.Core
         internal static int City_RecruitFee(int army)
         {
             // The inverse of the recruit rate: 1000 soldiers cost 200 gold.
-            int gold = army / 5;
-            return gold;
+            return army / 5;
         }
 
         internal static int City_RecruitArmy(int gold)
         {
             // Rounded down to whole hundreds; 210 gold gives 1050, stored as 1000.
-            int army = gold * 5 / 100 * 100;
-            return army;
+            return gold * 5 / 100 * 100;
         }
         #endregion
 
@@ -608,19 +598,19 @@ namespace Game.Core
         {
             // The base is 30 against a leader and 70 against others, so leaders are harder to
             // beat.
-            int base_zf = defender.BattleArmy.IsLeader ? 30 : 70;
+            int baseChance = defender.BattleArmy.IsLeader ? 30 : 70;
 
             General g = attacker.BattleArmy.General;
             General dg = defender.BattleArmy.General;
             // The force gap, half the gap in leader amount, and one fortieth of the troop gap each
             // push the base down when the attacker is stronger. The result is then clamped to
             // 5..90.
-            int aZF = (base_zf - (g.Force - dg.Force) - ((attacker.Leader.Amount - defender.Leader.Amount) / 2) - (FightArmyLogic.GetArmyAmount(attacker, false) - FightArmyLogic.GetArmyAmount(defender, false)) / 40 + GameMath.Rand(-5, 5));
-            aZF = GameMath.Clamp(aZF, 5, 90);
+            int chance = baseChance - (g.Force - dg.Force) - (attacker.Leader.Amount - defender.Leader.Amount) / 2 - (FightArmyLogic.GetArmyAmount(attacker, false) - FightArmyLogic.GetArmyAmount(defender, false)) / 40 + GameMath.Rand(-5, 5);
+            chance = GameMath.Clamp(chance, 5, 90);
 
             // A smart defender cuts the chance. Intelligence 100 rolls 30..50, so the chance keeps
             // 50% to 70% of its value.
-            int success = (aZF) * (100 - GameMath.Rand(dg.Intelligence - 70, dg.Intelligence / 2)) / 100;
+            int success = chance * (100 - GameMath.Rand(dg.Intelligence - 70, dg.Intelligence / 2)) / 100;
             if (g.Morality < 30)
             {
                 // Low-morality attackers get an extra random boost after the clamp, so success can
@@ -635,10 +625,9 @@ namespace Game.Core
         public static int Duel_GetActionPoint(FightArmy army)
         {
             General g = army.BattleArmy.General;
-            int wWeight = g.GetWeapon().Weight + g.GetArmor().Weight;
+            int equipmentWeight = g.GetWeapon().Weight + g.GetArmor().Weight;
             // Weapon and armour weight come straight off the action points.
-            int aP = (army.Leader.Amount + g.Force) / 10 - wWeight + GameMath.Rand(20, 30);
-            return aP;
+            return (army.Leader.Amount + g.Force) / 10 - equipmentWeight + GameMath.Rand(20, 30);
         }
         #endregion
 
@@ -666,11 +655,10 @@ namespace Game.Core
             // below.
             if (isHit || command == DuelCommand.Ctritical)//命中
             {
-                int _f = Army_AttackBaseFactor(g.Force);
-                int _a = Army_AmountBaseFactor(attacker.Leader.Amount);
-                int baseDamage = _f * g.Force / 100 + GameMath.Rand(1, 9);
-                int waDamage = baseDamage + g.GetWeapon().Property;
-                damage = (waDamage - dg.GetArmor().Property) / 2 + GameMath.Rand(-5, 5);
+                int forceFactor = Army_AttackBaseFactor(g.Force);
+                int baseDamage = forceFactor * g.Force / 100 + GameMath.Rand(1, 9);
+                int weaponDamage = baseDamage + g.GetWeapon().Property;
+                damage = (weaponDamage - dg.GetArmor().Property) / 2 + GameMath.Rand(-5, 5);
                 // The floor of 2 is applied before the attack halving, so a normal attack can deal
                 // 1.
                 if (damage < 2) damage = 2;
@@ -709,16 +697,16 @@ namespace Game.Core
         {
             // Weights are out of 1000. Outcome order for Possibility is 0 none, 1 flee, 2 leave, 3
             // capture. Empty branches below keep the default of a sure no-effect.
-            int ambushRate = 1000;
-            int outRate = 0;
+            int idleRate = 1000;
+            int fleeRate = 0;
             int leaveRate = 0;
-            int capturetRate = 0;
+            int captureRate = 0;
 
-            int ing = sender.BattleArmy.General.Intelligence + sender.BattleArmy.General.Morality;
+            int senderPower = sender.BattleArmy.General.Intelligence + sender.BattleArmy.General.Morality;
             int loyal = receiver.BattleArmy.General.Loyal;
             int amount = receiver.Leader.Amount;
             //施压方智力+道德>=180
-            if (ing >= 180)
+            if (senderPower >= 180)
             {
                 //武将忠诚>=80
                 if (loyal >= 80)//(100~80)
@@ -736,8 +724,8 @@ namespace Game.Core
                     //武将党羽<50
                     else//(50~0)
                     {
-                        ambushRate = 500;
-                        outRate = 500;
+                        idleRate = 500;
+                        fleeRate = 500;
                     }
                 }
                 //武将忠诚>=50
@@ -746,8 +734,8 @@ namespace Game.Core
                     //武将党羽>=80
                     if (amount >= 80)//(100~80)
                     {
-                        ambushRate = 875;
-                        outRate = 125;
+                        idleRate = 875;
+                        fleeRate = 125;
                     }
                     //武将党羽>=50
                     else if (amount >= 50)//(80~50)
@@ -757,8 +745,8 @@ namespace Game.Core
                     //武将党羽<50
                     else//(50~0)
                     {
-                        ambushRate = 500;
-                        outRate = 250;
+                        idleRate = 500;
+                        fleeRate = 250;
                         leaveRate = 250;
                     }
                 }
@@ -768,27 +756,27 @@ namespace Game.Core
                     //武将党羽>=80
                     if (amount >= 80)//(100~80)
                     {
-                        ambushRate = 750;
-                        capturetRate = 250;
+                        idleRate = 750;
+                        captureRate = 250;
                     }
                     //武将党羽>=50
                     else if (amount >= 50)//(80~50)
                     {
-                        ambushRate = 250;
+                        idleRate = 250;
                         leaveRate = 250;
-                        capturetRate = 500;
+                        captureRate = 500;
                     }
                     //武将党羽<50
                     else//(50~0)
                     {
-                        ambushRate = 0;
-                        outRate = 500;
-                        capturetRate = 500;
+                        idleRate = 0;
+                        fleeRate = 500;
+                        captureRate = 500;
                     }
                 }
             }
             //施压方智力+道德>=130
-            else if (ing >= 130)
+            else if (senderPower >= 130)
             {
                 //武将忠诚>=80
                 if (loyal >= 80)//(100~80)
@@ -801,14 +789,14 @@ namespace Game.Core
                     //武将党羽>=50
                     else if (amount >= 50)//(80~50)
                     {
-                        ambushRate = 750;
-                        outRate = 250;
+                        idleRate = 750;
+                        fleeRate = 250;
                     }
                     //武将党羽<50
                     else//(50~0)
                     {
-                        ambushRate = 750;
-                        outRate = 250;
+                        idleRate = 750;
+                        fleeRate = 250;
                     }
                 }
                 //武将忠诚>=50
@@ -822,15 +810,15 @@ namespace Game.Core
                     //武将党羽>=50
                     else if (amount >= 50)//(80~50)
                     {
-                        ambushRate = 500;
-                        outRate = 250;
+                        idleRate = 500;
+                        fleeRate = 250;
                         leaveRate = 250;
                     }
                     //武将党羽<50
                     else//(50~0)
                     {
-                        ambushRate = 500;
-                        outRate = 500;
+                        idleRate = 500;
+                        fleeRate = 500;
                     }
                 }
                 //武将忠诚<50
@@ -839,23 +827,23 @@ namespace Game.Core
                     //武将党羽>=80
                     if (amount >= 80)//(100~80)
                     {
-                        ambushRate = 500;
+                        idleRate = 500;
                         leaveRate = 250;
-                        capturetRate = 250;
+                        captureRate = 250;
                     }
                     //武将党羽>=50
                     else if (amount >= 50)//(80~50)
                     {
-                        ambushRate = 250;
+                        idleRate = 250;
                         leaveRate = 500;
-                        capturetRate = 250;
+                        captureRate = 250;
                     }
                     //武将党羽<50
                     else//(50~0)
                     {
-                        ambushRate = 250;
+                        idleRate = 250;
                         leaveRate = 250;
-                        capturetRate = 500;
+                        captureRate = 500;
                     }
                 }
             }
@@ -878,8 +866,8 @@ namespace Game.Core
                     //武将党羽<50
                     else//(50~0)
                     {
-                        ambushRate = 500;
-                        outRate = 500;
+                        idleRate = 500;
+                        fleeRate = 500;
                     }
                 }
                 //武将忠诚>=50
@@ -888,22 +876,22 @@ namespace Game.Core
                     //武将党羽>=80
                     if (amount >= 80)//(100~80)
                     {
-                        ambushRate = 500;
-                        outRate = 500;
+                        idleRate = 500;
+                        fleeRate = 500;
                     }
                     //武将党羽>=50
                     else if (amount >= 50)//(80~50)
                     {
-                        ambushRate = 250;
+                        idleRate = 250;
                         leaveRate = 500;
-                        capturetRate = 250;
+                        captureRate = 250;
                     }
                     //武将党羽<50
                     else//(50~0)
                     {
-                        ambushRate = 250;
-                        outRate = 250;
-                        capturetRate = 500;
+                        idleRate = 250;
+                        fleeRate = 250;
+                        captureRate = 500;
                     }
                 }
                 //武将忠诚<50
@@ -912,42 +900,42 @@ namespace Game.Core
                     //武将党羽>=80
                     if (amount >= 80)//(100~80)
                     {
-                        ambushRate = 500;
-                        outRate = 250;
-                        capturetRate = 250;
+                        idleRate = 500;
+                        fleeRate = 250;
+                        captureRate = 250;
                     }
                     //武将党羽>=50
                     else if (amount >= 50)//(80~50)
                     {
-                        ambushRate = 250;
-                        outRate = 250;
-                        capturetRate = 500;
+                        idleRate = 250;
+                        fleeRate = 250;
+                        captureRate = 500;
                     }
                     //武将党羽<50
                     else//(50~0)
                     {
-                        ambushRate = 250;
-                        capturetRate = 750;
+                        idleRate = 250;
+                        captureRate = 750;
                     }
                 }
             }
             //道德过低修正
             if (sender.BattleArmy.General.Morality < 20)
             {
-                // For example, morality 10 moves 50 weight from no effect to capture. ambushRate
+                // For example, morality 10 moves 50 weight from no effect to capture. idleRate
                 // can go negative when its branch weight is small.
                 int reduce = 5 * (20 - sender.BattleArmy.General.Morality);
-                ambushRate -= reduce;
-                capturetRate += reduce;
+                idleRate -= reduce;
+                captureRate += reduce;
             }
             //武将党羽<10则无投靠
             if (amount < DIFFICULTY_FIX)
             {
                 // Troops below 10 turn any leave weight into capture.
-                capturetRate += leaveRate;
+                captureRate += leaveRate;
                 leaveRate = 0;
             }
-            int status = GameMath.Possibility(ambushRate, outRate, leaveRate, capturetRate);
+            int status = GameMath.Possibility(idleRate, fleeRate, leaveRate, captureRate);
             FightUnitStatus fs = FightUnitStatus.Idle;
             if (status == 1)
             {
@@ -962,7 +950,7 @@ namespace Game.Core
                 fs = FightUnitStatus.Capture;
             }
             // Reported after both adjustments, as a 0..1 fraction.
-            capturePercent = capturetRate / 1000.0f;
+            capturePercent = captureRate / 1000.0f;
             return fs;
         }
 
@@ -983,8 +971,8 @@ namespace Game.Core
             int failedFix = GameMath.Clamp(otherg.Force - g.Force + opArmy.Leader.Amount - fleeArmy.Leader.Amount, 0, 20) + GameMath.Rand(-5, 5);
 
             // Whatever the two weights leave becomes the weight for no effect, outcome 0.
-            int flee = 100 - successFix - failedFix;
-            int status = GameMath.Possibility(flee, successFix, failedFix);
+            int idleFix = 100 - successFix - failedFix;
+            int status = GameMath.Possibility(idleFix, successFix, failedFix);
             FightUnitStatus fs = FightUnitStatus.Idle;
             if (status == 1)
             {
@@ -1089,14 +1077,12 @@ namespace Game.Core
         }
         internal static int Army_AttackBaseFactor(int force)
         {
-            int factor = GameMath.Lookup(_forceFactors, force);
-            return factor;
+            return GameMath.Lookup(_forceFactors, force);
         }
 
         internal static int Army_AmountBaseFactor(int amount)
         {
-            int factor = GameMath.Lookup(_amountFactors, amount);
-            return factor;
+            return GameMath.Lookup(_amountFactors, amount);
         }
 
         private static readonly int[][] _unitTypeAmount = new int[][]
@@ -1134,50 +1120,49 @@ namespace Game.Core
         {
             General g = attacker.FightArmy.BattleArmy.General;
 
-            int _f = Army_AttackBaseFactor(g.Force);
-            int _a = Army_AmountBaseFactor(attacker.Amount);
+            int forceFactor = Army_AttackBaseFactor(g.Force);
+            int amountFactor = Army_AmountBaseFactor(attacker.Amount);
             // Force is scaled by its table factor as a percentage, plus a 1..9 roll.
-            int _b = _f * g.Force / 100 + GameMath.Rand(1, 9);
+            int baseDamage = forceFactor * g.Force / 100 + GameMath.Rand(1, 9);
 
             if (attacker.Type == FightUnitType.General)
             {
-                _b += g.GetWeapon().Property;
+                baseDamage += g.GetWeapon().Property;
             }
             else if (attacker.Type == FightUnitType.Archer)
             {
                 // Archers hit at 70% of base before the fire-arrow bonus.
-                _b = 70 * _b / 100;
+                baseDamage = 70 * baseDamage / 100;
                 if (attacker.FightArmy.HasStrategy(FightStrategy.FireArrow))
                 {
-                    _b += GameMath.Rand(0, 9);
+                    baseDamage += GameMath.Rand(0, 9);
                 }
             }
             if (attacker.FightArmy.HasStrategy(FightStrategy.Raise))
             {
-                _b += GameMath.Rand(5, 9);
+                baseDamage += GameMath.Rand(5, 9);
             }
 
             General dg = defender.FightArmy.BattleArmy.General;
             // Troop amount scales damage as a percentage of the table factor.
-            int _a_factor = _a * _b / 100;
+            int rawDamage = amountFactor * baseDamage / 100;
             if (defender.Type == FightUnitType.General)
             {
-                _a_factor = _a_factor / 2 - dg.GetArmor().Property;
+                rawDamage = rawDamage / 2 - dg.GetArmor().Property;
             }
             else if (defender.Type == FightUnitType.Cavary)
             {
                 // Cavalry take three quarters, using integer halves: 100 gives 25+50 = 75, and 3
                 // gives 0+1 = 1.
-                _a_factor = _a_factor / 4 + _a_factor / 2;
+                rawDamage = rawDamage / 4 + rawDamage / 2;
             }
             if (defender.FightArmy.HasStrategy(FightStrategy.Raise))
             {
-                _a_factor = _a_factor - _a * GameMath.Rand(5, 9) / 100;
+                rawDamage = rawDamage - amountFactor * GameMath.Rand(5, 9) / 100;
             }
             // Armour or the defender's Raise strategy can push damage below zero; it is floored at
             // 0.
-            int damage = _a_factor <= 0 ? 0 : _a_factor;
-            return damage;
+            return rawDamage <= 0 ? 0 : rawDamage;
         }
 
         public static int Fight_GetStrategyPoint(General general)
@@ -1193,24 +1178,23 @@ namespace Game.Core
 
         public static int Fight_GetStrategyCost(FightStrategy strategy)
         {
-            int c = 3;
+            int cost = 3;
             switch (strategy)
             {
-                case FightStrategy.Bomb: c = 12; break;
-                case FightStrategy.Challenge: c = 5; break;
-                case FightStrategy.FireArrow: c = 10; break;
-                case FightStrategy.LongBow: c = 7; break;
-                case FightStrategy.Raise: c = 8; break;
-                case FightStrategy.Stop: c = 3; break;
+                case FightStrategy.Bomb: cost = 12; break;
+                case FightStrategy.Challenge: cost = 5; break;
+                case FightStrategy.FireArrow: cost = 10; break;
+                case FightStrategy.LongBow: cost = 7; break;
+                case FightStrategy.Raise: cost = 8; break;
+                case FightStrategy.Stop: cost = 3; break;
             }
             // Stop and any strategy not listed cost 3.
-            return c + 0;
+            return cost;
         }
 
         public static int Fight_GetBombDamage(FightUnit attacker, FightUnit defender)
         {
-            int base_Factor = defender.Type == FightUnitType.General ? 50 : 100;
-            return base_Factor;
+            return defender.Type == FightUnitType.General ? 50 : 100;
         }
 
         private static readonly int[][] _strategyPoint = new int[][]{
@@ -1327,43 +1311,43 @@ namespace Game.Core
 
         internal static bool General_Defection(General operater, General target)
         {
-            int levelFix = 0;
+            int loyalFix = 0;
             int divisor = 0;
             if (target.Loyal <= 30)
             {
-                levelFix = 5000;
+                loyalFix = 5000;
                 divisor = 250;
             }
             else if (target.Loyal <= 40)
             {
-                levelFix = 4000;
+                loyalFix = 4000;
                 divisor = 450;
             }
             else if (target.Loyal <= 50)
             {
-                levelFix = 3000;
+                loyalFix = 3000;
                 divisor = 900;
             }
             else if (target.Loyal <= 60)
             {
-                levelFix = 2000;
+                loyalFix = 2000;
                 divisor = 1300;
             }
             else if (target.Loyal <= 70)
             {
-                levelFix = 1000;
+                loyalFix = 1000;
                 divisor = 2000;
             }
             else if (target.Loyal <= 75)
             {
-                levelFix = 0;
+                loyalFix = 0;
                 divisor = 2400;
             }
 
             // Loyalty above 75 leaves the divisor at 0, so defection never happens. For example,
             // intelligence 80, morality 80, level 1 and loyalty 30 give (6400+5000)/250 = 45 in
             // 100.
-            return divisor > 0 && GameMath.Rate((operater.Intelligence * operater.Morality + levelFix + (operater.Level - 1) * 100) / divisor, 100);
+            return divisor > 0 && GameMath.Rate((operater.Intelligence * operater.Morality + loyalFix + (operater.Level - 1) * 100) / divisor, 100);
         }
 
         internal static bool General_GetExperience(General operater, int killArmy)
@@ -1433,14 +1417,13 @@ namespace Game.Core
         {
             General king = source.GetKing();
             //君主以外武将的平均忠诚 (0 when the king is the only general)
-            double a = source.GetGenerals().Where((g) => { return g != king; }).Select((g) => { return (double)g.Loyal; }).DefaultIfEmpty().Average();
+            double averageLoyalty = source.GetGenerals().Where((g) => { return g != king; }).Select((g) => { return (double)g.Loyal; }).DefaultIfEmpty().Average();
             // The officer count is scaled by 100/130; for example, 13 officers give 10.
-            int b = source.GetGenerals().Where((g) => { return g != king; }).Count() * 100 / 130;
+            int officerScore = source.GetGenerals().Where((g) => { return g != king; }).Count() * 100 / 130;
             //全体城市的平均治安等级
-            double c = source.GetCities().Average((x) => { return x.Rule; });
+            double averageRule = source.GetCities().Average((x) => { return x.Rule; });
             //平均得到势力支配度
-            int result = ((int)(a + b + c) / 3);
-            return result;
+            return (int)(averageLoyalty + officerScore + averageRule) / 3;
         }
 
         static readonly List<Int16[]> _commandRule = new List<Int16[]>() { 
@@ -1469,7 +1452,7 @@ namespace Game.Core
         /// Rates are cumulative cut-offs by result type. Index 0 is small gold, 1 food, 2 large
         /// gold, 3 treasure, 4 an officer, 5 a paid officer and 7 nothing.
         /// </summary>
-        static readonly SearchData[] _methodMatrix = new SearchData[]{ 
+        static readonly SearchData[] _searchTable = new SearchData[]{ 
             new SearchData { MinMorality = 0, MaxMorality = 40, MinIntelligence = 0, MaxIntelligence = 40, Rates = new double[]{ 0.25, 0, 0, 0, 0, 0, 0, 1 } },
             new SearchData { MinMorality = 0, MaxMorality = 40, MinIntelligence = 41, MaxIntelligence = 80, Rates = new double[]{ 0.25, 0.50, 0, 0, 0, 0, 0, 1 } },
             new SearchData { MinMorality = 0, MaxMorality = 40, MinIntelligence = 81, MaxIntelligence = 999, Rates = new double[]{ 0, 0.125, 0.375, 0.75, 0, 0, 0, 1 } },

@@ -71,7 +71,7 @@ namespace Game.Data
             set { this._adjustCommand(ref this._farmCommand, value); }
         }
 
-        public int CommerialCommand
+        public int CommercialCommand
         {
             get { return this._commercialCommand; }
             set { this._adjustCommand(ref this._commercialCommand, value); }
@@ -97,7 +97,7 @@ namespace Game.Data
             get
             {
                 return this.TotalCommand - this.FarmCommand
-                    - this.CommerialCommand
+                    - this.CommercialCommand
                     - this.DevelopmentCommand
                     - this.AntiDisasterCommand;
             }

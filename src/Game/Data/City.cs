@@ -158,8 +158,7 @@ namespace Game.Data
                 var enemies = this.GetConnectedCities()
                     .Where(c => c.KingdomId != 0 && c.KingdomId != this.KingdomId);
                 // Max throws on an empty sequence, so a city with no enemy neighbour returns 0.
-                var result = enemies.Count() == 0 ? default(int) : enemies.Max(c => c.ForceScore);
-                return result;
+                return enemies.Count() == 0 ? default(int) : enemies.Max(c => c.ForceScore);
             }
         }
 

@@ -97,9 +97,8 @@ namespace Game.Data
         public static Kingdom GetKingdom(this General general)
         {
             City city = general.GetCity();
-            // Both sides are cast to Element, so the comparison uses the != declared for Element.
             // Returns null when the general has no city.
-            return (Element)city != (Element)null ? city.GetKingdom() : null;
+            return city != null ? city.GetKingdom() : null;
         }
         /// <summary>
         /// 取得武将に所属する武器の取得

@@ -61,7 +61,7 @@ namespace Game.Data
             this.gainMethod = (EquipmentGainMethod)int.Parse(data[7]);
             this.feature = data[8];
             this.extraProperties = data[9];
-            // Every Populate call makes the item visible again, discarding an earlier Visiable =
+            // Every Populate call makes the item visible again, discarding an earlier Visible =
             // false.
             this.visible = true;
         }
@@ -95,7 +95,7 @@ namespace Game.Data
         /// 追加特性
         /// </summary>
         public string ExtraProperties { get { return this.extraProperties; } }
-        public bool Visiable { get { return this.visible; } set { this.visible = value; } }
+        public bool Visible { get { return this.visible; } set { this.visible = value; } }
         /// <summary>
         /// True only for EquipmentType.Armor.
         /// </summary>

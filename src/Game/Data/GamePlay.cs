@@ -42,7 +42,7 @@ namespace Game.Data
         /// </summary>
         public static GamePlay StartPlay(GameScenario scenario)
         {
-            GamePlay gamePlay = new GamePlay()
+            return new GamePlay()
             {
                 ScenarioId = scenario.Id,
                 ScenarioName = scenario.Name,
@@ -54,8 +54,6 @@ namespace Game.Data
                 attornery = new Attorney(3),
                 _currentMonthAttackCityIDs = new List<short>()
             };
-
-            return gamePlay;
         }
 
         public string ScenarioName { get { return scenarioName; } set { scenarioName = value; } }
@@ -78,7 +76,7 @@ namespace Game.Data
         public List<BattleField> BattleFields { get { return battleFields; } set { battleFields = value; } }
         public List<FightField> FightFields { get { return fightFields; } set { fightFields = value; } }
 
-        public Attorney Attornery { get { return attornery; } set { attornery = value; } }
+        public Attorney Attorney { get { return attornery; } set { attornery = value; } }
 
         public List<short> CurrentMonthAttackCityIDs { get { return _currentMonthAttackCityIDs; } set { _currentMonthAttackCityIDs = value; } }
     }

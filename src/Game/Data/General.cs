@@ -94,7 +94,7 @@ namespace Game.Data
 			if(morality == 0)
 				morality = int.Parse(data[6]);
 			// The city is also read again when status is still the default.
-			if(cityId == 0 || status == 0)
+			if(cityId == 0 || status == GeneralStatus.NotStart)
 				cityId = short.Parse(data[7]);
 			if(experience < 100)
 				experience =int.Parse(data[8]) * 100;
@@ -106,7 +106,7 @@ namespace Game.Data
 				armorId = short.Parse(data[11]);
 			if(level == 0)
 				level = int.Parse(data[13]);
-			if(status == 0)
+			if(status == GeneralStatus.NotStart)
 				status = (GeneralStatus)int.Parse(data[14]);
 
 			Name = data[1];
@@ -312,7 +312,7 @@ namespace Game.Data
 		{
 			get { return startYear; }
 		}
-		public GeneralStartMethod StartMothod
+		public GeneralStartMethod StartMethod
 		{
 			get { return startMothod; }
 		}

@@ -76,8 +76,7 @@ namespace Game.Data
                 City[] cities = this.GetCities();
                 General[] generals = this.GetGenerals();
 
-                int score = cities.Length * 1000 + generals.Length * 100 + ForceScore;
-                return score;
+                return cities.Length * 1000 + generals.Length * 100 + ForceScore;
             }
         }
 
@@ -85,8 +84,7 @@ namespace Game.Data
         {
             get
             {
-                int score = this.GetCities().Sum(g => g.ForceScore);
-                return score;
+                return this.GetCities().Sum(c => c.ForceScore);
             }
         }
 
@@ -94,8 +92,7 @@ namespace Game.Data
         {
             get
             {
-                int score = this.GetCities().Sum(g => g.EnemyForceScore);
-                return score;
+                return this.GetCities().Sum(c => c.EnemyForceScore);
             }
         }
 

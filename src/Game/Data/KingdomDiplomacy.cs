@@ -14,7 +14,7 @@ namespace Game.Data
         private int signMonths;
         private int leftMonths;
 
-        public short TagertKingdomId { get { return tagertKingdomId; } set { tagertKingdomId = value; } }
+        public short TargetKingdomId { get { return tagertKingdomId; } set { tagertKingdomId = value; } }
 
         public KingdomDiplomacyType Type { get { return type; } set { type = value; } }
 

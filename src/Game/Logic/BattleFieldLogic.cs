@@ -11,7 +11,7 @@ namespace Game.Logic {
     /// <summary>
     /// 一格戰場的寬高
     /// </summary>
-    public const int BATTLEFIELD_TITLE_LENGTH = 40;
+    public const int BATTLEFIELD_TILE_LENGTH = 40;
 
     /// <summary>
     /// 用座標取得軍團
@@ -43,16 +43,16 @@ namespace Game.Logic {
     public static TerrainType GetTerrainByPoint(this BattleField field, Point pos) {
       // Terrain is stored row by row with 32 squares per row, so (3, 2) reads index 2 * 32 + 3 =
       // 67. Points off the 32x20 grid are not checked here.
-      return (TerrainType)field.Terrain[pos.Y * 32 + pos.X];
+      return (TerrainType)field.Terrain[pos.Y * BattleField.WIDTH + pos.X];
     }
 
     /// <summary>
     /// 取得距離中範圍內的敵人
     /// </summary>
-    /// <returns>The distance enemy amies.</returns>
+    /// <returns>The distance enemy armies.</returns>
     /// <param name="army">Army.</param>
     /// <param name="range">Range.</param>
-    public static BattleArmy[] GetDistanceEnemyAmies(this BattleArmy army,int range) {
+    public static BattleArmy[] GetDistanceEnemyArmies(this BattleArmy army,int range) {
       return BattleLogic.CurrentBattle.AllActiveArmies.Where(b => b.Corps.Side != army.Corps.Side && Point.Distance(b.Location, army.Location) <= range).ToArray();
     }
 
@@ -73,7 +73,7 @@ namespace Game.Logic {
           Point newPoint = new Point(x, y);
           // Keeps squares inside the 32x20 grid whose Point.Distance from the centre is within
           // range, excluding the centre itself.
-          if (x >= 0 && x < 32 && y >= 0 && y < 20 && Point.Distance(point, newPoint) <= range) {
+          if (x >= 0 && x < BattleField.WIDTH && y >= 0 && y < BattleField.HEIGHT && Point.Distance(point, newPoint) <= range) {
             pointList.Add(newPoint);
           }
         }
@@ -84,9 +84,9 @@ namespace Game.Logic {
     /// <summary>
     /// 取得四周內的敵人軍隊
     /// </summary>
-    /// <returns>The around enemy amies.</returns>
+    /// <returns>The around enemy armies.</returns>
     /// <param name="army">Army.</param>
-    public static BattleArmy[] GetAroundEnemyAmies(this BattleArmy army) {
+    public static BattleArmy[] GetAroundEnemyArmies(this BattleArmy army) {
       Point[] aroundPoints = GetAroundPoints(army.Location);
       return BattleLogic.CurrentBattle.AllActiveArmies.Where(b => b.Corps.Side != army.Corps.Side && aroundPoints.Contains(b.Location)).ToArray();
     }
@@ -94,9 +94,9 @@ namespace Game.Logic {
     /// <summary>
     /// 取得四周內的友軍軍隊
     /// </summary>
-    /// <returns>The around friend amies.</returns>
+    /// <returns>The around friend armies.</returns>
     /// <param name="army">Army.</param>
-    public static BattleArmy[] GetAroundFriendAmies(BattleArmy army) {
+    public static BattleArmy[] GetAroundFriendArmies(BattleArmy army) {
       Point[] aroundPoints = GetAroundPoints(army.Location);
 
       return BattleLogic.CurrentBattle.AllActiveArmies.Where(b => b.Corps.Side == army.Corps.Side && aroundPoints.Contains(b.Location)).ToArray();
@@ -105,12 +105,12 @@ namespace Game.Logic {
     /// <summary>
     /// 取得某軍隊連通的之友軍
     /// </summary>
-    /// <returns>The connect friend amies.</returns>
+    /// <returns>The connect friend armies.</returns>
     /// <param name="army">Army.</param>
-    public static BattleArmy[] GetConnectFriendAmies(BattleArmy army) {
+    public static BattleArmy[] GetConnectFriendArmies(BattleArmy army) {
       List<BattleArmy> connectArmies = new List<BattleArmy>();
       connectArmies.Add(army);
-      _getConnectionFriendAmies(army, connectArmies);
+      _getConnectFriendArmies(army, connectArmies);
       // The starting army is seeded into the list so the search never adds it back; it is removed
       // before returning.
       connectArmies.RemoveAt(0);
@@ -122,15 +122,15 @@ namespace Game.Logic {
     /// </summary>
     /// <param name="centerArmy">Center army.</param>
     /// <param name="connectArmies">Connect armies.</param>
-    private static void _getConnectionFriendAmies(BattleArmy centerArmy, List<BattleArmy> connectArmies) {
-      BattleArmy[] aroundFriendAmies = GetAroundFriendAmies(centerArmy);
-      foreach (BattleArmy army in aroundFriendAmies) {
+    private static void _getConnectFriendArmies(BattleArmy centerArmy, List<BattleArmy> connectArmies) {
+      BattleArmy[] aroundFriendArmies = GetAroundFriendArmies(centerArmy);
+      foreach (BattleArmy army in aroundFriendArmies) {
         // Armies already collected are skipped, which keeps the recursion from cycling between
         // neighbours.
         if (connectArmies.Where(a => a.Equals(army)).Count() > 0)
           continue;
         connectArmies.Add(army);
-        _getConnectionFriendAmies(army, connectArmies);
+        _getConnectFriendArmies(army, connectArmies);
       }
     }
 
@@ -274,15 +274,15 @@ namespace Game.Logic {
     /// 尋找行軍範圍內的地圖座標
     /// </summary>
     /// <param name="battleField">Battle field.</param>
-    /// <param name="generalSpots">General spots.</param>
+    /// <param name="blockingArmies">Blocking armies.</param>
     /// <param name="totalActionPoint">Total action point.</param>
     /// <param name="army">Army.</param>
     /// <param name="currentPoint">Current point.</param>
     /// <param name="parentPathSpot">Parent path spot.</param>
     /// <param name="pathSpotList">Path spot list.</param>
-    private static void _findingPathForRange(BattleField battleField, BattleArmy[] generalSpots, int totalActionPoint, BattleArmy army, Point currentPoint, PathSpot parentPathSpot, List<PathSpot> pathSpotList) {
+    private static void _findingPathForRange(BattleField battleField, BattleArmy[] blockingArmies, int totalActionPoint, BattleArmy army, Point currentPoint, PathSpot parentPathSpot, List<PathSpot> pathSpotList) {
       // 遇到其他的軍隊就回傳
-      if (generalSpots.Count(g => g.Location == currentPoint) > 0) {
+      if (blockingArmies.Count(g => g.Location == currentPoint) > 0) {
         return;
       }
 
@@ -298,11 +298,11 @@ namespace Game.Logic {
 
       // A square already reached is re-expanded only when this path is strictly cheaper; otherwise
       // the search would revisit it forever.
-      PathSpot checkoutIsHave = pathSpotList.Where(p => p.SpotPoint.Equals(currentPoint)).FirstOrDefault();
+      PathSpot existingSpot = pathSpotList.Where(p => p.SpotPoint.Equals(currentPoint)).FirstOrDefault();
 
-      if (checkoutIsHave != null) {
-        if (cost < checkoutIsHave.Cost) {
-          pathSpotList.Remove(checkoutIsHave);
+      if (existingSpot != null) {
+        if (cost < existingSpot.Cost) {
+          pathSpotList.Remove(existingSpot);
         } else {
           return;
         }
@@ -319,7 +319,7 @@ namespace Game.Logic {
       Point[] aroundPoints = BattleFieldLogic.GetAroundPoints(currentPoint);
 
       // 遇到敵人的軍隊就回傳
-      if (currentPoint != army.Location && generalSpots.Count(g => aroundPoints.Contains(g.Location) && g.Corps.Side != army.Corps.Side) > 0) {
+      if (currentPoint != army.Location && blockingArmies.Count(g => aroundPoints.Contains(g.Location) && g.Corps.Side != army.Corps.Side) > 0) {
         return;
       }
 
@@ -329,7 +329,7 @@ namespace Game.Logic {
         if (parentPathSpot != null && point.Equals(parentPathSpot.SpotPoint)) {
           continue;
         }
-        _findingPathForRange(battleField, generalSpots, totalActionPoint, army, point, pathSpot, pathSpotList);
+        _findingPathForRange(battleField, blockingArmies, totalActionPoint, army, point, pathSpot, pathSpotList);
       }
     }
 
@@ -341,7 +341,7 @@ namespace Game.Logic {
     public static Vector2 GetBattleFieldPosition(Point fieldPoint) {
       // Converts a square to the centre of its 40-unit tile, with the origin shifted so square (0,
       // 0) lands at (20, 380). Square (16, 10) gives (20, -20).
-      return new Vector2(fieldPoint.X * BattleFieldLogic.BATTLEFIELD_TITLE_LENGTH + 20 - 640, 400 - fieldPoint.Y * BattleFieldLogic.BATTLEFIELD_TITLE_LENGTH - 20);
+      return new Vector2(fieldPoint.X * BattleFieldLogic.BATTLEFIELD_TILE_LENGTH + 20 - 640, 400 - fieldPoint.Y * BattleFieldLogic.BATTLEFIELD_TILE_LENGTH - 20);
     }
 
     /// <summary>
@@ -352,7 +352,7 @@ namespace Game.Logic {
     public static Point GetBattleFieldLocation(Vector2 fieldPoint) {
       // Inverse of GetBattleFieldPosition for the same 40-unit tiles: (20, 380) maps back to (0,
       // 0). The result is not clamped to the 32x20 grid.
-      return new Point(GameMath.Int((fieldPoint.x + 640) / 40), GameMath.Int((400 - fieldPoint.y) / 40));
+      return new Point(GameMath.Int((fieldPoint.x + 640) / BATTLEFIELD_TILE_LENGTH), GameMath.Int((400 - fieldPoint.y) / BATTLEFIELD_TILE_LENGTH));
     }
   }
 }

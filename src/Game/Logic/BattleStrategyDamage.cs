@@ -4,15 +4,15 @@ namespace Game.Logic {
   /// are filled by BattleStrategyLogic.CalculateStrategyDamage.
   /// </summary>
   public class BattleStrategyDamage {
-    public BattleStrategyDamage(BattleArmy caster, BattleArmy reciever, bool isMainTarget) {
-      this.Reciever = reciever;
+    public BattleStrategyDamage(BattleArmy caster, BattleArmy receiver, bool isMainTarget) {
+      this.Receiver = receiver;
       this.IsMainTarget = isMainTarget;
     }
 
     /// <summary>
     /// 受到計策的軍隊
     /// </summary>
-    public BattleArmy Reciever { get; private set; }
+    public BattleArmy Receiver { get; private set; }
 
     /// <summary>
     /// 是否為主要目標 (the one the caster aimed at; spread targets are false)

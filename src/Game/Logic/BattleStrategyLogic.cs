@@ -32,7 +32,7 @@ namespace Game.Logic
             var targetTerrain = BattleFieldLogic.GetTerrainByPoint(BattleLogic.CurrentBattle.BattleField, target.Location);
             // Counts only neighbouring allies of the target that stand outside a castle. Together
             // and Flame need at least one such ally to spread to.
-            var friendAmyArounds = BattleFieldLogic.GetAroundFriendAmies(target).Count(a => BattleFieldLogic.GetTerrainByPoint(BattleLogic.CurrentBattle.BattleField, a.Location) != TerrainType.Castle);
+            var aroundFriendCount = BattleFieldLogic.GetAroundFriendArmies(target).Count(a => BattleFieldLogic.GetTerrainByPoint(BattleLogic.CurrentBattle.BattleField, a.Location) != TerrainType.Castle);
             var casterTerrain = BattleFieldLogic.GetTerrainByPoint(BattleLogic.CurrentBattle.BattleField, caster.Location);
             // Range 1 alone would also allow a diagonal neighbour. Requiring a shared X or Y
             // limits the target to the four orthogonal cells.
@@ -72,7 +72,7 @@ namespace Game.Logic
                     isUsable = targetTerrain == TerrainType.Castle && isLocationInCross && isHasArmy;
                     break;
                 case BattleStrategy.Together:
-                    isUsable = (targetTerrain == TerrainType.Mounain || targetTerrain == TerrainType.Forest) && friendAmyArounds > 0;
+                    isUsable = (targetTerrain == TerrainType.Mounain || targetTerrain == TerrainType.Forest) && aroundFriendCount > 0;
                     break;
                 case BattleStrategy.Rock:
                     // Rock checks the caster's own tile, not the target's. The caster must stand
@@ -84,8 +84,8 @@ namespace Game.Logic
                 case BattleStrategy.Flood:
                     // Needs an allied neighbour that is also on a river. In the damage step, the
                     // spread then follows connected river armies, not only neighbours.
-                    var riverAroundAmies = BattleFieldLogic.GetAroundFriendAmies(target).Count(a => BattleFieldLogic.GetTerrainByPoint(BattleLogic.CurrentBattle.BattleField, a.Location) == TerrainType.River);
-                    isUsable = (targetTerrain == TerrainType.River && riverAroundAmies > 0);
+                    var riverFriendCount = BattleFieldLogic.GetAroundFriendArmies(target).Count(a => BattleFieldLogic.GetTerrainByPoint(BattleLogic.CurrentBattle.BattleField, a.Location) == TerrainType.River);
+                    isUsable = (targetTerrain == TerrainType.River && riverFriendCount > 0);
                     break;
                 case BattleStrategy.Ambush:
                     // 100 matches the fixed cost Ambush charges the caster's own troops in
@@ -96,7 +96,7 @@ namespace Game.Logic
                     isUsable = casterTerrain == TerrainType.Castle && isLocationInCross && isHasArmy;
                     break;
                 case BattleStrategy.Flame:
-                    isUsable = ((isTerrainBurnable || targetTerrain == TerrainType.Forest) && friendAmyArounds > 0);
+                    isUsable = ((isTerrainBurnable || targetTerrain == TerrainType.Forest) && aroundFriendCount > 0);
                     break;
                 case BattleStrategy.Voodoo:
                     isUsable = ((isTerrainBurnable || targetTerrain == TerrainType.Forest || targetTerrain == TerrainType.Mounain) && isHasArmy);
@@ -125,15 +125,15 @@ namespace Game.Logic
             {
                 // Together hits every neighbour, including the in-castle ones that the usability
                 // count ignored.
-                targetArmies.AddRange(BattleFieldLogic.GetAroundFriendAmies(target));
+                targetArmies.AddRange(BattleFieldLogic.GetAroundFriendArmies(target));
             }
             else if (strategy == BattleStrategy.Chain || strategy == BattleStrategy.Flood)
             {
-                targetArmies.AddRange(BattleFieldLogic.GetConnectFriendAmies(target).Where(a => BattleFieldLogic.GetTerrainByPoint(BattleLogic.CurrentBattle.BattleField, a.Location) == TerrainType.River));
+                targetArmies.AddRange(BattleFieldLogic.GetConnectFriendArmies(target).Where(a => BattleFieldLogic.GetTerrainByPoint(BattleLogic.CurrentBattle.BattleField, a.Location) == TerrainType.River));
             }
             else if (strategy == BattleStrategy.Flame)
             {
-                targetArmies.AddRange(BattleFieldLogic.GetConnectFriendAmies(target));
+                targetArmies.AddRange(BattleFieldLogic.GetConnectFriendArmies(target));
             }
 
             damages.AddRange(targetArmies.Select(a => new BattleStrategyDamage(caster, a, false)));
@@ -186,22 +186,22 @@ namespace Game.Logic
                 // never leave negative troops.
                 if (damageCalc > 0)
                 {
-                    damage.ArmyReduce = GameMath.Cut(damage.Reciever.General.Army, damageCalc, 0);
+                    damage.ArmyReduce = GameMath.Cut(damage.Receiver.General.Army, damageCalc, 0);
                 }
 
                 if (strategy == BattleStrategy.Trap || strategy == BattleStrategy.Rock)
                 {
                     // For example, a roll of 6, Level 5 and Intelligence plus Force of 150 gives
                     // 6*(4+15)/10 = 11. The floor of 1 keeps stamina from reaching zero.
-                    var stamianCalc = GameMath.Rand(5, 7) * (caster.General.Level - 1 + (caster.General.Intelligence + caster.General.Force) / 10) / 10;
-                    damage.StaminaReduce = GameMath.Cut(damage.Reciever.General.CurrentStamina, stamianCalc, 1);
+                    var staminaCalc = GameMath.Rand(5, 7) * (caster.General.Level - 1 + (caster.General.Intelligence + caster.General.Force) / 10) / 10;
+                    damage.StaminaReduce = GameMath.Cut(damage.Receiver.General.CurrentStamina, staminaCalc, 1);
                 }
 
                 if (strategy == BattleStrategy.FireArrow)
                 {
                     // Not capped. For example, 1000 food with a roll of 12 and Intelligence 60
                     // gives 120 + 12 = 132, so a small store can go below zero.
-                    damage.FoodReduce = damage.Reciever.Corps.Food * GameMath.Rand(10, 14) / 100 + caster.General.Intelligence / 5;
+                    damage.FoodReduce = damage.Receiver.Corps.Food * GameMath.Rand(10, 14) / 100 + caster.General.Intelligence / 5;
                 }
 
                 if (strategy == BattleStrategy.False)
@@ -244,22 +244,22 @@ namespace Game.Logic
                     }
                     else
                     {
-                        damage.Reciever.General.Army -= damage.ArmyReduce;
+                        damage.Receiver.General.Army -= damage.ArmyReduce;
                         exp += damage.ArmyReduce;
                     }
                 }
                 if (damage.StaminaReduce > 0)
                 {
-                    damage.Reciever.General.CurrentStamina -= damage.StaminaReduce;
+                    damage.Receiver.General.CurrentStamina -= damage.StaminaReduce;
                     exp += damage.StaminaReduce;
                 }
                 if (damage.FoodReduce > 0)
                 {
-                    damage.Reciever.Corps.Food -= damage.FoodReduce;
+                    damage.Receiver.Corps.Food -= damage.FoodReduce;
                 }
                 if (damage.Betray)
                 {
-                    _befriendBattleArmy(caster, damage.Reciever);
+                    _befriendBattleArmy(caster, damage.Receiver);
                 }
                 // One effect per hit cell. Turn is set to the stop length, or 1 when there is no
                 // stop.
@@ -271,7 +271,7 @@ namespace Game.Logic
                     {
                         Id = delayDamageGuid,
                         Caster = caster,
-                        Location = damage.Reciever.Location,
+                        Location = damage.Receiver.Location,
                         Stop = damage.StopTurn > 0,
                         Strategy = strategy,
                         Turn = damage.StopTurn > 0 ? damage.StopTurn : 1,
@@ -283,7 +283,7 @@ namespace Game.Logic
                 {
                     // Ambush traps every cell connected by terrain to the receiver, each for one
                     // turn with damage worked out later.
-                    var targetPoints = BattleFieldLogic.GetConnectTerrainPoints(damage.Reciever.Location);
+                    var targetPoints = BattleFieldLogic.GetConnectTerrainPoints(damage.Receiver.Location);
                     foreach (var targetPoint in targetPoints)
                     {
                         _addDelayStrategyByLocation(new BattleDelayStrategy
@@ -319,7 +319,7 @@ namespace Game.Logic
             return DelayDamages.Where(d => d.Location == army.Location && d.Caster.Corps.Side != army.Corps.Side).FirstOrDefault();
         }
 
-        public static BattleDelayStrategy[] GetDelayStrategesBySide(BattleSide side)
+        public static BattleDelayStrategy[] GetDelayStrategiesBySide(BattleSide side)
         {
             return DelayDamages.Where(d => d.Caster.Corps.Side != side).ToArray();
         }

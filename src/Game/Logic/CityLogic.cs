@@ -82,12 +82,12 @@ namespace Game.Logic
         public static int DevelopCommerce(this City city, General operater, int fee)
         {
             if (city.Gold < fee) return 0;
-            var commerece = CoreMethod.City_Develop(operater, fee);
-            city.Commerce += commerece;
+            var commerce = CoreMethod.City_Develop(operater, fee);
+            city.Commerce += commerce;
             city.Gold -= fee;
-            city.Rule += commerece >= 32 ? 2 : 1;
-            CoreMethod.General_AddMorality(operater, commerece / 32.0f);
-            return commerece;
+            city.Rule += commerce >= 32 ? 2 : 1;
+            CoreMethod.General_AddMorality(operater, commerce / 32.0f);
+            return commerce;
         }
 
         /// <summary>
@@ -112,7 +112,7 @@ namespace Game.Logic
         public static int AddPopulation(this City city, General operater, int fee)
         {
             if (city.Gold < fee) return 0;
-            var population = CoreMethod.City_AddPopuliation(operater, fee);
+            var population = CoreMethod.City_AddPopulation(operater, fee);
             city.Population += population;
             city.Gold -= fee;
             city.Rule++;
@@ -127,10 +127,8 @@ namespace Game.Logic
         {
             var generals = city.GetGenerals();
             var kingdom = city.GetKingdom();
-            // The Element cast routes the null check through the base type's comparison rather
-            // than City's own equality. With no generals or no kingdom, the city is left without a
-            // leader.
-            if (generals.Length > 0 && (Element) kingdom != null)
+            // With no generals or no kingdom, the city is left without a leader.
+            if (generals.Length > 0 && kingdom != null)
             {
                 var king = kingdom.GetKing();
                 // The king always leads the city he is in. Otherwise a current leader who is still
@@ -152,19 +150,19 @@ namespace Game.Logic
         /// <summary>
         ///     设置领导
         /// </summary>
-        public static void AssignLeader(this City city, General genral, bool force = false)
+        public static void AssignLeader(this City city, General general, bool force = false)
         {
-            if (city.LeaderId == genral.Id) return;
-            var oldCity = genral.GetCity();
+            if (city.LeaderId == general.Id) return;
+            var oldCity = general.GetCity();
             // Unless forced, a city led by the king keeps him as its leader. The early exit comes
             // before the general is moved, so nothing changes in that case.
             if (city.LeaderId == city.GetKingdom().KingGeneralId && !force) return;
-            city.LeaderId = genral.Id;
-            genral.CityId = city.Id;
+            city.LeaderId = general.Id;
+            general.CityId = city.Id;
             // If the general led another city, that city needs a new leader. The general's CityId
             // has already changed, so he no longer counts among its generals.
-            if ((Element) oldCity != null && oldCity != city &&
-                oldCity.LeaderId == genral.Id)
+            if (oldCity != null && oldCity != city &&
+                oldCity.LeaderId == general.Id)
                 oldCity.AutoAssignLeader();
         }
 
@@ -270,14 +268,14 @@ namespace Game.Logic
         {
             // The gain is computed from the king, not from the rewarded general or the city
             // leader.
-            var force = CoreMethod.General_AddLoyal(source.GetKingdom().GetKing(), resource);
+            var loyalGain = CoreMethod.General_AddLoyal(source.GetKingdom().GetKing(), resource);
             source.RemoveResource(resource);
             // The loyalty gain is capped so Loyal never goes above 99. For example, with Loyal 95
             // a computed gain of 10 becomes 4. The resource is spent in full even when the gain is
             // capped.
-            force = Mathf.Min(force, 99 - general.Loyal);
-            general.Loyal += force;
-            return force;
+            loyalGain = Mathf.Min(loyalGain, 99 - general.Loyal);
+            general.Loyal += loyalGain;
+            return loyalGain;
         }
 
         /// <summary>
@@ -286,15 +284,15 @@ namespace Game.Logic
         public static int GivePeople(this City source, CityResource resource)
         {
             var leader = source.GetLeader();
-            var people = CoreMethod.City_AddRule(leader, resource);
+            var ruleGain = CoreMethod.City_AddRule(leader, resource);
             source.RemoveResource(resource);
-            source.Rule += people;
+            source.Rule += ruleGain;
             var king = source.GetKingdom().GetKing();
-            CoreMethod.General_AddMorality(king, people / 20.0f);
+            CoreMethod.General_AddMorality(king, ruleGain / 20.0f);
             // The king gains morality first. The leader gains the same amount only when he is not
             // the king, so no one is credited twice.
-            if (king != leader) CoreMethod.General_AddMorality(leader, people / 20.0f);
-            return people;
+            if (king != leader) CoreMethod.General_AddMorality(leader, ruleGain / 20.0f);
+            return ruleGain;
         }
 
         /// <summary>
@@ -377,10 +375,10 @@ namespace Game.Logic
             // is spent per pass. The final search always spends one, which guarantees the loop
             // ends. The city must have at least one general, because First() throws on an empty
             // list.
-            var attorney = GameData.GetGamePlay().Attornery;
+            var attorney = GameData.GetGamePlay().Attorney;
             var generals = city.GetGenerals();
             var farm = attorney.FarmCommand;
-            var commerce = attorney.CommerialCommand;
+            var commerce = attorney.CommercialCommand;
             var development = attorney.DevelopmentCommand;
             var anti = attorney.AntiDisasterCommand;
             var leader = generals.OrderByDescending(g => g.Morality).First();
@@ -389,11 +387,11 @@ namespace Game.Logic
                 var oldCount = GameData.GetGamePlay().CommandCount;
                 if (attorney.AutoCure)
                 {
-                    var genral =
+                    var general =
                         generals.Where(g => g.CurrentStamina < g.Stamina)
                                 .OrderByDescending(g => g.ForceScore)
                                 .FirstOrDefault();
-                    if (genral != null && genral.Cure() > 0)
+                    if (general != null && general.Cure() > 0)
                         GameData.GetGamePlay().CommandCount--;
                 }
                 if (attorney.AutoRecruit && oldCount == GameData.GetGamePlay().CommandCount)

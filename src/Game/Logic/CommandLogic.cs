@@ -438,9 +438,9 @@ namespace Game.Logic
                     // recorded as won by the attacker, and no fight is started.
                     if (command.TargetCity.KingdomId == 0)//如果是空城直接占领
                     {
-                        Battle b = new Battle(command.CurrentCity, command.TargetCity, attackerCorps, null, BattleSide.None);
-                        b.WinSide = BattleSide.Attack;
-                        command.Result = b;
+                        Battle battle = new Battle(command.CurrentCity, command.TargetCity, attackerCorps, null, BattleSide.None);
+                        battle.WinSide = BattleSide.Attack;
+                        command.Result = battle;
                         command.ResultDescription = string.Format("{0}率领的军队成功占领了{1}!", GameUI.FormatSuccess(attackerCorps.Leader.General.Name), GameUI.FormatSuccess(command.TargetCity.Name));
                     }
                     else
@@ -474,12 +474,12 @@ namespace Game.Logic
                     break;
                 case GameOrder.ORDER_GIVE_PEOPLE:
                     CityResource cr = new CityResource() { Food = command.NeedFood, Gold = command.NeedGold };
-                    int v = CityLogic.GivePeople(c, cr);
-                    command.ResultDescription = string.Format("{0}的统治上升{1}!", GameUI.FormatSuccess(c.Name), GameUI.FormatSuccess(v));
+                    int ruleGain = CityLogic.GivePeople(c, cr);
+                    command.ResultDescription = string.Format("{0}的统治上升{1}!", GameUI.FormatSuccess(c.Name), GameUI.FormatSuccess(ruleGain));
                     break;
                 case GameOrder.ORDER_STUDY:
-                    int ivv = GeneralLogic.Study(g);
-                    command.ResultDescription = string.Format("通过学习,{0}的智力上升{1}!", GameUI.FormatSuccess(g.Name), GameUI.FormatSuccess(ivv));
+                    int intelligenceGain = GeneralLogic.Study(g);
+                    command.ResultDescription = string.Format("通过学习,{0}的智力上升{1}!", GameUI.FormatSuccess(g.Name), GameUI.FormatSuccess(intelligenceGain));
                     break;
                 case GameOrder.ORDER_CURE:
                     int hp = GeneralLogic.Cure(g);
@@ -523,8 +523,8 @@ namespace Game.Logic
                     command.ResultDescription = discordValue > 0 ? string.Format("离间成功,降低{0}的忠诚度{1}!", GameUI.FormatSuccess(command.TargetGeneral.Name), GameUI.FormatSuccess(discordValue)) : "非常遗憾,对方不为所动!";
                     break;
                 case GameOrder.ORDER_INSTIGATE_DEFECTION:
-                    bool instigateDefecion = GeneralLogic.InstigateDefection(command.CurrentGeneral, command.TargetGeneral);
-                    command.ResultDescription = instigateDefecion ? string.Format("笼络成功,{0}已经加入我军!", GameUI.FormatSuccess(command.TargetGeneral.Name)) : "非常遗憾,对方不为所动!";
+                    bool defected = GeneralLogic.InstigateDefection(command.CurrentGeneral, command.TargetGeneral);
+                    command.ResultDescription = defected ? string.Format("笼络成功,{0}已经加入我军!", GameUI.FormatSuccess(command.TargetGeneral.Name)) : "非常遗憾,对方不为所动!";
                     break;
                 case GameOrder.ORDER_HISTORY:
                     command.ResultDescription = "我的历史事迹已经载入史册!";
@@ -532,10 +532,10 @@ namespace Game.Logic
                 case GameOrder.ORDER_REWARD_GOLD:
                 case GameOrder.ORDER_REWARD_TREASURE:
                     CityResource rewardCR = new CityResource() { Gold = command.NeedGold, Treasure = command.NeedTreasure };
-                    int lv = CityLogic.RewardGeneral(c, g, rewardCR);
+                    int loyalGain = CityLogic.RewardGeneral(c, g, rewardCR);
                     // A result of zero or less means loyalty did not rise and the general is
                     // displeased.
-                    command.ResultDescription = lv > 0 ? string.Format("多谢主公赏赐(忠诚度提高了{0})!", GameUI.FormatSuccess(lv)) : "我表示非常遗憾!";
+                    command.ResultDescription = loyalGain > 0 ? string.Format("多谢主公赏赐(忠诚度提高了{0})!", GameUI.FormatSuccess(loyalGain)) : "我表示非常遗憾!";
                     break;
                 case GameOrder.ORDER_FOOD_GOLD:
                     int golds = CityLogic.SellFood(c, command.NeedFood);
@@ -546,8 +546,8 @@ namespace Game.Logic
                     command.ResultDescription = string.Format("通过支付{0}两金换取了{1}石米!", GameUI.FormatDanger(command.NeedGold), GameUI.FormatSuccess(foods));
                     break;
                 case GameOrder.ORDER_SELL_TREASURE:
-                    int tgolds = CityLogic.SellTreasure(c, command.NeedTreasure);
-                    command.ResultDescription = string.Format("通过卖出{0}个宝换取了{1}两金!", GameUI.FormatDanger(command.NeedTreasure), GameUI.FormatSuccess(tgolds));
+                    int treasureGold = CityLogic.SellTreasure(c, command.NeedTreasure);
+                    command.ResultDescription = string.Format("通过卖出{0}个宝换取了{1}两金!", GameUI.FormatDanger(command.NeedTreasure), GameUI.FormatSuccess(treasureGold));
                     break;
                 case GameOrder.ORDER_BUY_EQUIPMENT_BLADE:
                 case GameOrder.ORDER_BUY_EQUIPMENT_SWORD:

@@ -108,12 +108,12 @@ namespace Game.Logic
             // same pair does not duel again at once.
             FightArmyLogic.RemoveStrategy(LeftGeneral, FightStrategy.Challenge);
             FightArmyLogic.RemoveStrategy(RightGeneral, FightStrategy.Challenge);
-            int d = Point.Distance(LeftGeneral.Leader.Location, RightGeneral.Leader.Location);
-            if (LeftGeneral.Leader.Status == FightUnitStatus.Flee && d > 1)//不在相邻位置启动战斗会造成下次战斗无法发现
+            int distance = Point.Distance(LeftGeneral.Leader.Location, RightGeneral.Leader.Location);
+            if (LeftGeneral.Leader.Status == FightUnitStatus.Flee && distance > 1)//不在相邻位置启动战斗会造成下次战斗无法发现
             {
                 LeftGeneral.Leader.Status = FightUnitStatus.Idle;
             }
-            if (RightGeneral.Leader.Status == FightUnitStatus.Flee && d > 1)
+            if (RightGeneral.Leader.Status == FightUnitStatus.Flee && distance > 1)
             {
                 RightGeneral.Leader.Status = FightUnitStatus.Idle;
             }

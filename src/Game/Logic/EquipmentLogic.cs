@@ -10,14 +10,14 @@ namespace Game.Logic
         {
             // Lists the equipment of the given type and gain method that passes every restriction,
             // for this city and, where given, this general.
-            return GameData.GetEquipmentsByType(method, type).Where(e => checkEquipmentAvaiable(e, city, general)).ToArray();
+            return GameData.GetEquipmentsByType(method, type).Where(e => checkEquipmentAvailable(e, city, general)).ToArray();
         }
 
-        static bool checkEquipmentAvaiable(Equipment equipment, City city = null, General general = null)
+        static bool checkEquipmentAvailable(Equipment equipment, City city = null, General general = null)
         {
             // Each feature key adds a restriction, and all of them must hold. When a general-based
             // key is present and no general is given, the item is refused.
-            bool result = equipment != null && equipment.Visiable;
+            bool result = equipment != null && equipment.Visible;
             int val = 0;
             if (result && equipment.Feature.GetSpecialProperty<int>("O", out val))
             {
@@ -93,10 +93,10 @@ namespace Game.Logic
         /// kingdom. Items are tried in order, and the first one that has an eligible general is the
         /// one given.
         /// </summary>
-        public static bool GenerateMysticalEquipment(out Equipment equipment, out General genral)
+        public static bool GenerateMysticalEquipment(out Equipment equipment, out General general)
         {
             equipment = null;
-            genral = null;
+            general = null;
             bool result = false;
             int rate = 0;
             Equipment[] equipments = GameData.GetEquipmentsByType( EquipmentGainMethod.Rand, EquipmentType.All);
@@ -110,12 +110,12 @@ namespace Game.Logic
                 }
                 // Only generals whose current weapon and armor are both ordinary can receive the
                 // item, so no general gets a second special piece this way.
-                General[] gs = GameData.GetAllEmployedGenerals().Where(g => KingdomLogic.IsAI(g.GetKingdom()) && !g.GetWeapon().IsSpecial() && !g.GetArmor().IsSpecial() && checkEquipmentAvaiable(item,null,g)).ToArray();
-                if (gs.Length > 0)
+                General[] candidates = GameData.GetAllEmployedGenerals().Where(g => KingdomLogic.IsAI(g.GetKingdom()) && !g.GetWeapon().IsSpecial() && !g.GetArmor().IsSpecial() && checkEquipmentAvailable(item,null,g)).ToArray();
+                if (candidates.Length > 0)
                 {
-                    genral = GameMath.RandomItem(gs);
+                    general = GameMath.RandomItem(candidates);
                     equipment = item;
-                    GeneralLogic.GainEquipment(genral, equipment);
+                    GeneralLogic.GainEquipment(general, equipment);
                     result = true;
                     break;
                 }

@@ -8,7 +8,7 @@ namespace Game.Logic {
 		/// <summary>
 		/// 计策结束事件
 		/// </summary>
-		internal static event FightStrategyHandler OnUseStragegy;
+		internal static event FightStrategyHandler OnUseStrategy;
 		/// <summary>
 		/// 是否已经使用某种计策
 		/// </summary>
@@ -86,7 +86,7 @@ namespace Game.Logic {
 			army.StrategyPoint -= cost;
 			// Raised even when no handler is attached, which throws a NullReferenceException; a
 			// subscriber must exist before any strategy is used.
-			OnUseStragegy.Invoke(army, strategy, success);
+			OnUseStrategy.Invoke(army, strategy, success);
 		}
 		/// <summary>
 		/// 按编队顺序生成单位
@@ -114,7 +114,7 @@ namespace Game.Logic {
 			//存放特殊情况下能够比满额士兵更优先上场的士兵
 			Queue<FightUnit> priorityQueue = new Queue<FightUnit>();
 			int totalAmount = leader_general.Army;
-			int intAmount = 100;
+			int squadAmount = 100;
 			// Walks unit types downward from Infantry to Cavary, so higher types claim soldiers
 			// first and later types get what remains.
 			for(FightUnitType type = FightUnitType.Infantry; type >= FightUnitType.Cavary; type--) {
@@ -129,7 +129,7 @@ namespace Game.Logic {
 				// Troops are split into squads of 100. Example: 350 soldiers with room for 5 units
 				// gives fullAmount 3 and surplusAmount 50, so a 50-man unit is queued first, then
 				// three 100-man units.
-				int surplusAmount = totalAmount % intAmount, fullAmount = totalAmount / intAmount;
+				int surplusAmount = totalAmount % squadAmount, fullAmount = totalAmount / squadAmount;
 				// The leftover squad is only made when there is spare unit capacity for this type;
 				// otherwise the remainder carries over to the next type.
 				if(fullAmount < unitCount && surplusAmount > 0) {
@@ -141,16 +141,16 @@ namespace Game.Logic {
 					});
 					totalAmount -= surplusAmount;
 				}
-				int num = GameMath.Min(fullAmount, unitCount);
-				for(int i = 0; i < num; i++) {
+				int squadCount = GameMath.Min(fullAmount, unitCount);
+				for(int i = 0; i < squadCount; i++) {
 					priorityQueue.Enqueue(new FightUnit() {
 						FightArmy = fightArmy,
 						Type = type,
-						Amount = intAmount,
+						Amount = squadAmount,
 						Direction = fightArmy.GetForwardDirection()
 					});
 				}
-				totalAmount -= num * intAmount;
+				totalAmount -= squadCount * squadAmount;
 			}
 			// Ids and locations are given in queue order after the leader, so partial squads take
 			// the earlier formation points.

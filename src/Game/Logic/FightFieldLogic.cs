@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace Game.Logic {
 	internal static class FightFieldLogic {
-		public const int FIGHTFIELD_TITLE_LENGTH = 40;
+		public const int FIGHTFIELD_TILE_LENGTH = 40;
 		/// <summary>
 		/// 获取方向
 		/// </summary>
@@ -72,8 +72,7 @@ namespace Game.Logic {
 		/// <returns>The unit by location.</returns>
 		/// <param name="fieldPoint">Field point.</param>
 		public static FightUnit GetUnitByLocation(Point fieldPoint) {
-			var unit = FightLogic.GetAllActiveUnits().Where(u => u.Location.Equals(fieldPoint)).FirstOrDefault();
-			return unit;
+			return FightLogic.GetAllActiveUnits().Where(u => u.Location.Equals(fieldPoint)).FirstOrDefault();
 		}
 		/// <summary>
 		/// 在移动距离内获取最靠近攻击者的合理坐标
@@ -89,13 +88,13 @@ namespace Game.Logic {
 		/// <returns>The near valid locations direction.</returns>
 		/// <param name="location">Location.</param>
 		/// <param name="target">Target.</param>
-		/// <param name="perferDirection">Perfer direction.</param>
-		public static Point FindTowardLocation(FightUnit unit, Point target, FightUnitDirection perferDirection) {
+		/// <param name="preferDirection">Prefer direction.</param>
+		public static Point FindTowardLocation(FightUnit unit, Point target, FightUnitDirection preferDirection) {
 			List<Point> results = new List<Point>();
 			Point current = unit.Location;
-			Point upDir = (current.Y < target.Y) ? Point.Down : Point.Up;
+			Point verticalDir = (current.Y < target.Y) ? Point.Down : Point.Up;
 			if(current.Y == target.Y) {
-				upDir = Point.Zero;
+				verticalDir = Point.Zero;
 			}
 			Point towardDir = (current.X < target.X) ? Point.Right : Point.Left;
 			if(current.X == target.X) {
@@ -113,12 +112,12 @@ namespace Game.Logic {
 					results.Add(target);
 				} else {
 					//相对斜方向
-					results.Add(current + upDir);
+					results.Add(current + verticalDir);
 					results.Add(current + towardDir);
 				}
 				// Also tries a cell beside the target on the preferred side, so the unit can go
 				// around it.
-				Point addition = (perferDirection == FightUnitDirection.Left) ? Point.Left : Point.Right;
+				Point addition = (preferDirection == FightUnitDirection.Left) ? Point.Left : Point.Right;
 				Point newTarget = target + addition;
 				if(IsValidFightFieldLocation(unit, newTarget)) {
 					if(Point.Distance(current, newTarget) == 1) {
@@ -140,14 +139,14 @@ namespace Game.Logic {
 						Point down = current + Point.Down + towardDir;
 						bool downValid = IsValidFightFieldLocation(unit, down);
 						if(upValid && downValid) {
-							bool upORDown = current.Y == target.Y ? GameMath.Percentage(0.5f) : current.Y > target.Y;
-							results.Add(current + (upORDown ? Point.Up : Point.Down));
-							results.Add(current + (upORDown ? Point.Down : Point.Up));
+							bool upFirst = current.Y == target.Y ? GameMath.Percentage(0.5f) : current.Y > target.Y;
+							results.Add(current + (upFirst ? Point.Up : Point.Down));
+							results.Add(current + (upFirst ? Point.Down : Point.Up));
 						} else if(upValid || downValid) {
 							results.Add(current + (upValid ? Point.Up : Point.Down));
 							results.Add(current + (upValid ? Point.Down : Point.Up));
 						} else if(current.Y != target.Y) {
-							results.Add(current + upDir);
+							results.Add(current + verticalDir);
 						}
 					} else {
 						//弓兵总是用尽量的方式突破
@@ -156,15 +155,15 @@ namespace Game.Logic {
 							if(current.Y == target.Y) {
 								results.Add(current + (GameMath.Percentage(0.5f) ? Point.Up : Point.Down));
 							} else {
-								results.Add(current + upDir);
+								results.Add(current + verticalDir);
 							}
 						} else {
-							results.Add(current + upDir);
+							results.Add(current + verticalDir);
 							results.Add(current + towardDir);
 						}
 					}
 				} else {
-					results.Add(current + upDir);
+					results.Add(current + verticalDir);
 				}
 			}
 			// Candidates are tried in order and the first passable one wins; the result is null
@@ -176,11 +175,10 @@ namespace Game.Logic {
 		/// </summary>
 		/// <returns>The best target.</returns>
 		/// <param name="current">Current.</param>
-		public static FightUnit FindBestTarget(this FightUnit current, bool excludeGenetal = false, int addRange = 0) {
-			FightUnit enemy = null;
+		public static FightUnit FindBestTarget(this FightUnit current, bool excludeGeneral = false, int addRange = 0) {
 			FightArmy opponent = (current.FightArmy.Side == FightSide.Attacker) ? FightLogic.CurrentFight.Defender : FightLogic.CurrentFight.Attacker;
 			var enemies = opponent.Units.Where(u => u.Status != FightUnitStatus.Dead && u.Status != FightUnitStatus.Flee);
-			if(excludeGenetal) {
+			if(excludeGeneral) {
 				enemies = enemies.Where(u => u.Type != FightUnitType.General);
 			}
 			List<FightUnit> targets = new List<FightUnit>();
@@ -204,8 +202,7 @@ namespace Game.Logic {
 				targets.Add(right);
 			}
 			// On equal Priority the first candidate kept wins, in the order up, down, left, right.
-			enemy = targets.OrderByDescending(u => u.Priority).FirstOrDefault();
-			return enemy;
+			return targets.OrderByDescending(u => u.Priority).FirstOrDefault();
 		}
 		/// <summary>
 		/// 获取攻击角色的敌人
@@ -214,9 +211,8 @@ namespace Game.Logic {
 		/// <param name="current">Current.</param>
 		public static FightUnit[] FindAttackingEnemies(this FightUnit current) {
 			FightArmy opponent = (current.FightArmy.Side == FightSide.Attacker) ? FightLogic.CurrentFight.Defender : FightLogic.CurrentFight.Attacker;
-			FightUnit[] enemies = opponent.Units.Where(u => u.Status != FightUnitStatus.Dead && u.Status != FightUnitStatus.Flee
+			return opponent.Units.Where(u => u.Status != FightUnitStatus.Dead && u.Status != FightUnitStatus.Flee
 				&& (u.Location.X == current.Location.X || u.Location.Y == current.Location.Y) && Point.Range(u.Location, current.Location) <= u.AttackRange).ToArray();
-			return enemies;
 		}
 		/// <summary>
 		/// 战场 位置 转换为 局部位置
@@ -226,7 +222,7 @@ namespace Game.Logic {
 		public static Vector2 GetFightFieldPosition(Point fieldPoint) {
 			// Each tile is 40 units, with the origin at the field centre. Example: cell (0,0) maps
 			// to (-380, 160), the centre of the top-left tile.
-			return new Vector2(fieldPoint.X * FIGHTFIELD_TITLE_LENGTH + FIGHTFIELD_TITLE_LENGTH / 2 - 400, 180 - fieldPoint.Y * FIGHTFIELD_TITLE_LENGTH - FIGHTFIELD_TITLE_LENGTH / 2);
+			return new Vector2(fieldPoint.X * FIGHTFIELD_TILE_LENGTH + FIGHTFIELD_TILE_LENGTH / 2 - 400, 180 - fieldPoint.Y * FIGHTFIELD_TILE_LENGTH - FIGHTFIELD_TILE_LENGTH / 2);
 		}
 		/// <summary>
 		/// 局部位置 转换为 战场位置
@@ -234,10 +230,9 @@ namespace Game.Logic {
 		/// <returns>field location.</returns>
 		/// <param name="fieldPoint">Field pos.</param>
 		public static Point GetFightFieldLocation(Vector2 fieldPoint) {
-			// Inverse of GetFightFieldPosition, using the hard-coded tile size 40; any position
-			// inside a tile maps back to that tile's cell.
-			Point current = new Point(GameMath.Int((fieldPoint.x + 400) / 40), GameMath.Int((180 - fieldPoint.y) / 40));
-			return current;
+			// Inverse of GetFightFieldPosition; any position inside a tile maps back to that tile's
+			// cell.
+			return new Point(GameMath.Int((fieldPoint.x + 400) / FIGHTFIELD_TILE_LENGTH), GameMath.Int((180 - fieldPoint.y) / FIGHTFIELD_TILE_LENGTH));
 		}
 	}
 }

@@ -114,8 +114,8 @@ namespace Game.Logic {
 		/// 战斗 扩展：在移动距离内获取最靠近目标的合理坐标
 		/// </summary>
 		/// <returns>The next location, or null when blocked or already there.</returns>
-		public static Point FindTowardLocation(this Fight fight, FightUnit unit, Point target, FightUnitDirection perferDirection) {
-			return FightFieldLogic.FindTowardLocation(unit, target, perferDirection);
+		public static Point FindTowardLocation(this Fight fight, FightUnit unit, Point target, FightUnitDirection preferDirection) {
+			return FightFieldLogic.FindTowardLocation(unit, target, preferDirection);
 		}
 		static bool _canAction(FightUnit unit) {
 			return unit.Status != FightUnitStatus.Dead && unit.Status != FightUnitStatus.Flee

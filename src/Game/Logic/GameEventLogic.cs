@@ -26,17 +26,16 @@ namespace Game.Logic
 
             if (play.Month == 10)
             {
-                GameEvent goldEvent = new GameEvent(GameEventType.GainFood, "10月收米");
-                goldEvent.Description = "全国各地开始收获粮食";
-                events.Add(goldEvent);
+                GameEvent foodEvent = new GameEvent(GameEventType.GainFood, "10月收米");
+                foodEvent.Description = "全国各地开始收获粮食";
+                events.Add(foodEvent);
             }
 
             // 天灾时间
             GameEvent disasterEvt = null;
             // Only one disaster kind is possible per month, and it follows the season. Months 12,
             // 1 and 2 fall to Winter, so snow is always the candidate in those months.
-            Season season = play.GetSeason();
-            switch (season)
+            switch (play.GetSeason())
             {
                 case Season.Spring:
                     disasterEvt = new GameEvent(GameEventType.Flood, "洪灾");
@@ -200,15 +199,15 @@ namespace Game.Logic
             }
 
             // 传奇装备
-            Equipment cEquip;
-            General cGeneral;
-            if (EquipmentLogic.GenerateMysticalEquipment(out cEquip, out cGeneral))
+            Equipment equipment;
+            General owner;
+            if (EquipmentLogic.GenerateMysticalEquipment(out equipment, out owner))
             {
                 string info = string.Format("传闻在经历了一场奇遇之后,{0}获取了传奇装备{1},声名大振!",
-                    GameUI.FormatSuccess(cGeneral.Name), GameUI.FormatWarning(cEquip.Name));
+                    GameUI.FormatSuccess(owner.Name), GameUI.FormatWarning(equipment.Name));
                 // Result holds the general, not the equipment. Readers of this event must cast it
                 // to General.
-                events.Add(new GameEvent(GameEventType.MysticalEquipment, "传奇装备") { Result = cGeneral, Description = info });
+                events.Add(new GameEvent(GameEventType.MysticalEquipment, "传奇装备") { Result = owner, Description = info });
             }
             return events.ToArray();
         }

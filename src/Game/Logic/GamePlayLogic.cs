@@ -93,14 +93,14 @@ namespace Game.Logic
 						}
 						#endregion
 
-						switch (general.StartMothod)
+						switch (general.StartMethod)
 						{
 							// 出走
 							case GeneralStartMethod.Folllow:
-								General folGeneral = GameData.GetGeneralById(general.StartRelatedId);
+								General followedGeneral = GameData.GetGeneralById(general.StartRelatedId);
 								// If the followed general is dead, this general drops out as
 								// Dismissed and no event is raised.
-								if (folGeneral.Status == GeneralStatus.Dead)
+								if (followedGeneral.Status == GeneralStatus.Dead)
 								{
 									general.Status = GeneralStatus.Dismissed;
 								}
@@ -108,15 +108,15 @@ namespace Game.Logic
 								{
 									// Follow copies the leader's status. An event is raised only
 									// if that status turns out to be Employed.
-									general.Follow(folGeneral);
+									general.Follow(followedGeneral);
 									// 追随房主武将
 									if (general.Status == GeneralStatus.Employed)
 									{
 										string des = string.IsNullOrEmpty(general.Comment)
 										? string.Format("{0}愿追随{1},成为{2}的一员",
 										GameUI.FormatSuccess(general.Name),
-										GameUI.FormatWarning(folGeneral.Name),
-										GameUI.FormatWarning(folGeneral.GetCity().GetKingdom().Name))
+										GameUI.FormatWarning(followedGeneral.Name),
+										GameUI.FormatWarning(followedGeneral.GetCity().GetKingdom().Name))
 										: GameUI.FormatSuccess(general.Comment);
 										events.Add(new GameEvent(GameEventType.Employment, "武将出仕")
 										{ Result = general, Description = des });
@@ -143,8 +143,8 @@ namespace Game.Logic
 								// The persuade target's status is checked twice. A general can
 								// first be set to NotEmployed and then be employed in the same
 								// pass by following an AI-owned employed general.
-								General perGeneral = GameData.GetGeneralById(general.StartRelatedId);
-								if (perGeneral.Status == GeneralStatus.Dead)
+								General persuader = GameData.GetGeneralById(general.StartRelatedId);
+								if (persuader.Status == GeneralStatus.Dead)
 								{
 									general.Status = GeneralStatus.Dismissed;
 								}
@@ -154,17 +154,17 @@ namespace Game.Logic
 								}
 
 								// 仅当追随的武将出仕AI势力加入该势力
-								if (perGeneral.Status == GeneralStatus.Employed
-									&& perGeneral.GetKingdom().IsAI())
+								if (persuader.Status == GeneralStatus.Employed
+									&& persuader.GetKingdom().IsAI())
 								{
-									general.Follow(perGeneral);
+									general.Follow(persuader);
 									// 追随房主武将
 									if (general.Status == GeneralStatus.Employed)
 									{
 										string des = string.Format("{0}感念{1}知遇之恩,加入{2}",
 										GameUI.FormatSuccess(general.Name),
-										GameUI.FormatWarning(perGeneral.Name),
-										GameUI.FormatWarning(perGeneral.GetKingdom().Name));
+										GameUI.FormatWarning(persuader.Name),
+										GameUI.FormatWarning(persuader.GetKingdom().Name));
 										events.Add(new GameEvent(GameEventType.Employment, "武将出仕")
 										{ Result = general, Description = des });
 									}
@@ -259,9 +259,9 @@ namespace Game.Logic
 			generals.Remove(king);
 			// The new kingdom id is the highest existing id plus one. Max throws when there are no
 			// kingdoms.
-			short kid = GameData.GetAllKingdoms().Max(k => k.Id);
-			kid++;
-			Kingdom kingdom = new Kingdom(kid, king);
+			short kingdomId = GameData.GetAllKingdoms().Max(k => k.Id);
+			kingdomId++;
+			Kingdom kingdom = new Kingdom(kingdomId, king);
 			play.Kingdoms.Add(kingdom);
 			play.PlayerKingdom = kingdom;
 

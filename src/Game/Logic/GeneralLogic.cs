@@ -55,9 +55,9 @@ namespace Game.Logic
         {
             City city = general.GetCity();
             city.Gold -= CoreMethod.General_StudyFee(general);
-            int ins = CoreMethod.General_AddIntelligence(general);
-            general.Intelligence += ins;
-            return ins;
+            int intelligenceGain = CoreMethod.General_AddIntelligence(general);
+            general.Intelligence += intelligenceGain;
+            return intelligenceGain;
         }
 
         // 武将治疗
@@ -171,10 +171,10 @@ namespace Game.Logic
         }
 
         // 武将追随
-        public static void Follow(this General general, General fatherGeneral)
+        public static void Follow(this General general, General followedGeneral)
         {
-            general.Status = fatherGeneral.Status;
-            general.CityId = fatherGeneral.CityId;
+            general.Status = followedGeneral.Status;
+            general.CityId = followedGeneral.CityId;
         }
 
         // 武将适应度
@@ -205,9 +205,9 @@ namespace Game.Logic
             // first start.
             if (string.IsNullOrEmpty(general.SpecialMark) || !general.SpecialMark.StartsWith("S")) return;
 
-            string[] markes = general.SpecialMark.Substring(1).Split(';');
+            string[] marks = general.SpecialMark.Substring(1).Split(';');
 
-            foreach (string mark in markes)
+            foreach (string mark in marks)
             {
                 if (mark.StartsWith(":"))
                 {

@@ -32,7 +32,7 @@ namespace Game.Logic
         public static bool IsAlliance(this Kingdom kingdom, Kingdom other)
         {
             if (other == null) return false;
-            return kingdom.Diplomacies.Any(d => d.TagertKingdomId == other.Id && d.Type == KingdomDiplomacyType.Alliance && d.LeftMonths > 0);
+            return kingdom.Diplomacies.Any(d => d.TargetKingdomId == other.Id && d.Type == KingdomDiplomacyType.Alliance && d.LeftMonths > 0);
         }
 
         /// <summary>
@@ -51,8 +51,8 @@ namespace Game.Logic
         {
             operater.GetCity().RemoveResource(price);
             target.GetMainCity().AddResource(price);
-            source.Diplomacies.Add(new KingdomDiplomacy { TagertKingdomId = target.Id, Type = KingdomDiplomacyType.Alliance, SignMonths = 12, LeftMonths = 12 });
-            target.Diplomacies.Add(new KingdomDiplomacy { TagertKingdomId = source.Id, Type = KingdomDiplomacyType.Alliance, SignMonths = 12, LeftMonths = 12 });
+            source.Diplomacies.Add(new KingdomDiplomacy { TargetKingdomId = target.Id, Type = KingdomDiplomacyType.Alliance, SignMonths = 12, LeftMonths = 12 });
+            target.Diplomacies.Add(new KingdomDiplomacy { TargetKingdomId = source.Id, Type = KingdomDiplomacyType.Alliance, SignMonths = 12, LeftMonths = 12 });
         }
 
         /// <summary>
