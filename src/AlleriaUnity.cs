@@ -88,7 +88,7 @@ public static class AlleriaUnity {
     /// Sets the object and its direct children active or inactive (the callers' panels turn their
     /// direct children back on one by one; deeper objects keep their own state).
     /// </summary>
-    public static void SetActiveWithChiidren(this GameObject go, bool active) {
+    public static void SetActiveWithChildren(this GameObject go, bool active) {
         go.SetActive(active);
         foreach (Transform child in go.transform) {
             child.gameObject.SetActive(active);

@@ -17,7 +17,7 @@ public class AttorneyController : MonoBehaviour
     private CounterController _antiDisaster;
     private Toggle _autoCure;
     private Toggle _autoStudy;
-    private Toggle _autoRescruit;
+    private Toggle _autoRecruit;
     public Vector2 ShowPosition = new Vector2(0, 10);
 	private void Awake()
     {
@@ -31,7 +31,7 @@ public class AttorneyController : MonoBehaviour
         _antiDisaster = transform.Find("AntiDisaster/Counter").GetComponent<CounterController>();
         _autoCure = transform.Find("AutoCure").GetComponent<Toggle>();
         _autoStudy = transform.Find("AutoStudy").GetComponent<Toggle>();
-        _autoRescruit = transform.Find("AutoRecruit").GetComponent<Toggle>();
+        _autoRecruit = transform.Find("AutoRecruit").GetComponent<Toggle>();
         transform.Find("Confirm").GetComponent<Button>().onClick.AddListener(_confirm);
         _domination = GetComponentInParent<DominationController>();
 	}
@@ -62,7 +62,7 @@ public class AttorneyController : MonoBehaviour
         _autoStudy.interactable = hasSchool;
         _autoCure.isOn = _attorney.AutoCure;
         _autoStudy.isOn = _attorney.AutoStudy;
-        _autoRescruit.isOn = _attorney.AutoRecruit;
+        _autoRecruit.isOn = _attorney.AutoRecruit;
 
         GameUI.MoveIn(gameObject, ShowPosition, Vector2.down);
     }
@@ -82,7 +82,7 @@ public class AttorneyController : MonoBehaviour
         _attorney.AntiDisasterCommand = _antiDisaster.CurrentValue;
         _attorney.AutoCure = _autoCure.isOn;
         _attorney.AutoStudy = _autoStudy.isOn;
-        _attorney.AutoRecruit = _autoRescruit.isOn;
+        _attorney.AutoRecruit = _autoRecruit.isOn;
 
         transform.Find("Search/Count").GetComponent<Text>().text = _attorney.LeftCommand.ToString();
     }

@@ -23,7 +23,7 @@ public class BattleCommandController : MonoBehaviour {
     private Transform _btnSchool;
     private Transform _setting;
 
-    private City _fleetCity;
+    private City _fleeCity;
     private Equipment _equipment;
     private BattleArmy _currentArmy;
 
@@ -95,9 +95,9 @@ public class BattleCommandController : MonoBehaviour {
     /// <summary>
     /// 显示二次命令
     /// </summary>
-    internal void ShowConfirm(BattleArmy currentArmy, BattleArmy tagetArmy = null) {
+    internal void ShowConfirm(BattleArmy currentArmy, BattleArmy targetArmy = null) {
         // 设置当前目标
-        currentArmy.TargetArmy = tagetArmy;
+        currentArmy.TargetArmy = targetArmy;
         HideAllCommands();
         _btnConfirm.gameObject.SetActive(true);
         _btnBack.gameObject.SetActive(true);
@@ -110,35 +110,35 @@ public class BattleCommandController : MonoBehaviour {
                 message = "是否全军待命,静观对方如何行动?";
                 break;
             case BattleCommand.Flee:
-                // _fleetCity must already be set by _selectFleetCity, because the flee confirm is
+                // _fleeCity must already be set by _selectFleeCity, because the flee confirm is
                 // only reached through that callback.
                 message = string.Format("是否确认{0}向{1}撤退?",
                     GameUI.FormatSuccess(currentArmy.IsLeader ? "全军" : currentArmy.General.Name),
-                    GameUI.FormatWarning(_fleetCity.Name));
+                    GameUI.FormatWarning(_fleeCity.Name));
                 break;
             case BattleCommand.Move:
                 message = "是否确认移动到这里?";
                 break;
             case BattleCommand.Strategy:
-                // tagetArmy must be non-null for Strategy and Attack, because both messages read
+                // targetArmy must be non-null for Strategy and Attack, because both messages read
                 // its general's name.
                 var strategyName = BattleStrategyLogic.CurrentStrategy.GetDescription();
                 message = string.Format("是否确认对{0}释放{1}?",
-                    GameUI.FormatWarning(tagetArmy.General.Name), GameUI.FormatDanger(strategyName));
+                    GameUI.FormatWarning(targetArmy.General.Name), GameUI.FormatDanger(strategyName));
                 break;
             case BattleCommand.Attack:
-                message = string.Format("是否确认对{0}发起进攻?", GameUI.FormatDanger(tagetArmy.General.Name));
+                message = string.Format("是否确认对{0}发起进攻?", GameUI.FormatDanger(targetArmy.General.Name));
                 break;
             case BattleCommand.Shop:
                 // The general's current armor or weapon is looked up according to the kind of
                 // equipment chosen.
-                var weapon = _equipment.isArmor
+                var currentEquipment = _equipment.isArmor
                     ? currentArmy.General.GetArmor()
                     : currentArmy.General.GetWeapon();
                 // Only the new item's name fills a placeholder; the current item passed as the
                 // second argument has no slot in the format string, so it is never shown.
                 message = string.Format("是否确认购买装备{0}?",
-                    GameUI.FormatSuccess(_equipment.Name), GameUI.FormatWarning(weapon.Name));
+                    GameUI.FormatSuccess(_equipment.Name), GameUI.FormatWarning(currentEquipment.Name));
                 break;
             case BattleCommand.School:
                 message = string.Format("是否让{0}在这里寻求名师的指点?",
@@ -152,11 +152,11 @@ public class BattleCommandController : MonoBehaviour {
         BattleInstance.ShowOnlyMessage(message);
     }
 
-    internal void ShowBackOnly(string messsage) {
+    internal void ShowBackOnly(string message) {
         HideAllCommands();
         _btnBack.gameObject.SetActive(true);
         _btnBack.localPosition = new Vector3(-142, _btnBack.localPosition.y);
-        BattleInstance.ShowOnlyMessage(messsage);
+        BattleInstance.ShowOnlyMessage(message);
     }
 
     /// <summary>
@@ -199,7 +199,7 @@ public class BattleCommandController : MonoBehaviour {
         // 显示选择撤逃城市
         ShowBackOnly("请选择撤退的城市?");
         BattleInstance.ShowFleeCitySelect(
-            BattleLogic.GetCurrentBattleArmy(), _selectFleetCity);
+            BattleLogic.GetCurrentBattleArmy(), _selectFleeCity);
     }
 
     /// <summary>
@@ -296,7 +296,7 @@ public class BattleCommandController : MonoBehaviour {
                 break;
             case BattleCommand.Flee:
                 message = string.Format("<color=red>{0}</color>向<color=orange>{1}</color>撤退了",
-                    _currentArmy.IsLeader ? "全军" : _currentArmy.General.Name, _fleetCity.Name);
+                    _currentArmy.IsLeader ? "全军" : _currentArmy.General.Name, _fleeCity.Name);
                 BattleInstance.ShowEventResult(BattleEvent.ArmyFlee, message, _finalizeCommand);
                 break;
             case BattleCommand.Move:
@@ -373,10 +373,10 @@ public class BattleCommandController : MonoBehaviour {
     /// <summary>
     /// 选择撤退城市
     /// </summary>
-    private void _selectFleetCity(City city) {
+    private void _selectFleeCity(City city) {
         // A null city means there is nowhere to retreat to, so the confirm step is never reached.
         if (city != null) {
-            _fleetCity = city;
+            _fleeCity = city;
             ShowConfirm(BattleLogic.GetCurrentBattleArmy());
         } else {
             BattleInstance.ShowOnlyMessage(GameUI.FormatDanger("我们已经无路可退!"));
@@ -407,7 +407,7 @@ public class BattleCommandController : MonoBehaviour {
                 // 撤退本回合都用完
                 if (_currentArmy.IsLeader) {
                     // 撤退只有全军撤退了
-                    _currentArmy.Corps.Flee(_fleetCity);
+                    _currentArmy.Corps.Flee(_fleeCity);
                     // 我军撤退,AI方获胜
                     BattleInstance.ShowOnlyMessage(GameUI.FormatDanger("我军全军撤退!"));
                     BattleLogic.CurrentBattle.WinSide = BattleLogic.CurrentBattle.AISide;
@@ -415,7 +415,7 @@ public class BattleCommandController : MonoBehaviour {
                 } else {
                     // 武将撤退,需要移动到驻扎地
                     // 离开该地点
-                    _currentArmy.Flee(_fleetCity);
+                    _currentArmy.Flee(_fleeCity);
                     BattleInstance.MoveToMyLeader();
                 }
                 break;
@@ -432,8 +432,8 @@ public class BattleCommandController : MonoBehaviour {
                 }
                 break;
             case BattleCommand.Hospital:
-                var wounded = GeneralLogic.Cure(_currentArmy.General);
-                BattleInstance.ShowArmyMessage(_currentArmy, "回复体力" + GameUI.FormatSuccess(wounded) + "点!");
+                var restored = GeneralLogic.Cure(_currentArmy.General);
+                BattleInstance.ShowArmyMessage(_currentArmy, "回复体力" + GameUI.FormatSuccess(restored) + "点!");
                 break;
             case BattleCommand.School:
                 // The new intelligence comes from GameMath.Rand(77, 81), so the value is replaced,

@@ -120,14 +120,14 @@ public class BattleController : MonoBehaviour {
         if (_playerDelayStrategies.Count > 0) {
             // 检查此延迟计策的发动者是否还在 
             var strategy = _playerDelayStrategies.Dequeue();
-            var general = BattleFieldLogic.GetArmyByPoint(strategy.Location);
+            var army = BattleFieldLogic.GetArmyByPoint(strategy.Location);
             // 指定地点没武将,或者有武将不是发动者
-            if (general == null || general.Corps.Side != BattleLogic.CurrentBattle.PlayerSide) {
+            if (army == null || army.Corps.Side != BattleLogic.CurrentBattle.PlayerSide) {
                 // 尝试显示下一个计策
                 _showPlayerDelayStrategy();
             } else {
                 // 显示策略 显示完成后继续处理下一个组策
-                BattleInstance.ShowStrategyDelayEffect(general, strategy, _showPlayerDelayStrategy);
+                BattleInstance.ShowStrategyDelayEffect(army, strategy, _showPlayerDelayStrategy);
             }
         } else {
             // 没有延迟性的计策,显示操作界面

@@ -23,12 +23,12 @@ public class BattleEventController : MonoBehaviour {
         _callback = callback;
         transform.localScale = Vector3.one;
         GameUI.ScaleIn(gameObject);
-        (transform).GetComponent<Image>().sprite = AlleriaUnity.Load<Sprite>("Battle/Event/image" + (int)eve);
-        (transform.FindChild("txtEvent")).GetComponent<Text>().text = message;
+        transform.GetComponent<Image>().sprite = AlleriaUnity.Load<Sprite>("Battle/Event/image" + (int)eve);
+        transform.FindChild("txtEvent").GetComponent<Text>().text = message;
         // play event sound:
         AudioClip clip = AlleriaUnity.Load<AudioClip>("Battle/Event/sound" + (int)eve);
         BattleInstance.PlayMusic(false);
-        (transform).GetComponent<AudioSource>().PlayOneShot(clip);
+        transform.GetComponent<AudioSource>().PlayOneShot(clip);
         // The pop-up stays up exactly as long as the clip plays; the callback fires only after
         // that.
         Invoke("_endShowResult", clip.length);

@@ -191,7 +191,7 @@ public class BattleFieldController : MonoBehaviour {
         Vector2 pos = BattleFieldLogic.GetBattleFieldPosition(location);
 
         var button = AlleriaUnity.Instantiate<GameObject>("Battle/btnArmy", transform, pos, true);
-        (button.GetComponent<Button>().onClick).AddListener(_selectArmy);
+        button.GetComponent<Button>().onClick.AddListener(_selectArmy);
 
         army.Location = location;
         button.GetComponent<BattleArmyController>().Army = army;
@@ -231,10 +231,10 @@ public class BattleFieldController : MonoBehaviour {
             // The index in the name is how _selectMapTile finds the tile in _battleFieldTiles, so
             // names and list order must stay in step.
             button.name = BattleFieldTile.PREFIX_NAME + i;
-            (button.GetComponent<Button>().onClick).AddListener(_selectMapTile);
+            button.GetComponent<Button>().onClick.AddListener(_selectMapTile);
 
             if(!string.IsNullOrEmpty(tile.Text)) {
-                (button.transform.FindChild("txtTile")).GetComponent<Text>().text = tile.Text;
+                button.transform.FindChild("txtTile").GetComponent<Text>().text = tile.Text;
             }
             tile.Button = button;
             _battleFieldTiles.Add(tile);

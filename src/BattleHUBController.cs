@@ -16,10 +16,10 @@ public class BattleHUBController : MonoBehaviour {
         BattleSide currentSide = BattleLogic.GetCurrentSide();
         BattleCorps currentCorps = BattleLogic.CurrentBattle.GetCorpsBySide(currentSide);
 
-        (transform.FindChild("txtDate")).GetComponent<Text>().text = BattleLogic.CurrentBattle.Date + " 日";
-        (transform.FindChild("txtAction")).GetComponent<Text>().text = "机 " + currentCorps.ActionPoint;
-        (transform.FindChild("txtFood")).GetComponent<Text>().text = "米 " + currentCorps.Food;
-        (transform.FindChild("txtGold")).GetComponent<Text>().text = "金 " + currentCorps.Gold;
+        transform.FindChild("txtDate").GetComponent<Text>().text = BattleLogic.CurrentBattle.Date + " 日";
+        transform.FindChild("txtAction").GetComponent<Text>().text = "机 " + currentCorps.ActionPoint;
+        transform.FindChild("txtFood").GetComponent<Text>().text = "米 " + currentCorps.Food;
+        transform.FindChild("txtGold").GetComponent<Text>().text = "金 " + currentCorps.Gold;
 
         var x = BattleInstance.BattleField.localPosition.x;
         // When the map's x position reaches 400 the panel jumps from left (-352) to right (337).

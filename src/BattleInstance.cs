@@ -41,13 +41,13 @@ internal static class BattleInstance
     /// callback. Only one stratagem can be in flight at a time, because a second call overwrites
     /// them before the first callback fires.
     /// </summary>
-    private static BattleStrategyDamage[] _stragtegyDamages;
-    private static bool _stragtegySuccess;
+    private static BattleStrategyDamage[] _strategyDamages;
+    private static bool _strategySuccess;
     private static BattleStrategy _currentStrategy;
     private static BattleArmy _currentStrategyArmy;
     private static Action _currentStrategyCallback;
     private static BattleDelayStrategy _delayStrategyDamage;
-    private static Action _delayStategyCallback;
+    private static Action _delayStrategyCallback;
 
     public static Transform BattleField { get { return _battleField; } }
 
@@ -397,9 +397,9 @@ internal static class BattleInstance
     /// The selection callback. An empty array means no successor was chosen, so the king is left
     /// unchanged, but the corps flees either way.
     /// </summary>
-    private static void alterKingAfterKingFailForPlayer(General[] king)
+    private static void alterKingAfterKingFailForPlayer(General[] successors)
     {
-        if (king.Length > 0)
+        if (successors.Length > 0)
         {
             // The player's kingdom is the source kingdom when attacking and the target kingdom
             // when defending.
@@ -407,7 +407,7 @@ internal static class BattleInstance
                 ? BattleLogic.CurrentBattle.SourceKingdom
                 : BattleLogic.CurrentBattle.TargetKingdom;
 
-            KingdomLogic.AlterKing(kingdom, king[0]);
+            KingdomLogic.AlterKing(kingdom, successors[0]);
         }
         BattleLogic.CurrentBattle.PlayerCorps.Flee();
     }
@@ -422,15 +422,15 @@ internal static class BattleInstance
         _currentStrategy = strategy;
         _currentStrategyCallback = callback;
 
-        _stragtegySuccess = BattleStrategyLogic.CheckStrategySuccess(_currentStrategyArmy,
+        _strategySuccess = BattleStrategyLogic.CheckStrategySuccess(_currentStrategyArmy,
                                                                      _currentStrategyArmy.TargetArmy, strategy);
         // The success roll is made once, up front, so the animation chosen and the later report
         // agree.
-        if (_stragtegySuccess)
+        if (_strategySuccess)
         {
-            _stragtegyDamages = BattleStrategyLogic.CalculateStrategyDamage(_currentStrategyArmy,
+            _strategyDamages = BattleStrategyLogic.CalculateStrategyDamage(_currentStrategyArmy,
                                                                             _currentStrategyArmy.TargetArmy, strategy);
-            foreach (var d in _stragtegyDamages)
+            foreach (var d in _strategyDamages)
             {
                 var position = BattleFieldLogic.GetBattleFieldPosition(d.Receiver.Location);
                 // The effect prefab is chosen by the strategy's numeric value, for example
@@ -464,22 +464,22 @@ internal static class BattleInstance
     /// </summary>
     private static void _finalizeStrategy()
     {
-        if (_stragtegySuccess)
+        if (_strategySuccess)
         {
-            BattleStrategyLogic.FinalizeStrategy(_currentStrategyArmy, _stragtegyDamages, _currentStrategy);
+            BattleStrategyLogic.FinalizeStrategy(_currentStrategyArmy, _strategyDamages, _currentStrategy);
             // First throws if no damage entry is marked as the main target.
-            var mainDamage = _stragtegyDamages.Where(s => s.IsMainTarget).First();
+            var mainDamage = _strategyDamages.Where(s => s.IsMainTarget).First();
             var mainArmy = mainDamage.Receiver;
             var message = GameUI.FormatWarning(mainArmy.General.Name);
             // Two damage entries produce "等2名武将", a count that includes the main target.
-            if (_stragtegyDamages.Length > 1)
+            if (_strategyDamages.Length > 1)
             {
-                message += string.Format("等{0}名武将", _stragtegyDamages.Length);
+                message += string.Format("等{0}名武将", _strategyDamages.Length);
             }
-            var reducedArmy = _stragtegyDamages.Sum(d => d.ArmyReduce);
+            var reducedArmy = _strategyDamages.Sum(d => d.ArmyReduce);
             // Remaining troops are summed over all receivers, read after FinalizeStrategy has
             // applied the losses.
-            var currentArmy = _stragtegyDamages.Sum(d => d.Receiver.General.Army);
+            var remainingArmy = _strategyDamages.Sum(d => d.Receiver.General.Army);
             // A line is added only for what the stratagem took.
             if (reducedArmy > 0)
             {
@@ -487,31 +487,31 @@ internal static class BattleInstance
                 // lost.
                 if (_currentStrategy == BattleStrategy.Ambush)
                 {
-                    message += string.Format("在此地埋伏下{0}名士兵.", ((int)reducedArmy).FormatSuccess());
+                    message += string.Format("在此地埋伏下{0}名士兵.", reducedArmy.FormatSuccess());
                 }
                 else
                 {
-                    message += string.Format("士兵阵亡{0}名,还剩{1}名.", ((int)reducedArmy).FormatDanger(), ((int)currentArmy).FormatWarning());
+                    message += string.Format("士兵阵亡{0}名,还剩{1}名.", reducedArmy.FormatDanger(), remainingArmy.FormatWarning());
                 }
             }
-            var reducedStamina = _stragtegyDamages.Sum(d => d.StaminaReduce);
+            var reducedStamina = _strategyDamages.Sum(d => d.StaminaReduce);
             if (reducedStamina > 0)
             {
                 // Stamina and food left are shown for the main target only, even when the totals
                 // cover several armies.
                 message += string.Format("体力减少{0},还剩{1}.", reducedStamina.FormatDanger(), mainArmy.General.CurrentStamina.FormatWarning());
             }
-            var reducedFood = _stragtegyDamages.Sum(d => d.FoodReduce);
+            var reducedFood = _strategyDamages.Sum(d => d.FoodReduce);
             if (reducedFood > 0)
             {
                 message += string.Format("粮草损失{0},还剩{1}.", reducedFood.FormatDanger(), mainArmy.Corps.Food.FormatWarning());
             }
             // Betrayal takes precedence over confusion. Only one of the two phrases is added.
-            if (_stragtegyDamages.Count(d => d.Betray) > 0)
+            if (_strategyDamages.Count(d => d.Betray) > 0)
             {
                 message += "加入对方阵营.";
             }
-            else if (_stragtegyDamages.Count(d => d.StopTurn > 0) > 0)
+            else if (_strategyDamages.Count(d => d.StopTurn > 0) > 0)
             {
                 message += "陷入混乱,无法行动.";
             }
@@ -521,7 +521,7 @@ internal static class BattleInstance
         {
             // Action points are spent here only on failure. On success, any cost is left to
             // FinalizeStrategy.
-            BattleLogic.SpendActionPoint((int)CoreMethod.Battle_GetStrategyCost(_currentStrategy));
+            BattleLogic.SpendActionPoint(CoreMethod.Battle_GetStrategyCost(_currentStrategy));
             var message = string.Format("{0}被{1}识破了,计策失败.", _currentStrategy.GetDescription().FormatDanger(), _currentStrategyArmy.TargetArmy.General.Name.FormatWarning());
             ShowOnlyMessage(message, _currentStrategyCallback, 1f);
         }
@@ -538,7 +538,7 @@ internal static class BattleInstance
         // waits for _finalizeDelayStrategy.
         BattleStrategyLogic.CalculateDelayStrategy(delayDamage, _currentStrategyArmy);
         _delayStrategyDamage = delayDamage;
-        _delayStategyCallback = delayCallBack;
+        _delayStrategyCallback = delayCallBack;
 
         var position = BattleFieldLogic.GetBattleFieldPosition(delayDamage.Location);
         var effect = AlleriaUnity.Instantiate<GameObject>("Battle/Strategy/Effect" + (int)delayDamage.Strategy, _battleField,
@@ -556,12 +556,12 @@ internal static class BattleInstance
         // Only positive losses are reported, unlike the >= 0 checks in _finalizeStrategy.
         if (_delayStrategyDamage.Damage > 0)
         {
-            message += string.Format("士兵阵亡{0}名.", ((int)_delayStrategyDamage.Damage).FormatDanger());
+            message += string.Format("士兵阵亡{0}名.", _delayStrategyDamage.Damage.FormatDanger());
         }
         if (_delayStrategyDamage.Stop)
         {
             message += "陷入混乱,无法行动.";
         }
-        ShowOnlyMessage(message, _delayStategyCallback, 1.5f);
+        ShowOnlyMessage(message, _delayStrategyCallback, 1.5f);
     }
 }

@@ -60,7 +60,7 @@ public class BattleMessageController : MonoBehaviour
         // The level is padded to two digits, so 7 shows as "LV07". Experience is shown divided by
         // 100 with integer division, so 250 shows as 2.
         _txtGeneralInfo2.text = string.Format("LV{0} {1} {2} 经验 {3} <color=red>{4}</color> <color=green>{5}</color>",
-            (general.Level).ToString().PadLeft(2, '0'), general.ArmyType.GetDescription(), general.Army,
+            general.Level.ToString().PadLeft(2, '0'), general.ArmyType.GetDescription(), general.Army,
             general.Experience / 100, general.GetWeapon().Name, general.GetArmor().Name);
         ShowOnlyMessage(message);
     }

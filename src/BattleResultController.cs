@@ -33,15 +33,15 @@ public class BattleResultController : MonoBehaviour
     /// Losses are summed over every army in the corps; dead and captured generals are counted by
     /// army status, so each army counts at most once.
     /// </summary>
-    private void bindResult(Transform trans, BattleCorps coprs)
+    private void bindResult(Transform trans, BattleCorps corps)
     {
-        trans.FindChild("Name").GetComponent<Text>().text = coprs.Leader.General.GetKingdom().Name;
+        trans.FindChild("Name").GetComponent<Text>().text = corps.Leader.General.GetKingdom().Name;
         // The result text compares this corps' side with the battle's winning side, so exactly one
         // column reads as the winner.
-        trans.FindChild("Result/Text").GetComponent<Text>().text = BattleLogic.CurrentBattle.WinSide == coprs.Side ? "胜利" : "失败";
-        trans.FindChild("LoseArmy/Text").GetComponent<Text>().text = coprs.AllArmies.Sum(a => a.LoseArmy).ToString();
-        trans.FindChild("DieGeneral/Text").GetComponent<Text>().text = coprs.AllArmies.Count(a => a.Status == ArmyStatus.Dead).ToString();
-        trans.FindChild("CaptureGeneral/Text").GetComponent<Text>().text = coprs.AllArmies.Count(a => a.Status == ArmyStatus.Captured).ToString();
+        trans.FindChild("Result/Text").GetComponent<Text>().text = BattleLogic.CurrentBattle.WinSide == corps.Side ? "胜利" : "失败";
+        trans.FindChild("LoseArmy/Text").GetComponent<Text>().text = corps.AllArmies.Sum(a => a.LoseArmy).ToString();
+        trans.FindChild("DieGeneral/Text").GetComponent<Text>().text = corps.AllArmies.Count(a => a.Status == ArmyStatus.Dead).ToString();
+        trans.FindChild("CaptureGeneral/Text").GetComponent<Text>().text = corps.AllArmies.Count(a => a.Status == ArmyStatus.Captured).ToString();
     }
 
     private void _backToMain()

@@ -15,7 +15,7 @@ public class BulletController : MonoBehaviour {
 	Image _arrowImage;
 	BulletType _type { get; set; }
 	FightUnit _attacker { get; set; }
-	Vector2 _targetPostion { get; set; }
+	Vector2 _targetPosition { get; set; }
 	float _animationCounter;
 	public float AnimationSpeed = 5f;
 	public float MoveSpeed = 150f;
@@ -42,9 +42,9 @@ public class BulletController : MonoBehaviour {
 			}
 
 			_arrowImage.sprite = _currentSprites[spriteIndex];
-			transform.localPosition = Vector2.MoveTowards(transform.localPosition,_targetPostion,
+			transform.localPosition = Vector2.MoveTowards(transform.localPosition,_targetPosition,
 			                                                      MoveSpeed * (1f + GameInstance.FightSpeed * 0.25f) * Time.deltaTime);
-			if(Vector2.Distance(transform.localPosition,_targetPostion) < 1) {
+			if(Vector2.Distance(transform.localPosition,_targetPosition) < 1) {
 				_finalize();
 			}
 		}
@@ -57,7 +57,7 @@ public class BulletController : MonoBehaviour {
 		_type = BulletType.Arrow;
 		_attacker = attacker;
 		transform.localPosition = FightFieldLogic.GetFightFieldPosition(attacker.Location);
-		_targetPostion = FightFieldLogic.GetFightFieldPosition(_attacker.TargetUnit.Location);
+		_targetPosition = FightFieldLogic.GetFightFieldPosition(_attacker.TargetUnit.Location);
 		var sprites =  AlleriaUnity.LoadAll<Sprite>("Fight/" + (FightArmyLogic.HasStrategy(attacker.FightArmy,FightStrategy.FireArrow) ? "FireArrow" : "Arrow"));
 		// Each sprite sheet holds four frames per direction, so direction 2 takes frames 4 to 7.
 		_currentSprites = sprites.Skip(((int)attacker.Direction - 1) * 4).Take(4).ToArray();
@@ -72,7 +72,7 @@ public class BulletController : MonoBehaviour {
 		transform.localPosition = FightFieldLogic.GetFightFieldPosition(attacker.Location);
 		FightUnitDirection direction = FightArmyLogic.GetForwardDirection(attacker.FightArmy);
 		// A bomb has no target unit; it lands two cells ahead in the army's forward direction.
-		_targetPostion = FightFieldLogic.GetFightFieldPosition(_attacker.Location + ((direction == FightUnitDirection.Left) ? Point.Left : Point.Right) * 2);
+		_targetPosition = FightFieldLogic.GetFightFieldPosition(_attacker.Location + ((direction == FightUnitDirection.Left) ? Point.Left : Point.Right) * 2);
 		var sprites =  AlleriaUnity.LoadAll<Sprite>("Fight/Bomb");
 	   _currentSprites = sprites.Skip(((int)direction - 1) * 4).Take(4).ToArray();
 	}

@@ -19,13 +19,13 @@ public class CitiesController : MonoBehaviour
     private GamePlay _gamePlay;
     private DominationController _domination;
     private Main _main;
-    private bool _selecingForCommand;
-    private Command _curentCommand;
+    private bool _selectingForCommand;
+    private Command _currentCommand;
 
     public void Awake()
     {
         _gamePlay = GameData.GetGamePlay();
-        _selecingForCommand = false;
+        _selectingForCommand = false;
         _domination = transform.parent.GetComponentInChildren<DominationController>();
         _main = transform.GetComponentInParent<Main>();
     }
@@ -49,7 +49,7 @@ public class CitiesController : MonoBehaviour
 
     private void _showScout()
     {
-        StartSelectForCommand(_curentCommand);
+        StartSelectForCommand(_currentCommand);
         _domination.Hide();
     }
 
@@ -95,25 +95,25 @@ public class CitiesController : MonoBehaviour
 
     public void Select()
     {
-        var selectedCity = EventSystem.current.currentSelectedGameObject;
-        var city = selectedCity.GetComponent<CityController>().City;
+        var selectedButton = EventSystem.current.currentSelectedGameObject;
+        var city = selectedButton.GetComponent<CityController>().City;
 
-        if (_selecingForCommand)
+        if (_selectingForCommand)
         {
-            if (selectedCity.GetComponent<CityController>().IsSelectable)
+            if (selectedButton.GetComponent<CityController>().IsSelectable)
             {
                 // Selection ends before proceeding so every button becomes clickable again.
                 StopSelectForCommand();
                 // Order id 10 shows the city's info instead of setting a target. The help line
                 // lets the player pick again through _showScout.
-                if (_curentCommand.Order.Id == 10)
+                if (_currentCommand.Order.Id == GameOrder.ORDER_SPY)
                 {
                     _main.UpdateHelp("<color=lime>点击此处重新选择城市</color>", _showScout);
                     _domination.ShowInfo(city);
                 }
                 else
                 {
-                    _curentCommand.TargetCity = city;
+                    _currentCommand.TargetCity = city;
                     _domination.NextStep();
                 }
             }
@@ -131,8 +131,8 @@ public class CitiesController : MonoBehaviour
     //for domination step
     public void StartSelectForCommand(Command command)
     {
-        _selecingForCommand = true;
-        _curentCommand = command;
+        _selectingForCommand = true;
+        _currentCommand = command;
 
         var connectedCities = command.CurrentCity.GetConnectedCities();
         foreach (var cityButton in _cityButtons)
@@ -141,34 +141,34 @@ public class CitiesController : MonoBehaviour
             var city = cc.City;
             // Each button's selectability depends on the command's current step and is checked
             // against the player kingdom.
-            if (_curentCommand.CurrentStep == CommandStep.SelectSelfCity)
+            if (_currentCommand.CurrentStep == CommandStep.SelectSelfCity)
             {
                 cc.IsSelectable = _gamePlay.PlayerKingdom.HasCity(city);
             }
-            else if (_curentCommand.CurrentStep == CommandStep.SelectSelfCityWithoutSelf)
+            else if (_currentCommand.CurrentStep == CommandStep.SelectSelfCityWithoutSelf)
             {
-                cc.IsSelectable = _gamePlay.PlayerKingdom.HasCity(city) && _curentCommand.CurrentCity != city;
+                cc.IsSelectable = _gamePlay.PlayerKingdom.HasCity(city) && _currentCommand.CurrentCity != city;
             }
-            else if (_curentCommand.CurrentStep == CommandStep.SelectSelfConnectedCity)
+            else if (_currentCommand.CurrentStep == CommandStep.SelectSelfConnectedCity)
             {
                 cc.IsSelectable = _gamePlay.PlayerKingdom.HasCity(city) && connectedCities.Contains(city);
             }
-            else if (_curentCommand.CurrentStep == CommandStep.SelectOtherCity)
+            else if (_currentCommand.CurrentStep == CommandStep.SelectOtherCity)
             {
                 cc.IsSelectable = !_gamePlay.PlayerKingdom.HasCity(city);
             }
-            else if (_curentCommand.CurrentStep == CommandStep.SelectAttackableCity)
+            else if (_currentCommand.CurrentStep == CommandStep.SelectAttackableCity)
             {
                 // Attackable means not the player's own city, adjacent, not allied, and not
                 // already attacked this month.
                 cc.IsSelectable = !_gamePlay.PlayerKingdom.HasCity(city) && connectedCities.Contains(city) && !_gamePlay.PlayerKingdom.IsAlliance(city.GetKingdom()) && !_gamePlay.CurrentMonthAttackCityIDs.Contains(city.Id);
             }
-            else if (_curentCommand.CurrentStep == CommandStep.SelectOtherKingdomCity)
+            else if (_currentCommand.CurrentStep == CommandStep.SelectOtherKingdomCity)
             {
                 // Cities with KingdomId 0 are excluded here and in the next step.
                 cc.IsSelectable = !_gamePlay.PlayerKingdom.HasCity(city) && city.KingdomId != 0;
             }
-            else if (_curentCommand.CurrentStep == CommandStep.SelectOtherKingdomConnectedCity)
+            else if (_currentCommand.CurrentStep == CommandStep.SelectOtherKingdomConnectedCity)
             {
                 cc.IsSelectable = city.KingdomId != 0 && city.KingdomId != _gamePlay.PlayerKingdom.Id && connectedCities.Contains(city);
             }
@@ -177,7 +177,7 @@ public class CitiesController : MonoBehaviour
             cityButton.GetComponent<Button>().interactable = cc.IsSelectable;
         }
 
-        if (command.Order.Id == 10)
+        if (command.Order.Id == GameOrder.ORDER_SPY)
         {
             _main.UpdateHelp("<color=orange>点击这里退出侦查界面</color>", _exitScout);
         }
@@ -185,7 +185,7 @@ public class CitiesController : MonoBehaviour
 
     public void StopSelectForCommand()
     {
-        _selecingForCommand = false;
+        _selectingForCommand = false;
         foreach (var cityButton in _cityButtons)
         {
             var cc = cityButton.GetComponent<CityController>();

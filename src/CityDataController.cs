@@ -14,7 +14,7 @@ public class CityDataController : MonoBehaviour
     private Text _txtCityName;
     private Text _txtKing;
     private Text _txtLeader;
-    private Text _txtCommence;
+    private Text _txtCommerce;
     private Text _txtFarm;
     private Text _txtAntiDisaster;
     private Text _txtRule;
@@ -31,7 +31,7 @@ public class CityDataController : MonoBehaviour
         _txtCityName = transform.FindChild("txtCityName").GetComponent<Text>();
         _txtKing = transform.FindChild("txtKing").GetComponent<Text>();
         _txtLeader = transform.FindChild("txtLeader").GetComponent<Text>();
-        _txtCommence = transform.FindChild("txtCommence").GetComponent<Text>();
+        _txtCommerce = transform.FindChild("txtCommence").GetComponent<Text>();
         _txtFarm = transform.FindChild("txtFarm").GetComponent<Text>();
         _txtAntiDisaster = transform.FindChild("txtAntiDisaster").GetComponent<Text>();
         _txtRule = transform.FindChild("txtRule").GetComponent<Text>();
@@ -81,7 +81,7 @@ public class CityDataController : MonoBehaviour
         //Data
         _txtKing.text = kingdom != null ? kingdom.GetKing().Name : "";
         _txtLeader.text = leader != null ? leader.Name : "";
-        _txtCommence.text = _displayCity.Commerce.ToString();
+        _txtCommerce.text = _displayCity.Commerce.ToString();
         _txtFarm.text = _displayCity.Farm.ToString();
         _txtAntiDisaster.text = formatCityProperty(_displayCity.AntiDisaster);
         _txtRule.text = formatCityProperty(_displayCity.Rule);

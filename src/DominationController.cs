@@ -23,7 +23,7 @@ public class DominationController : MonoBehaviour
     Transform _imgGeneralList;
     Transform _imgGeneralDetails;
     Transform _imgResourceSelect;
-    Transform _imgKindomSelect;
+    Transform _imgKingdomSelect;
     Transform _imgEquipmentSelect;
 
     Main _main;
@@ -63,7 +63,7 @@ public class DominationController : MonoBehaviour
         _imgGeneralList = transform.FindChild("imgGeneralSelect");
         _imgGeneralDetails = transform.FindChild("imgGeneralDetails");
         _imgResourceSelect = transform.FindChild("imgResourceSelect");
-        _imgKindomSelect = transform.FindChild("imgKingdomSelect");
+        _imgKingdomSelect = transform.FindChild("imgKingdomSelect");
         _imgEquipmentSelect = transform.FindChild("imgEquipmentSelect");
 
         _main = GetComponentInParent<Main>();
@@ -74,7 +74,7 @@ public class DominationController : MonoBehaviour
         _generalList = _imgGeneralList.GetComponent<GeneralSelectController>();
         _generalDetails = _imgGeneralDetails.GetComponent<GeneralDetailsController>();
         _resourceSelect = _imgResourceSelect.GetComponent<ResourceSelectController>();
-        _kingdomSelect = _imgKindomSelect.GetComponent<KingdomSelectController>();
+        _kingdomSelect = _imgKingdomSelect.GetComponent<KingdomSelectController>();
         _equipmentSelect = _imgEquipmentSelect.GetComponent<EquipmentSelectController>();
         _attorney = transform.GetComponentInChildren<AttorneyController>();
 
@@ -95,7 +95,7 @@ public class DominationController : MonoBehaviour
         {
             // For order 10 a right click leaves the panels and restarts city picking for the same
             // command instead of stepping back.
-            if(TargetCommand != null && TargetCommand.Order.Id == 10)
+            if(TargetCommand != null && TargetCommand.Order.Id == GameOrder.ORDER_SPY)
             {
                 Hide();
                 _cities.StartSelectForCommand(TargetCommand);
@@ -137,7 +137,7 @@ public class DominationController : MonoBehaviour
 
     void _hide()
     {
-        gameObject.SetActiveWithChiidren(false);
+        gameObject.SetActiveWithChildren(false);
     }
 
     public void NextStep()
@@ -242,7 +242,7 @@ public class DominationController : MonoBehaviour
             // The army leader is picked automatically when it is clear: a single general, else the
             // king, else the city leader; only otherwise is the player asked.
             case CommandStep.SelectSelfLeaderForArmy:
-                var update = true;
+                var autoLeader = true;
                 if(_targetCommand.TargetGenerals.Length == 1)
                 {
                     _targetCommand.CurrentGeneral = _targetCommand.TargetGenerals[0];
@@ -257,11 +257,11 @@ public class DominationController : MonoBehaviour
                 }
                 else
                 {
-                    update = false;
+                    autoLeader = false;
                 }
-                _autoLeader = update;
+                _autoLeader = autoLeader;
 
-                if(!update)
+                if(!autoLeader)
                 {
                     _cityData.Hide();
                     _resourceSelect.Hide();
@@ -329,7 +329,7 @@ public class DominationController : MonoBehaviour
             case CommandStep.SelectHandleResult:
                 CommandLogic.Perform(_targetCommand);
                 var resultSelect = _targetCommand.Result != null;
-                if(_targetCommand.Order.Id == 6)
+                if(_targetCommand.Order.Id == GameOrder.ORDER_SEARCH)
                     resultSelect = _targetCommand.Result is GeneralResource;
 
                 if(resultSelect)

@@ -10,7 +10,7 @@ using UnityEngine;
 public class DuelController : MonoBehaviour
 {
     public GameObject DuelCamera;
-    private bool _showingDual;
+    private bool _showingDuel;
     private Camera _camera;
     private float _normalFieldOfView;
     void Awake()
@@ -26,19 +26,19 @@ public class DuelController : MonoBehaviour
         // The camera starts at a 180 field of view and eases back to its scene value, giving the
         // zoom-in opening.
         _camera.fieldOfView = 180;
-        _showingDual = true;
+        _showingDuel = true;
     }
 
     void Update()
     {
-        if (_showingDual)
+        if (_showingDuel)
         {
             // Lerping with deltaTime alone slows as it nears the target, so a 0.5 threshold is
             // used to end the zoom rather than waiting for an exact match.
             _camera.fieldOfView = Mathf.Lerp(_camera.fieldOfView, _normalFieldOfView, Time.deltaTime);
             if (Mathf.Abs(_camera.fieldOfView - _normalFieldOfView) < 0.5f)
             {
-                _showingDual = false;
+                _showingDuel = false;
                 // The duel logic starts only after this opening line finishes.
                 DuelScene.LeftGeneralUI.Talk("{MYNAME}在此,汝胆敢独斗,实勇气可嘉!", DuelScene.StartDuel);
             }

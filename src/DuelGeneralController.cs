@@ -12,7 +12,7 @@ public class DuelGeneralController : MonoBehaviour
     public GameObject CriticalEffect;
     public float MoveOffset;
 
-    private Vector3 _orginalPosition;
+    private Vector3 _originalPosition;
     private Vector3 _destination;
     private Vector3 _fleePosition;
     private bool _acting;
@@ -30,11 +30,11 @@ public class DuelGeneralController : MonoBehaviour
     void Start()
     {
         _animator = GetComponent<Animator>();
-        _orginalPosition = transform.position;
+        _originalPosition = transform.position;
         // Forward moves along +x by MoveOffset and fleeing along -x. The right-hand general
         // presumably has a negative offset.
-        _destination = _orginalPosition + Vector3.right * MoveOffset;
-        _fleePosition = _orginalPosition - Vector3.right * MoveOffset;
+        _destination = _originalPosition + Vector3.right * MoveOffset;
+        _fleePosition = _originalPosition - Vector3.right * MoveOffset;
         _acting = false;
         _action = DuelAction.None;
         CriticalEffect.SetActive(false);
@@ -65,34 +65,34 @@ public class DuelGeneralController : MonoBehaviour
             // damage and return timers, so the sound and trigger fire once.
             case DuelAction.Attack:
                 GameUI.PlaySound(gameObject, "Duel/Soar");
-                string animiName = "attack01";
+                string animationName = "attack01";
                 float backTime = 2;
                 float damageTime = 1.3f;
                 // Heavy and critical attacks play longer animations, so damage lands at 1.5s and
                 // the return starts at 2.5s, instead of 1.3s and 2s.
                 if (_command == DuelCommand.Heavy)
                 {
-                    animiName = "attack03";
+                    animationName = "attack03";
                     backTime = 2.5f;
                     damageTime = 1.5f;
                 }
                 if (_command == DuelCommand.Ctritical)
                 {
-                    animiName = "attack02";
+                    animationName = "attack02";
                     backTime = 2.5f;
                     damageTime = 1.5f;
                     CriticalEffect.SetActive(true);
                 }
                 _animator.SetFloat("moveSpeed", 0);
-                _animator.SetTrigger(animiName);
+                _animator.SetTrigger(animationName);
                 _action = DuelAction.None;
                 Invoke("_attack", damageTime);
                 Invoke("_endAttack", backTime);
                 break;
             case DuelAction.Back:
                 _animator.SetFloat("moveSpeed", 0.3f);
-                transform.position = Vector3.MoveTowards(transform.position, _orginalPosition, _moveSpeed * Time.deltaTime);
-                if (Vector3.Distance(transform.position, _orginalPosition) < 0.001f)
+                transform.position = Vector3.MoveTowards(transform.position, _originalPosition, _moveSpeed * Time.deltaTime);
+                if (Vector3.Distance(transform.position, _originalPosition) < 0.001f)
                 {
                     _end();
                 }
@@ -203,13 +203,13 @@ public class DuelGeneralController : MonoBehaviour
 
     void _endAttack()
     {
-        transform.LookAt(_orginalPosition);
+        transform.LookAt(_originalPosition);
         _action = DuelAction.Back;
     }
 
     void _return()
     {
-        transform.LookAt(_orginalPosition);
+        transform.LookAt(_originalPosition);
         _action = DuelAction.Back;
         run();
     }

@@ -14,7 +14,7 @@ public class EquipmentSelectController : MonoBehaviour
 {
     public System.Action<short> SelectEquipment;
 
-    GameObject[] _equipmentButtoms;
+    GameObject[] _equipmentButtons;
     public Vector2 ShowPosition = new Vector2(0, 10);
     const string EQUIPMENT_PREFIX = "equipment";
 
@@ -28,7 +28,7 @@ public class EquipmentSelectController : MonoBehaviour
         GameUI.MoveIn(gameObject, ShowPosition, Vector2.down);
 
         var equipments = EquipmentLogic.GetAvailableEquipments(gain, type, city, general);
-        _equipmentButtoms = new GameObject[equipments.Length];
+        _equipmentButtons = new GameObject[equipments.Length];
         for (int i = 0; i < equipments.Length; i++)
         {
             var equipment = equipments[i];
@@ -49,7 +49,7 @@ public class EquipmentSelectController : MonoBehaviour
             equipmentButton.GetComponent<Button>().interactable = 
                 general.GetWeapon() != equipment && general.GetArmor() != equipment;
 
-            _equipmentButtoms[i] = equipmentButton;
+            _equipmentButtons[i] = equipmentButton;
         }
     }
 
@@ -97,9 +97,9 @@ public class EquipmentSelectController : MonoBehaviour
 
     public void Hide()
     {
-        if(_equipmentButtoms != null)
+        if(_equipmentButtons != null)
         {
-            foreach (var button in _equipmentButtoms)
+            foreach (var button in _equipmentButtons)
             {
                 Destroy(button);
             }

@@ -47,18 +47,18 @@ public class FightCommandController : MonoBehaviour {
 		Transform armyInfoRight = transform.FindChild("ArmyInfoRight");
 		_refreshArmyInfo(aiArmy,armyInfoRight);
 
-		Transform _armyControl = transform.FindChild("ArmyControl");
+		Transform armyControl = transform.FindChild("ArmyControl");
 		for(FightUnitType type = FightUnitType.General ; type <= FightUnitType.Knife ; type++ ) {
 			int amount =FightArmyLogic.GetUnitAmountByType(FightLogic.CurrentFight.PlayerArmy,type,false);
 			for(FightCommand command = FightCommand.Wait ; command <= FightCommand.Charge ; command++ ) {
 				// A command button is disabled when no units of that type remain or when it is
 				// already the current command, so the active order shows as greyed out.
-				_armyControl.GetChild((int)type - 1).GetChild((int)command - 1).GetComponent<Button>().interactable = ((amount > 0) && !(_currentCommands[type] == command));
+				armyControl.GetChild((int)type - 1).GetChild((int)command - 1).GetComponent<Button>().interactable = ((amount > 0) && !(_currentCommands[type] == command));
 			}
 		}
-		Button _back = _armyControl.FindChild("General/Back").GetComponent<Button>();
+		Button backButton = armyControl.FindChild("General/Back").GetComponent<Button>();
 		// Back also needs turn 6 or later, on top of the rule above.
-		_back.interactable = _back.interactable && FightLogic.CurrentFight.Turn >= 6;
+		backButton.interactable = backButton.interactable && FightLogic.CurrentFight.Turn >= 6;
 
 		_strategy.FindChild("TotalPoint").GetComponent<Text>().text = "战术值 " + FightLogic.CurrentFight.PlayerArmy.StrategyPoint ;
 		for(FightStrategy strategy = FightStrategy.Stop ; strategy <= FightStrategy.Raise ; strategy++ ) {
@@ -125,9 +125,9 @@ public class FightCommandController : MonoBehaviour {
 	public void SendCommand(string commandStr) {
 		// commandStr takes the form "unitType:command" as integers, e.g. "2:3"; bad input makes
 		// int.Parse throw.
-		string[] temp = commandStr.Split(':');
-		FightUnitType unitType = (FightUnitType)int.Parse(temp[0]);
-		FightCommand command = (FightCommand)int.Parse(temp[1]);
+		string[] parts = commandStr.Split(':');
+		FightUnitType unitType = (FightUnitType)int.Parse(parts[0]);
+		FightCommand command = (FightCommand)int.Parse(parts[1]);
 
 		// The fight is paused before either branch; only the Strategy branch resumes it later,
 		// through SendStrategy.

@@ -38,7 +38,7 @@ public static class FightScene {
 			Talk(army.Side, "来将可敢与我单挑？");
 			// The opponent's reply is delayed one second so it shows after the challenger's line;
 			// its text depends on whether the tactic worked.
-			Talk(opponentArmy.Side,(success) ? "你这是自寻死路！" : "匹夫之勇，毫无意义",1f);
+			Talk(opponentArmy.Side,success ? "你这是自寻死路！" : "匹夫之勇，毫无意义",1f);
 			break;
 		case FightStrategy.FireArrow:
 			Talk(army.Side, "火箭启动！");
@@ -51,7 +51,7 @@ public static class FightScene {
 			break;
 		case FightStrategy.Stop:
 			Talk(army.Side, "来将休走！");
-			Talk(opponentArmy.Side,(success) ? "我无法动弹！" : "雕虫小技岂能阻我！",1f);		
+			Talk(opponentArmy.Side,success ? "我无法动弹！" : "雕虫小技岂能阻我！",1f);		
 			break;
 		}
 	}

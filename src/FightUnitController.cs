@@ -183,9 +183,9 @@ public class FightUnitController : MonoBehaviour
         var isAI = unit.FightArmy.BattleArmy.Corps.IsAI;
         // Sheet suffix 1 is the player side and 2 is the AI side. For example, an AI general's
         // attack frames load from "Fight/GeneralAttack2".
-        var kingdomIndex = isAI ? 2 : 1;
-        _moveSprites = AlleriaUnity.LoadAll<Sprite>("Fight/" + fightType + kingdomIndex, true);
-        _attackSprites = AlleriaUnity.LoadAll<Sprite>("Fight/" + fightType + "Attack" + kingdomIndex, true);
+        var sideSuffix = isAI ? 2 : 1;
+        _moveSprites = AlleriaUnity.LoadAll<Sprite>("Fight/" + fightType + sideSuffix, true);
+        _attackSprites = AlleriaUnity.LoadAll<Sprite>("Fight/" + fightType + "Attack" + sideSuffix, true);
 
         transform.localPosition = FightFieldLogic.GetFightFieldPosition(unit.Location);
 

@@ -13,7 +13,7 @@ using UnityEngine.UI;
 public class FleeCitySelectController : MonoBehaviour
 {
     public Vector2 DisplayPositioin;
-    private GameObject[] _btnFleetCities;
+    private GameObject[] _btnFleeCities;
     private Action<City> _callback;
     const string FLEE_CITY_NAME = "btnFleeCity";
 
@@ -28,9 +28,9 @@ public class FleeCitySelectController : MonoBehaviour
         _callback = callback;
         // Buttons from an earlier showing are destroyed before new ones are built, so buttons
         // never pile up across calls.
-        for (int i = 0; _btnFleetCities != null && i < _btnFleetCities.Length; i++)
+        for (int i = 0; _btnFleeCities != null && i < _btnFleeCities.Length; i++)
         {
-            DestroyObject(_btnFleetCities[i]);
+            DestroyObject(_btnFleeCities[i]);
         }
         var battle = BattleLogic.CurrentBattle;
         var from = army.General.GetCity();
@@ -44,7 +44,7 @@ public class FleeCitySelectController : MonoBehaviour
             _callback(null);
             return;
         }
-        _btnFleetCities = new GameObject[cities.Length];
+        _btnFleeCities = new GameObject[cities.Length];
         for (int i = 0; i < cities.Length; i++)
         {
             var city = cities[i];
@@ -56,8 +56,8 @@ public class FleeCitySelectController : MonoBehaviour
             // Cities of the army's own kingdom are shown in lime; unowned ones in the default
             // colour.
             btnFleeCity.transform.FindChild("txtCityName").GetComponent<Text>().text = city.KingdomId == from.KingdomId ? "<color=lime>" + city.Name + "</color>" : city.Name;
-            btnFleeCity.GetComponent<Button>().onClick.AddListener(_selectFleetCity);
-            _btnFleetCities[i] = btnFleeCity;
+            btnFleeCity.GetComponent<Button>().onClick.AddListener(_selectFleeCity);
+            _btnFleeCities[i] = btnFleeCity;
         }
         GameUI.MoveIn(gameObject, DisplayPositioin, Vector2.up);
     }
@@ -71,7 +71,7 @@ public class FleeCitySelectController : MonoBehaviour
     /// <summary>
     /// 选择攻破城市后的退却点
     /// </summary>
-    private void _selectFleetCity()
+    private void _selectFleeCity()
     {
         var btnFleeCity = UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject;
         // The id is parsed as a short, matching the type used by GetCityById.

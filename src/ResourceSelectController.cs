@@ -77,7 +77,7 @@ public class ResourceSelectController : MonoBehaviour
             _scrollerBars = new GameObject[1];
             // Order 27 caps its gold at 1000, and order 28 below caps its treasure at 10. Other
             // orders allow the city's whole stock.
-            var max = command.Order.Id == 27
+            var max = command.Order.Id == GameOrder.ORDER_REWARD_GOLD
                 ? GameMath.Min(command.CurrentCity.Gold, 1000)
                 : command.CurrentCity.Gold;
             _addResourceSlider(new Vector3(0, 0), 0, "金", max, 10);
@@ -86,7 +86,7 @@ public class ResourceSelectController : MonoBehaviour
         {
             _description.text = ("请选择<color=lime>" + command.Order.Name + "</color>需要的宝");
             _scrollerBars = new GameObject[1];
-            var max = command.Order.Id == 28
+            var max = command.Order.Id == GameOrder.ORDER_REWARD_TREASURE
                 ? GameMath.Min(command.CurrentCity.Treasure, 10)
                 : command.CurrentCity.Treasure ;
             _addResourceSlider(new Vector3(0, 0), 0, "宝", max, 1);

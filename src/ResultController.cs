@@ -57,7 +57,7 @@ public class ResultController : MonoBehaviour
 
 	public void Hide()
 	{
-		gameObject.SetActiveWithChiidren (false);
+		gameObject.SetActiveWithChildren (false);
 	}
 		
 	public void ShowMessage(string message, Action nextAction)
