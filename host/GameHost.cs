@@ -56,12 +56,11 @@ public class GameHost : IDisposable
             }
             foreach (var toggle in toggles)
             {
-                var self = toggle;
-                self.onValueChanged.AddListener(on =>
+                toggle.onValueChanged.AddListener(on =>
                 {
                     foreach (var other in toggles)
                     {
-                        if (on && other != self) other.isOn = false;
+                        if (on && other != toggle) other.isOn = false;
                     }
                 });
             }

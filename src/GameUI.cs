@@ -33,7 +33,7 @@ public static class GameUI {
     public static void InitGameUI() {
         if (Application.platform == RuntimePlatform.WindowsEditor)
         {
-            ScreenScale = Screen.width / 800.0f;
+            ScreenScale = Screen.width / (float)STANDARD_SCREEN_WIDTH;
         }
         else
         {
@@ -274,12 +274,10 @@ public static class GameUI {
     }
 
     public static Sprite GetEquipmentImage(short id) {
-        var image = AlleriaUnity.Load<Sprite>("Equipment/image" + id);
-        return image;
+        return AlleriaUnity.Load<Sprite>("Equipment/image" + id);
     }
 
     public static Sprite GetGeneralImage(short id) {
-        var image = AlleriaUnity.Load<Sprite>("Face/general" + id);
-        return image;
+        return AlleriaUnity.Load<Sprite>("Face/general" + id);
     }
 }

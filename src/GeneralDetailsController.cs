@@ -22,7 +22,7 @@ public class GeneralDetailsController : MonoBehaviour
     Transform _btnPageup;
     Transform _btnPagedown;
 
-    int _pageSize;
+    int _pageCount;
     int _pageIndex;
 
     public Vector2 ShowPosition = new Vector2(100, 65);
@@ -40,11 +40,11 @@ public class GeneralDetailsController : MonoBehaviour
 
         _generals = city.GetGenerals();
         // Page count rounds up; 11 generals give 3 pages and 0 generals give 0 pages.
-        _pageSize = (_generals.Length % PAGE_SIZE == 0) ? _generals.Length / PAGE_SIZE : _generals.Length / PAGE_SIZE + 1;
+        _pageCount = (_generals.Length % PAGE_SIZE == 0) ? _generals.Length / PAGE_SIZE : _generals.Length / PAGE_SIZE + 1;
         _pageIndex = 0;
         // The paging buttons appear only when there is more than one page.
-        _btnPageup.gameObject.SetActive(_pageSize > 1);
-        _btnPagedown.gameObject.SetActive(_pageSize > 1);
+        _btnPageup.gameObject.SetActive(_pageCount > 1);
+        _btnPagedown.gameObject.SetActive(_pageCount > 1);
         _addGeneralButtons();
 
         transform.FindChild("txtRedif").GetComponent<Text>().text = city.Redif.ToString();
@@ -66,44 +66,44 @@ public class GeneralDetailsController : MonoBehaviour
         for (int i = 0; i < generals.Length; i++)
         {
 
-            var general = AlleriaUnity.Instantiate<GameObject>("Main/objGeneralDetail", transform,
+            var row = AlleriaUnity.Instantiate<GameObject>("Main/objGeneralDetail", transform,
                 new Vector2(TOP_POSITION.x, TOP_POSITION.y - HEIGHT * i), true);
 
-            var d = generals[i];
+            var general = generals[i];
 
-            general.transform.FindChild("imgFace").GetComponent<Image>().sprite = GameUI.GetGeneralImage(d.Id);
-            general.transform.FindChild("txtName").GetComponent<Text>().text = "<color=orange>" + d.Name + "</color>";
-            general.transform.FindChild("txtStamina").GetComponent<Text>().text = "<color=lightblue>体</color> " + GameUI.FormatStamina(d.CurrentStamina, d.Stamina);
-            general.transform.FindChild("txtForce").GetComponent<Text>().text = "<color=lightblue>武</color> " + GameUI.FormatProperty(d.Force);
-            general.transform.FindChild("txtIntelligence").GetComponent<Text>().text = "<color=lightblue>智</color> " + GameUI.FormatProperty(d.Intelligence);
-            general.transform.FindChild("txtMorality").GetComponent<Text>().text = "<color=lightblue>德</color> " + GameUI.FormatProperty(d.Morality);
+            row.transform.FindChild("imgFace").GetComponent<Image>().sprite = GameUI.GetGeneralImage(general.Id);
+            row.transform.FindChild("txtName").GetComponent<Text>().text = "<color=orange>" + general.Name + "</color>";
+            row.transform.FindChild("txtStamina").GetComponent<Text>().text = "<color=lightblue>体</color> " + GameUI.FormatStamina(general.CurrentStamina, general.Stamina);
+            row.transform.FindChild("txtForce").GetComponent<Text>().text = "<color=lightblue>武</color> " + GameUI.FormatProperty(general.Force);
+            row.transform.FindChild("txtIntelligence").GetComponent<Text>().text = "<color=lightblue>智</color> " + GameUI.FormatProperty(general.Intelligence);
+            row.transform.FindChild("txtMorality").GetComponent<Text>().text = "<color=lightblue>德</color> " + GameUI.FormatProperty(general.Morality);
             // A loyalty of exactly 100 is shown as "--" rather than a number.
-            general.transform.FindChild("txtLoyal").GetComponent<Text>().text = "<color=lightblue>忠</color> " + (d.Loyal == 100 ? "--" : GameUI.FormatProperty(d.Loyal));
-            general.transform.FindChild("txtArmy").GetComponent<Text>().text = "<color=lightblue>" + d.ArmyType.GetDescription() + "</color> " + d.Army;
-            general.transform.FindChild("txtLevel").GetComponent<Text>().text = "<color=lightblue>Lv</color> " + d.Level;
+            row.transform.FindChild("txtLoyal").GetComponent<Text>().text = "<color=lightblue>忠</color> " + (general.Loyal == 100 ? "--" : GameUI.FormatProperty(general.Loyal));
+            row.transform.FindChild("txtArmy").GetComponent<Text>().text = "<color=lightblue>" + general.ArmyType.GetDescription() + "</color> " + general.Army;
+            row.transform.FindChild("txtLevel").GetComponent<Text>().text = "<color=lightblue>Lv</color> " + general.Level;
             // Experience is shown divided by 100 with integer division, so 250 shows as 2.
-            general.transform.FindChild("txtExperience").GetComponent<Text>().text = "<color=lightblue>Exp</color> " + d.Experience / 100;
-            general.transform.FindChild("Weapon").GetComponent<Image>().sprite = GameUI.GetEquipmentImage(d.GetWeapon().Id);
-            general.transform.FindChild("Armor").GetComponent<Image>().sprite = GameUI.GetEquipmentImage(d.GetArmor().Id);
+            row.transform.FindChild("txtExperience").GetComponent<Text>().text = "<color=lightblue>Exp</color> " + general.Experience / 100;
+            row.transform.FindChild("Weapon").GetComponent<Image>().sprite = GameUI.GetEquipmentImage(general.GetWeapon().Id);
+            row.transform.FindChild("Armor").GetComponent<Image>().sprite = GameUI.GetEquipmentImage(general.GetArmor().Id);
 
-            if(!string.IsNullOrEmpty(d.Comment))
-                general.transform.FindChild("Comment/Text").GetComponent<Text>().text = d.Comment;
+            if(!string.IsNullOrEmpty(general.Comment))
+                row.transform.FindChild("Comment/Text").GetComponent<Text>().text = general.Comment;
             else
-                general.transform.FindChild("Comment").gameObject.SetActive(false);
+                row.transform.FindChild("Comment").gameObject.SetActive(false);
 
             if (GameInstance.DebugMode)
             {
-                general.transform.FindChild("txtScore").gameObject.SetActive(true);
-                general.transform.FindChild("txtScore").GetComponent<Text>().text = d.ForceScore.ToString();
+                row.transform.FindChild("txtScore").gameObject.SetActive(true);
+                row.transform.FindChild("txtScore").GetComponent<Text>().text = general.ForceScore.ToString();
             }
 
-            _btnGenerals[i] = general;
+            _btnGenerals[i] = row;
         }
 
         // Page buttons are enabled from the index, so PageUp and PageDown are not clamped
         // themselves and rely on these states.
         _btnPageup.GetComponent<Button>().interactable = _pageIndex > 0;
-        _btnPagedown.GetComponent<Button>().interactable = _pageIndex < _pageSize - 1;
+        _btnPagedown.GetComponent<Button>().interactable = _pageIndex < _pageCount - 1;
     }
 
     void _clearAllButtons()

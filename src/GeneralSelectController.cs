@@ -86,7 +86,7 @@ public class GeneralSelectController : MonoBehaviour
             _displayGenerals = GeneralLogic.FilterGenerals(generals, Filter);
             // Sorting runs after filtering, and paging then slices the sorted array, so the page
             // order follows OrderProperty.
-            _orderGeneras();
+            _orderGenerals();
             // The page buttons show only when there is more than one page. For example, 10
             // generals give one page and hide them, while 11 give two pages.
             _prev.gameObject.SetActive(_displayGenerals.Length > PAGE_SIZE);
@@ -312,7 +312,7 @@ public class GeneralSelectController : MonoBehaviour
     /// <summary>
     /// 对武将进行排序
     /// </summary>
-    private void _orderGeneras()
+    private void _orderGenerals()
     {
         if (_displayGenerals == null) return;
         // Any other OrderProperty value leaves the filtered order unsorted. The names must match

@@ -181,12 +181,12 @@ public class Main : MonoBehaviour
 					// Ordering by descending score puts the strongest kingdom first and the
 					// weakest last. With one kingdom left the win branch runs instead, so there
 					// are always at least two here.
-					var strongestKing = _kingdoms.OrderByDescending(k => k.Score).First().Name;
-					var weakestKing = _kingdoms.OrderByDescending(k => k.Score).Last().Name;
+					var strongestKingdom = _kingdoms.OrderByDescending(k => k.Score).First().Name;
+					var weakestKingdom = _kingdoms.OrderByDescending(k => k.Score).Last().Name;
 					_result.ShowMessage(
 						string.Format("公元{0}年开始了,各地群雄并起,当前国内最大势力是:{2} 最弱势力是:{3}", 
 						GameUI.FormatWarning(_gamePlay.Year), 
-						GameUI.FormatWarning(_gamePlay.Month), GameUI.FormatSuccess(strongestKing), GameUI.FormatDanger(weakestKing)),
+						GameUI.FormatWarning(_gamePlay.Month), GameUI.FormatSuccess(strongestKingdom), GameUI.FormatDanger(weakestKingdom)),
 						_performMonthEvents);
 				}
 				else

@@ -84,12 +84,12 @@ public class OrderController : MonoBehaviour
 		{
 			// Buttons sit 103 units apart starting from x = -208, so the fifth button (i = 4)
 			// lands at x = 204.
-			var obj = AlleriaUnity.Instantiate<GameObject>("Main/btnOrder", transform, new Vector2(-208 + 103 * i, 0), true);
-			obj.GetComponent<Image>().sprite = AlleriaUnity.Load<Sprite>("Main/Order/order" + orders[i].Id);
-			obj.name = ORDER_PREFIX + orders[i].Id;
-			obj.GetComponent<Button>().onClick.AddListener(EnterOrder);
+			var btnOrder = AlleriaUnity.Instantiate<GameObject>("Main/btnOrder", transform, new Vector2(-208 + 103 * i, 0), true);
+			btnOrder.GetComponent<Image>().sprite = AlleriaUnity.Load<Sprite>("Main/Order/order" + orders[i].Id);
+			btnOrder.name = ORDER_PREFIX + orders[i].Id;
+			btnOrder.GetComponent<Button>().onClick.AddListener(EnterOrder);
 
-			_orderButtons[i] = obj;
+			_orderButtons[i] = btnOrder;
 		}
 
 		//show panel

@@ -38,11 +38,11 @@ public class ResourceSelectController : MonoBehaviour
         var generals = _currentCommand.CurrentCity.GetGenerals();
 
         //mark max army
-        var rediff = generals.Length*1000 - generals.Sum(g => g.Army) - _currentCommand.CurrentCity.Redif;
+        var shortfall = generals.Length*1000 - generals.Sum(g => g.Army) - _currentCommand.CurrentCity.Redif;
         _description.text = "20金换取100兵 本城最多可招募" + command.NeedArmy + "兵";
-        if (rediff > 0)
+        if (shortfall > 0)
         {
-            _description.text += string.Format("\n<color=orange>满编还需要招{0}兵</color>", rediff);
+            _description.text += string.Format("\n<color=orange>满编还需要招{0}兵</color>", shortfall);
         }
         else
         {
@@ -112,9 +112,9 @@ public class ResourceSelectController : MonoBehaviour
         GameUI.MoveIn(gameObject, ShowPosition, Vector2.left);
     }
 
-    private void _addResourceSlider(Vector3 positon, int index, string name, int max, int step)
+    private void _addResourceSlider(Vector3 position, int index, string name, int max, int step)
     {
-        var obj = AlleriaUnity.Instantiate<GameObject>("Main/objResourceSelect", transform, positon, true);
+        var obj = AlleriaUnity.Instantiate<GameObject>("Main/objResourceSelect", transform, position, true);
         var res = obj.GetComponent<ResourceSelect>();
         res.ShowResourceSelect(name, max, step, 0);
 
@@ -124,8 +124,7 @@ public class ResourceSelectController : MonoBehaviour
     private int _getSliderValueByIndex(int index)
     {
         // Reads the value of the slider the prefab holds under its "sliderInt" child.
-        var current = _scrollerBars[index].transform.FindChild("sliderInt").GetComponent<SliderBar>().CurrentValue;
-        return current;
+        return _scrollerBars[index].transform.FindChild("sliderInt").GetComponent<SliderBar>().CurrentValue;
 
     }
     //post event to core

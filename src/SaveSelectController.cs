@@ -46,7 +46,7 @@ public class SaveSelectController : MonoBehaviour
 		transform.FindChild("btnBack").gameObject.SetActive(_usage == Usage.Load || _usage == Usage.Report);
         Vector2 pos = new Vector2(0, 200);
         GameObject mostNewSave = null;
-        DateTime dateTime = DateTime.MinValue;
+        DateTime newestSaveTime = DateTime.MinValue;
         for (int i = 0; i < 9; i++)
         {
             string savePath = GameData.GetSaveIndexFilePath(i);
@@ -66,9 +66,9 @@ public class SaveSelectController : MonoBehaviour
                 }
                 // Compares with DateTime.MinValue at the start, so any existing file is newer; on
                 // equal times the first slot is kept.
-                if (saveFile.LastWriteTime > dateTime)
+                if (saveFile.LastWriteTime > newestSaveTime)
                 {
-                    dateTime = saveFile.LastWriteTime;
+                    newestSaveTime = saveFile.LastWriteTime;
                     mostNewSave = saveObject;
                 }
             }

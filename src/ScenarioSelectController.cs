@@ -43,21 +43,21 @@ public class ScenarioSelectController : MonoBehaviour
         for(int i=0;i<scenarios.Length;i++)
         {
             GameScenario scenario = scenarios[i];
-            GameObject saveObject = AlleriaUnity.Instantiate<GameObject>("Title/btnSave", transform, new Vector2(pos.x, pos.y - 50*i), true);
+            GameObject btnScenario = AlleriaUnity.Instantiate<GameObject>("Title/btnSave", transform, new Vector2(pos.x, pos.y - 50*i), true);
             // The scenario Id is kept in the object name for _select to read back, for example
             // "scenario2" gives 2.
-            saveObject.name = SCENARIO_PREFIX + scenario.Id;
+            btnScenario.name = SCENARIO_PREFIX + scenario.Id;
             // Scenarios that are not available are listed but cannot be clicked.
-            saveObject.GetComponent<Button>().interactable = scenario.Available;
-            saveObject.GetComponent<Button>().onClick.AddListener(_select);
-            saveObject.GetComponentInChildren<Text>().text = string.Format("{0}年 {1}", scenario.StartYear, scenario.LongName);
+            btnScenario.GetComponent<Button>().interactable = scenario.Available;
+            btnScenario.GetComponent<Button>().onClick.AddListener(_select);
+            btnScenario.GetComponentInChildren<Text>().text = string.Format("{0}年 {1}", scenario.StartYear, scenario.LongName);
         }
     }
 
     private void _select()
     {
-        GameObject save = EventSystem.current.currentSelectedGameObject;
-        short id = short.Parse(save.name.Substring(SCENARIO_PREFIX.Length));
+        GameObject btnScenario = EventSystem.current.currentSelectedGameObject;
+        short id = short.Parse(btnScenario.name.Substring(SCENARIO_PREFIX.Length));
         GetComponentInParent<Title>().StartScenario(GameData.GetScenarioById(id));
         GameUI.PlaySound(gameObject, "Common/ButtonEnter");
     }

@@ -10,16 +10,16 @@ public static class SceneHelper {
         _loadedScene = new List<string>();
     }
 
-    public static void PreloadScene(string name, bool signleOrAddtive = true) {
+    public static void PreloadScene(string name, bool singleOrAdditive = true) {
         if (!_sceneLoaders.ContainsKey(name) && !_loadedScene.Contains(name))
         {
-			var loader = SceneManager.LoadSceneAsync(name, signleOrAddtive ? LoadSceneMode.Single : LoadSceneMode.Additive);
+			var loader = SceneManager.LoadSceneAsync(name, singleOrAdditive ? LoadSceneMode.Single : LoadSceneMode.Additive);
             loader.allowSceneActivation = false;
             _sceneLoaders.Add(name, loader);
         }
     }
 
-    public static void ToScene(string name, bool signleOrAddtive = true) {
+    public static void ToScene(string name, bool singleOrAdditive = true) {
         if (_sceneLoaders.ContainsKey(name))
         {
             var loader = _sceneLoaders[name];
@@ -28,7 +28,7 @@ public static class SceneHelper {
         }
         else
         {
-            SceneManager.LoadScene(name, signleOrAddtive ? LoadSceneMode.Single : LoadSceneMode.Additive);
+            SceneManager.LoadScene(name, singleOrAdditive ? LoadSceneMode.Single : LoadSceneMode.Additive);
         }
 
         if (!_loadedScene.Contains(name)) { 
@@ -45,8 +45,7 @@ public static class SceneHelper {
     }
 
     public static bool IsInScene(string name) {
-        var scene = SceneManager.GetActiveScene();
-        return scene.name == name;
+        return SceneManager.GetActiveScene().name == name;
     }
 
     public static void Reload() {

@@ -14,16 +14,16 @@ public class Select : MonoBehaviour
     City[] _cities;
     GameObject[] _cityImages;
     const string CITY_PREFIX = "SmallCity";
-	Kingdom _selectedKingom;
+	Kingdom _selectedKingdom;
 	Sprite _randomHead;
-	GameObject[] _kingdomButtoms;
+	GameObject[] _kingdomButtons;
 
 	public Kingdom SelectedKingdom { 
 		get {
-			return _selectedKingom;
+			return _selectedKingdom;
 		}
 		set{ 
-			_selectedKingom = value;
+			_selectedKingdom = value;
 		}
 	}
     // Use this for initialization
@@ -46,7 +46,7 @@ public class Select : MonoBehaviour
 	{
 		List<Kingdom> kingdoms = new List<Kingdom> (GameData.GetAllKingdoms ());
 		// One slot more than the kingdoms, for the random-kingdom button added as null below.
-		_kingdomButtoms = new GameObject[kingdoms.Count+1];
+		_kingdomButtons = new GameObject[kingdoms.Count+1];
 		kingdoms.Add(null);
 		for (int i = 0; i < kingdoms.Count; i++) {
 			// Buttons are stacked 30 units apart from y = 160, the random choice last.
@@ -54,7 +54,7 @@ public class Select : MonoBehaviour
 			KingdomController kc = btn.transform.GetComponent<KingdomController> ();
 			kc.Kingdom = kingdoms [i];
 			kc.OnSelected = _selectKingdom;
-			_kingdomButtoms [i] = btn;
+			_kingdomButtons [i] = btn;
 		}
 		// The first real kingdom is picked at start, or the random choice if there are no
 		// kingdoms.
@@ -64,7 +64,7 @@ public class Select : MonoBehaviour
 	private void _selectKingdom(Kingdom kingdom)
 	{
 		SelectedKingdom = kingdom;
-		foreach (GameObject btn in _kingdomButtoms) {
+		foreach (GameObject btn in _kingdomButtons) {
 			KingdomController kc = btn.transform.GetComponent<KingdomController> ();
 			// Only the button whose Kingdom matches is marked; with a null selection that is the
 			// random button.
@@ -106,18 +106,18 @@ public class Select : MonoBehaviour
 			transform.FindChild("txtKingForce").GetComponent<Text>().text = king.Force.ToString();
 			transform.FindChild("txtKingIntelligence").GetComponent<Text>().text = king.Intelligence.ToString();
 			transform.FindChild("txtKingMorality").GetComponent<Text>().text = king.Morality.ToString();
-			transform.FindChild("txtCityNum").GetComponent<Text>().text = _selectedKingom.GetCities().Length.ToString();
-			transform.FindChild("txtGeneralNum").GetComponent<Text>().text = _selectedKingom.GetGenerals().Length.ToString();
+			transform.FindChild("txtCityNum").GetComponent<Text>().text = _selectedKingdom.GetCities().Length.ToString();
+			transform.FindChild("txtGeneralNum").GetComponent<Text>().text = _selectedKingdom.GetGenerals().Length.ToString();
 
 			// Difficulty is counted from 1, so value 1 uses Difficulty[0]; the random choice uses
 			// index 4, so the array needs at least five sprites.
-			transform.FindChild("imgDifficulty").GetComponent<Image>().sprite = Difficulty[_selectedKingom.Difficulty-1];
+			transform.FindChild("imgDifficulty").GetComponent<Image>().sprite = Difficulty[_selectedKingdom.Difficulty-1];
 			foreach (GameObject cityImage in _cityImages)
 			{
 				// Takes the Id from the object name, for example "SmallCity12" gives 12.
 				short cityId = short.Parse(cityImage.name.Substring(CITY_PREFIX.Length));
 				City city = GameData.GetCityById(cityId);
-				cityImage.transform.FindChild("imgSelect").gameObject.SetActive(_selectedKingom.HasCity(city));
+				cityImage.transform.FindChild("imgSelect").gameObject.SetActive(_selectedKingdom.HasCity(city));
 			}
 		}
 		else

@@ -17,7 +17,7 @@ public class SliderBar : MonoBehaviour {
             _currentValue = value;
             // The slider works in step units: value 250 with Step 50 sets the slider to 5. A
             // changed slider value fires onValueChanged into ChangeValue.
-            _slider.value = (float)_currentValue / (float)Step;
+            _slider.value = (float)_currentValue / Step;
         }
     }
     public int MaxValue = 100;
@@ -30,8 +30,8 @@ public class SliderBar : MonoBehaviour {
     }
 
     void Start() {
-        _slider.maxValue = (float)MaxValue / (float)Step;
-        _slider.minValue = (float)MinValue / (float)Step;
+        _slider.maxValue = (float)MaxValue / Step;
+        _slider.minValue = (float)MinValue / Step;
         _txtCurrent.text = _currentValue.ToString();
         _slider.onValueChanged.AddListener(ChangeValue);
     }

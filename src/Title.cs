@@ -26,7 +26,7 @@ public class Title : MonoBehaviour {
 
     private void Update() {
 		if(Input.GetKeyDown(KeyCode.F1)) {
-			GameUI.ScreenScale = 1.33f;
+			GameUI.ScreenScale = GameUI.BEST_SCREEN_SCALE;
 			GameUI.FullScreen = false;
             GameUI.SetScreenResolution();
         }
@@ -109,22 +109,22 @@ public class Title : MonoBehaviour {
     }
 
     void _receiveEntryResult(string result) {
-        UnityEntryResult r = JsonUtility.FromJson<UnityEntryResult>(result);
-        if (r != null)
+        UnityEntryResult entryResult = JsonUtility.FromJson<UnityEntryResult>(result);
+        if (entryResult != null)
         {
-            Debug.Log(r.Version);
-            Debug.Log(r.Url);
+            Debug.Log(entryResult.Version);
+            Debug.Log(entryResult.Url);
         }
 
         // Versions compare by their numbers (1.10 is newer than 1.9); only a web page is offered
         // as the install page.
         Version newVersion;
         Uri installUri;
-        if (r != null && Version.TryParse(r.Version, out newVersion) && newVersion > new Version(Application.version)
-            && Uri.TryCreate(r.Url, UriKind.Absolute, out installUri) && (installUri.Scheme == Uri.UriSchemeHttp || installUri.Scheme == Uri.UriSchemeHttps))
+        if (entryResult != null && Version.TryParse(entryResult.Version, out newVersion) && newVersion > new Version(Application.version)
+            && Uri.TryCreate(entryResult.Url, UriKind.Absolute, out installUri) && (installUri.Scheme == Uri.UriSchemeHttp || installUri.Scheme == Uri.UriSchemeHttps))
         {
-            _installUrl = r.Url;
-            GameUI.ShowConfirmBox(String.Format("发现新的版本 {0} , 是否现在安装?", r.Version), _showInstallPage);
+            _installUrl = entryResult.Url;
+            GameUI.ShowConfirmBox(String.Format("发现新的版本 {0} , 是否现在安装?", entryResult.Version), _showInstallPage);
         }
     }
 

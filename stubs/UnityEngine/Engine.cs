@@ -135,9 +135,9 @@ namespace UnityEngine
         public void SetActive(bool value)
         {
             if (destroyed || _activeSelf == value) return;
-            bool was = activeInHierarchy;
+            bool wasActive = activeInHierarchy;
             _activeSelf = value;
-            Engine.ActivityChanged(this, was);
+            Engine.ActivityChanged(this, wasActive);
         }
 
         public T GetComponent<T>()
@@ -281,7 +281,7 @@ namespace UnityEngine
         {
             if (ReferenceEquals(parent, parentTransform)) return;
             var g = gameObject;
-            bool was = g.activeInHierarchy;
+            bool wasActive = g.activeInHierarchy;
             var world = position;
             if (parentTransform != null) parentTransform.children.Remove(this);
             else if (g.scene != null) g.scene.roots.Remove(g);
@@ -298,7 +298,7 @@ namespace UnityEngine
                 g.scene.roots.Add(g);
             }
             if (worldPositionStays) position = world;
-            Engine.ActivityChanged(g, was);
+            Engine.ActivityChanged(g, wasActive);
         }
 
         public int childCount { get { return children.Count; } }

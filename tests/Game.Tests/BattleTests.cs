@@ -8,24 +8,24 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>
-/// The Battle scene's jobs (start, deployment, the commands, the AI's turn, the end and the way
+/// The Battle scene (start, deployment, the commands, the AI's turn, the end and the way
 /// back to Main) and the battle rules they rest on (BattleLogic, BattleCorps, FinalizeBattle), in
 /// the demo game: 秦望舒军 holds 青川 (3) and 南屏 (6); 萧定远军 holds 石门 (2), next to the
 /// free 白鹿 (5).
 /// </summary>
 public class BattleTests : HostTest
 {
-    private const string B = "BattleRoot/Battle/";
-    private const string Cmd = B + "BattleCommand/";
-    private const string Field = B + "Map/Viewport/BattleField/";
-    private const string MyTurn = "大人,请下达本回合命令";
+    private const string BattlePath = "BattleRoot/Battle/";
+    private const string Cmd = BattlePath + "BattleCommand/";
+    private const string Field = BattlePath + "Map/Viewport/BattleField/";
+    private const string MyTurnPrompt = "大人,请下达本回合命令";
 
     private static City City(short id) { return GameData.GetCityById(id); }
     private static General General(short id) { return GameData.GetGeneralById(id); }
     private static Battle Battle { get { return BattleLogic.CurrentBattle; } }
     private static BattleArmy Army(short id) { return Battle.AllArmies.First(a => a.General.Id == id); }
-    private string Said { get { return Text(B + "BattleMessage/txtMessage"); } }
-    private string Hud { get { return AllText(B + "BattleHUB").Replace("\n", "|"); } }
+    private string Said { get { return Text(BattlePath + "BattleMessage/txtMessage"); } }
+    private string Hud { get { return AllText(BattlePath + "BattleHUB").Replace("\n", "|"); } }
 
     /// <summary>
     /// Runs frames until the condition holds (at most the given game time).
@@ -89,15 +89,15 @@ public class BattleTests : HostTest
     private void Open()
     {
         Host.Find("Main").GetComponent<Main>().ShowBattleScene();
-        Until(() => Text(B + "BattleAnnounce/Text") == "开始部署阶段");
+        Until(() => Text(BattlePath + "BattleAnnounce/Text") == "开始部署阶段");
         // The banner stays up for a second.
-        Until(() => Text(B + "BattleAnnounce/Text") == null);
+        Until(() => Text(BattlePath + "BattleAnnounce/Text") == null);
     }
 
     private void Deploy()
     {
         Run("click " + Cmd + "btnDeployment");
-        Until(() => Said == MyTurn, 60);
+        Until(() => Said == MyTurnPrompt, 60);
     }
 
     /// <summary>
@@ -132,7 +132,7 @@ public class BattleTests : HostTest
         return BattleFieldLogic.GetBattleFieldLocation(Host.Find(Field + "BattleFieldTile" + index).transform.localPosition);
     }
 
-    private void Select(short id, string prompt = MyTurn)
+    private void Select(short id, string prompt = MyTurnPrompt)
     {
         Run("click " + ArmyButton(id));
         Until(() => Said == prompt);
@@ -157,7 +157,7 @@ public class BattleTests : HostTest
         Run("call ResourceSelectController.ConfirmSelect", "wait 3", "click Main/palResult/btnOK");
         Until(() => Text("Main/palResult/imgMessage") == "我军开始进攻石门");
         Run("wait 1", "mouse 0");
-        Until(() => Text(B + "BattleAnnounce/Text") == "开始部署阶段");
+        Until(() => Text(BattlePath + "BattleAnnounce/Text") == "开始部署阶段");
 
         // The armies stand on the field: the defending leader on the castle, the attackers where
         // 青川's road comes in.
@@ -168,21 +168,21 @@ public class BattleTests : HostTest
         Assert.Equal("0 日|机 0|米 100|金 100", Hud);
         Assert.Equal(food - 100, qingchuan.Food);
         Assert.Equal(gold - 100, qingchuan.Gold);
-        Until(() => Said == "请重新部署我的位置" && Text(B + "BattleAnnounce/Text") == null);
+        Until(() => Said == "请重新部署我的位置" && Text(BattlePath + "BattleAnnounce/Text") == null);
 
         Deploy();
         Run("click " + Cmd + "btnFlee", "wait 1");
-        Assert.Equal("青川\n白鹿", AllText(B + "FleeCitySelect"));
-        Run("click " + B + "FleeCitySelect/btnFleeCity3");
+        Assert.Equal("青川\n白鹿", AllText(BattlePath + "FleeCitySelect"));
+        Run("click " + BattlePath + "FleeCitySelect/btnFleeCity3");
         Until(() => Said == "是否确认全军向青川撤退?");
         Run("click " + Cmd + "btnConfirm");
-        Until(() => Text(B + "BattleResult/Defender/Result/Text") == "胜利");
-        Assert.Equal("秦望舒军\n失败\n0\n0\n0", AllText(B + "BattleResult/Attacker"));
-        Assert.Equal("萧定远军\n胜利\n0\n0\n0", AllText(B + "BattleResult/Defender"));
+        Until(() => Text(BattlePath + "BattleResult/Defender/Result/Text") == "胜利");
+        Assert.Equal("秦望舒军\n失败\n0\n0\n0", AllText(BattlePath + "BattleResult/Attacker"));
+        Assert.Equal("萧定远军\n胜利\n0\n0\n0", AllText(BattlePath + "BattleResult/Defender"));
 
         // Close: back on the map the army is home with what it did not eat (one day, 4 food),
         // and the turn goes on with the two command books left.
-        Run("click " + B + "BattleResult/Close");
+        Run("click " + BattlePath + "BattleResult/Close");
         Until(() => SceneManager.GetActiveScene().name == "Main" && Host.Find("Main/CitiesController") != null);
         Assert.Equal(food - 4, qingchuan.Food);
         Assert.Equal(gold, qingchuan.Gold);
@@ -207,26 +207,26 @@ public class BattleTests : HostTest
 
         // The attacker's turn comes first: its armies march, then it is my turn.
         Run("click " + Cmd + "btnDeployment");
-        Until(() => Text(B + "BattleAnnounce/Text") == "攻击势力战略");
-        Until(() => Said == MyTurn, 60);
+        Until(() => Text(BattlePath + "BattleAnnounce/Text") == "攻击势力战略");
+        Until(() => Said == MyTurnPrompt, 60);
         Assert.Equal(BattleStage.DefenceTurn, Battle.CurrentStage);
         Assert.NotEqual(starts, Battle.AttackCorps.AllArmies.Select(a => a.Location).ToArray());
 
         Run("click " + Cmd + "btnFlee", "wait 1");
-        Assert.Equal("南屏", AllText(B + "FleeCitySelect"));
-        Run("click " + B + "FleeCitySelect/btnFleeCity6");
+        Assert.Equal("南屏", AllText(BattlePath + "FleeCitySelect"));
+        Run("click " + BattlePath + "FleeCitySelect/btnFleeCity6");
         Until(() => Said == "是否确认全军向南屏撤退?");
         Run("click " + Cmd + "btnConfirm");
-        Until(() => Text(B + "BattleResult/Attacker/Result/Text") == "胜利");
-        Assert.Equal("萧定远军", Text(B + "BattleResult/Attacker/Name"));
-        Assert.Equal("失败", Text(B + "BattleResult/Defender/Result/Text"));
+        Until(() => Text(BattlePath + "BattleResult/Attacker/Result/Text") == "胜利");
+        Assert.Equal("萧定远军", Text(BattlePath + "BattleResult/Attacker/Name"));
+        Assert.Equal("失败", Text(BattlePath + "BattleResult/Defender/Result/Text"));
         // 青川 is lost; my generals went to 南屏.
         Assert.Equal(2, City(3).KingdomId);
         Assert.Equal(5, City(3).LeaderId);
         Assert.All(new short[] { 8, 9, 10 }, id => Assert.Equal(6, General(id).CityId));
 
         // Back on the map the battle is told as the AI kingdom's event and its turn goes on.
-        Run("click " + B + "BattleResult/Close");
+        Run("click " + BattlePath + "BattleResult/Close");
         Until(() => SceneManager.GetActiveScene().name == "Main" && GameData.GetGamePlay().Status == GamePlayStatus.Running);
     }
 
@@ -247,7 +247,7 @@ public class BattleTests : HostTest
         Assert.Equal(TileLocation(free), Army(9).Location);
 
         Run("click " + Cmd + "btnDeployment");
-        Until(() => Text(B + "BattleAnnounce/Text") == "攻击势力战略");
+        Until(() => Text(BattlePath + "BattleAnnounce/Text") == "攻击势力战略");
         Assert.Equal(BattleStage.AttackTurn, Battle.CurrentStage);
         Assert.Equal("1 日|机 16|米 496|金 300", Hud);
     }
@@ -262,7 +262,7 @@ public class BattleTests : HostTest
         Until(() => Said == "请选择移动的目标地?");
         Run("click " + Cmd + "btnBack");
         Assert.Null(Host.Find(Field + "BattleFieldTile0"));
-        Until(() => Said == MyTurn);
+        Until(() => Said == MyTurnPrompt);
 
         Run("click " + Cmd + "btnMove", "wait 0.5");
         var tile = Enumerable.Range(0, 99).First(i => int.Parse(Text(Field + "BattleFieldTile" + i + "/txtTile")) < 12);
@@ -303,7 +303,7 @@ public class BattleTests : HostTest
         Deploy();
         Army(8).Location = new Point(22, 9);
         Army(7).Location = new Point(20, 9);
-        Run("click " + Cmd + "btnStrategy", "wait 0.5", "click " + B + "BattleStrategy/Strategy1");
+        Run("click " + Cmd + "btnStrategy", "wait 0.5", "click " + BattlePath + "BattleStrategy/Strategy1");
         Until(() => Said == "请选择释放火计的目标?");
         Assert.True(Army(7).Marked);
         Run("click " + ArmyButton(7));
@@ -312,7 +312,7 @@ public class BattleTests : HostTest
         Until(() => Said.StartsWith("火计成功,唐素秋士兵阵亡") || Said == "火计被唐素秋识破了,计策失败.");
         Assert.Equal(Said.StartsWith("火计成功"), General(7).Army < 500);
         Assert.Equal(16 - 6, Battle.AttackCorps.ActionPoint);
-        Until(() => Said == MyTurn);
+        Until(() => Said == MyTurnPrompt);
     }
 
     [Fact]
@@ -326,14 +326,14 @@ public class BattleTests : HostTest
         Army(7).Location = new Point(15, 14);
         Army(6).Location = new Point(0, 0);
         Select(10);
-        Run("click " + Cmd + "btnStrategy", "wait 0.5", "click " + B + "BattleStrategy/Strategy12");
+        Run("click " + Cmd + "btnStrategy", "wait 0.5", "click " + BattlePath + "BattleStrategy/Strategy12");
         Until(() => Said == "是否确认对柳知白释放十面埋伏?");
         Run("click " + Cmd + "btnConfirm");
         Until(() => Said != null && Said.StartsWith("十面埋伏成功,柳知白在此地埋伏下100名士兵."));
         Assert.Equal(300, General(10).Army);
         Assert.Equal(16 - 10, Battle.AttackCorps.ActionPoint);
 
-        Until(() => Said == MyTurn);
+        Until(() => Said == MyTurnPrompt);
         Run("click " + Cmd + "btnWait", "click " + Cmd + "btnConfirm");
         Until(() => Said != null && Said.StartsWith("唐素秋中了十面埋伏,士兵阵亡"), 60);
         Assert.True(General(7).Army < 500);
@@ -349,11 +349,11 @@ public class BattleTests : HostTest
         Run("click " + Cmd + "btnWait");
         Until(() => Said == "是否全军待命,静观对方如何行动?");
         Run("click " + Cmd + "btnConfirm");
-        Until(() => Text(B + "BattleAnnounce/Text") == "防守势力战略");
+        Until(() => Text(BattlePath + "BattleAnnounce/Text") == "防守势力战略");
         Assert.Equal(BattleSide.Defence, BattleLogic.GetCurrentSide());
         // 叶孤帆 has no troops and leaves the field.
         Until(() => Said == "对方武将叶孤帆撤离战场!");
-        Until(() => Said == MyTurn, 60);
+        Until(() => Said == MyTurnPrompt, 60);
         Assert.Equal(ArmyStatus.Flee, Army(19).Status);
         Assert.NotEqual(starts, Battle.DefendCorps.AllArmies.Select(a => a.Location).ToArray());
         Assert.Equal(BattleStage.AttackTurn, Battle.CurrentStage);
@@ -371,7 +371,7 @@ public class BattleTests : HostTest
 
         Army(8).Location = new Point(17, 12);
         Select(8);
-        Run("click " + Cmd + "btnShop", "wait 0.5", "click " + B + "EquipmentSelect/equipment10");
+        Run("click " + Cmd + "btnShop", "wait 0.5", "click " + BattlePath + "EquipmentSelect/equipment10");
         Until(() => Said == "是否确认购买装备布衣?");
         Run("click " + Cmd + "btnConfirm");
         Until(() => General(8).ArmorId == 10);
@@ -400,7 +400,7 @@ public class BattleTests : HostTest
         Attack(500, 300, 8, 9);
         Battle.Turn = 60;
         Run("click " + Cmd + "btnDeployment");
-        Until(() => Text(B + "BattleResult/Attacker/Result/Text") == "失败");
+        Until(() => Text(BattlePath + "BattleResult/Attacker/Result/Text") == "失败");
         Assert.Equal(BattleSide.Defence, Battle.WinSide);
         Assert.Equal(BattleStage.End, Battle.CurrentStage);
         Assert.All(Battle.AttackCorps.AllArmies, a => Assert.Equal(ArmyStatus.Flee, a.Status));
@@ -410,7 +410,7 @@ public class BattleTests : HostTest
         Demo();
         Attack(4, 0, 8, 9);
         Run("click " + Cmd + "btnDeployment");
-        Until(() => Text(B + "BattleResult/Attacker/Result/Text") == "失败");
+        Until(() => Text(BattlePath + "BattleResult/Attacker/Result/Text") == "失败");
         Assert.Equal(0, Battle.AttackCorps.Food);
         Assert.Equal(BattleSide.Defence, Battle.WinSide);
         Assert.Equal(1, Battle.Date);
@@ -423,11 +423,11 @@ public class BattleTests : HostTest
         Battle.DefendCorps.Food = 0;
         Deploy();
         Run("click " + Cmd + "btnWait", "click " + Cmd + "btnConfirm");
-        Until(() => Text(B + "BattleResult/Defender/Result/Text") == "失败");
+        Until(() => Text(BattlePath + "BattleResult/Defender/Result/Text") == "失败");
         Run("wait 2");
         Assert.Equal(3, City(2).KingdomId);
-        Assert.Equal("秦望舒军", Text(B + "BattleResult/Attacker/Name"));
-        Assert.Equal("萧定远军", Text(B + "BattleResult/Defender/Name"));
+        Assert.Equal("秦望舒军", Text(BattlePath + "BattleResult/Attacker/Name"));
+        Assert.Equal("萧定远军", Text(BattlePath + "BattleResult/Defender/Name"));
     }
 
     [Fact]
@@ -452,8 +452,8 @@ public class BattleTests : HostTest
         Run("call FightController.Resume");
         Until(() => FightLogic.CurrentFight.Status == FightStatus.End);
         Run("call FightController.Resume");
-        Until(() => Text(B + "BattleResult/Attacker/Result/Text") == "胜利");
-        Assert.Equal("1", Text(B + "BattleResult/Defender/CaptureGeneral/Text"));
+        Until(() => Text(BattlePath + "BattleResult/Attacker/Result/Text") == "胜利");
+        Assert.Equal("1", Text(BattlePath + "BattleResult/Defender/CaptureGeneral/Text"));
 
         // 石门 is ours with its captured lord; the others had nowhere to retreat and left service.
         var shimen = City(2);
@@ -464,7 +464,7 @@ public class BattleTests : HostTest
         Assert.All(new short[] { 6, 7, 19 }, id => Assert.Equal(GeneralStatus.Dismissed, General(id).Status));
         Assert.Equal(KingdomStatus.Extinct, GameData.GetKingdomById(2).Status);
 
-        Run("click " + B + "BattleResult/Close");
+        Run("click " + BattlePath + "BattleResult/Close");
         Until(() => Text("Main/palResult/imgMessage") == "萧定远军退出历史舞台,永远消逝在历史的长河中!");
     }
 
@@ -479,11 +479,11 @@ public class BattleTests : HostTest
         Run("call FightController.Resume");
         Until(() => Said == "我已被击败,请选择继任者继续我的梦想!");
         Assert.Equal("白石\n江晚舟\n苏衡\n柳知白", string.Join("\n",
-            Host.Texts(B + "GeneralSelect").Where(t => t.Key.EndsWith("txtName")).Select(t => Plain(t.Value))));
+            Host.Texts(BattlePath + "GeneralSelect").Where(t => t.Key.EndsWith("txtName")).Select(t => Plain(t.Value))));
 
-        Run("click " + B + "GeneralSelect/general11");
-        Until(() => Text(B + "BattleResult/Attacker/Result/Text") == "失败");
-        Assert.Equal("1", Text(B + "BattleResult/Attacker/CaptureGeneral/Text"));
+        Run("click " + BattlePath + "GeneralSelect/general11");
+        Until(() => Text(BattlePath + "BattleResult/Attacker/Result/Text") == "失败");
+        Assert.Equal("1", Text(BattlePath + "BattleResult/Attacker/CaptureGeneral/Text"));
         Assert.Equal(11, GameData.GetKingdomById(3).KingGeneralId);
         Assert.Equal(2, General(8).CityId);
         Assert.Equal(3, General(9).CityId);

@@ -87,9 +87,9 @@ public class DuelTests : FightTest
         // 苏衡 carries 流星剑; 钟离岳, with 苍龙刀 and 玄武甲, comes to the duel near his end.
         StartDuel(9, 6, () =>
         {
-            GeneralLogic.GainEquipment(G(9), GameData.GetEquipmentById(14));
-            GeneralLogic.GainEquipment(G(6), GameData.GetEquipmentById(13));
-            GeneralLogic.GainEquipment(G(6), GameData.GetEquipmentById(15));
+            GeneralLogic.GainEquipment(General(9), GameData.GetEquipmentById(14));
+            GeneralLogic.GainEquipment(General(6), GameData.GetEquipmentById(13));
+            GeneralLogic.GainEquipment(General(6), GameData.GetEquipmentById(15));
         }, () => Fight.AIArmy.Leader.Amount = 1);
         Until(() => PlayersTurn, 20);
         Run("click " + Duel + "Skills/Skill1");
@@ -99,11 +99,11 @@ public class DuelTests : FightTest
         Until(() => Host.Find("UI/ConfirmBox(Clone)") != null, 10);
         Assert.StartsWith("从钟离岳身上发现神兵利器苍龙刀,是否装备给苏衡?", Text("UI/ConfirmBox(Clone)/Message"));
         Run("click UI/ConfirmBox(Clone)/Yes", "wait 0.5");
-        Assert.Equal(13, G(9).WeaponId);
-        Assert.Equal(1, G(6).WeaponId);
+        Assert.Equal(13, General(9).WeaponId);
+        Assert.Equal(1, General(6).WeaponId);
         Assert.StartsWith("从钟离岳身上发现绝世防具玄武甲", Text("UI/ConfirmBox(Clone)/Message"));
         Run("click UI/ConfirmBox(Clone)/No", "wait 0.5");
-        Assert.Equal(15, G(6).ArmorId);
+        Assert.Equal(15, General(6).ArmorId);
 
         // Back in the fight, paused; it goes on to its end with the duel's outcome.
         Assert.False(Loaded("Duel"));
@@ -152,11 +152,11 @@ public class DuelTests : FightTest
     {
         StartFight(8, 5, false, 22, 9, () =>
         {
-            G(8).Force = G(5).Force = 80;
-            G(8).Intelligence = 95;
-            G(8).Morality = 90;
-            G(5).Intelligence = 70;
-            G(5).Loyal = 30;
+            General(8).Force = General(5).Force = 80;
+            General(8).Intelligence = 95;
+            General(8).Morality = 90;
+            General(5).Intelligence = 70;
+            General(5).Loyal = 30;
         });
         Run("call FightController.SelectFormat 2");
         FightArmy me = Fight.PlayerArmy, him = Fight.AIArmy;

@@ -19,7 +19,7 @@ public abstract class FightTest : HostTest
 
     protected static Fight Fight { get { return FightLogic.CurrentFight; } }
 
-    protected static General G(short id) { return GameData.GetGeneralById(id); }
+    protected static General General(short id) { return GameData.GetGeneralById(id); }
 
     protected bool Loaded(string scene) { return SceneManager.GetSceneByName(scene).isLoaded; }
 
@@ -33,10 +33,10 @@ public abstract class FightTest : HostTest
         GameData.InitGame();
         GameData.StartDemoGamePlay(3, 1);
         if (setup != null) setup();
-        var myCorps = new BattleCorps(playerDefends ? BattleSide.Defence : BattleSide.Attack, 100, 100, G(8), new[] { G(8), G(9) });
+        var myCorps = new BattleCorps(playerDefends ? BattleSide.Defence : BattleSide.Attack, 100, 100, General(8), new[] { General(8), General(9) });
         if (playerDefends)
         {
-            var aiCorps = new BattleCorps(BattleSide.Attack, 500, 500, G(5), new[] { G(5), G(6), G(7) });
+            var aiCorps = new BattleCorps(BattleSide.Attack, 500, 500, General(5), new[] { General(5), General(6), General(7) });
             BattleLogic.StartMyDefenceBattle(new Battle(GameData.GetCityById(2), GameData.GetCityById(3), aiCorps, myCorps, BattleSide.Defence));
         }
         else
@@ -278,7 +278,7 @@ public class FightTests : FightTest
     public void ABeatenAIGeneralSurrendersAndTheEndGoesBackToTheBattleWithTheTroopsWrittenBack()
     {
         // 钟离岳, of no loyalty, cut off and near death, gives himself up.
-        StartFight(8, 6, false, 22, 9, () => G(6).Loyal = 0);
+        StartFight(8, 6, false, 22, 9, () => General(6).Loyal = 0);
         Run("call FightController.SelectFormat 2");
         var leader = Fight.AIArmy.Leader;
         leader.Amount = 5;
@@ -300,12 +300,12 @@ public class FightTests : FightTest
         var me = BattleLogic.CurrentBattle.AllArmies.First(a => a.General.Id == 8);
         var him = BattleLogic.CurrentBattle.AllArmies.First(a => a.General.Id == 6);
         Assert.Equal(ArmyStatus.Captured, him.Status);
-        Assert.Equal(0, G(6).Army);
-        Assert.Equal(5, G(6).CurrentStamina);
+        Assert.Equal(0, General(6).Army);
+        Assert.Equal(5, General(6).CurrentStamina);
         Assert.Equal(ArmyStatus.Active, me.Status);
-        Assert.Equal(soldiers, G(8).Army);
+        Assert.Equal(soldiers, General(8).Army);
         Assert.Equal(840, soldiers);
-        Assert.Equal(stamina, G(8).CurrentStamina);
+        Assert.Equal(stamina, General(8).CurrentStamina);
         Assert.Equal("生擒对方武将钟离岳", Text("BattleRoot/Battle/BattleMessage/txtMessage"));
     }
 
@@ -423,16 +423,16 @@ public class FightTests : FightTest
         him.Units[1].Status = FightUnitStatus.Dead;
         him.Units[2].Amount = 60;
         him.Leader.Status = FightUnitStatus.Dead;
-        var experience = new[] { G(8).Experience, G(5).Experience };
+        var experience = new[] { General(8).Experience, General(5).Experience };
         FightLogic.FinalizeFight();
         // Fled soldiers come back; a dead leader's men are all lost.
-        Assert.Equal(830, G(8).Army);
-        Assert.Equal(50, G(8).CurrentStamina);
+        Assert.Equal(830, General(8).Army);
+        Assert.Equal(50, General(8).CurrentStamina);
         Assert.Equal(ArmyStatus.Active, me.BattleArmy.Status);
-        Assert.Equal(0, G(5).Army);
+        Assert.Equal(0, General(5).Army);
         Assert.Equal(ArmyStatus.Dead, him.BattleArmy.Status);
         // Each gains the soldiers that the other lost.
-        Assert.Equal(experience[0] + 140, G(8).Experience);
-        Assert.Equal(experience[1] + 170, G(5).Experience);
+        Assert.Equal(experience[0] + 140, General(8).Experience);
+        Assert.Equal(experience[1] + 170, General(5).Experience);
     }
 }

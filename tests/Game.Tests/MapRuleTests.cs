@@ -7,7 +7,7 @@ using Game.Logic;
 using Xunit;
 
 /// <summary>
-/// The rules that the map layer's jobs rest on: GameMath's dice and tables, the settings file,
+/// The rules that the map turn rests on: GameMath's dice and tables, the settings file,
 /// Element equality, KingdomLogic's kings and command books, and the AI kingdoms' steps.
 /// </summary>
 public class MapRuleTests : HostTest

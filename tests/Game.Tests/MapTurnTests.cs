@@ -147,9 +147,9 @@ public class MapTurnTests : HostTest
         StartMain();
         ToMyTurn();
         Play.CommandCount = 5;
-        var c = City(3);
-        var before = new[] { c.Farm, c.Commerce, c.AntiDisaster, c.Population };
-        var gold = c.Gold;
+        var qingchuan = City(3);
+        var before = new[] { qingchuan.Farm, qingchuan.Commerce, qingchuan.AntiDisaster, qingchuan.Population };
+        var gold = qingchuan.Gold;
         var results = new List<string>();
         foreach (var order in new[] { 2, 3, 4, 5 })
         {
@@ -161,8 +161,8 @@ public class MapTurnTests : HostTest
         Assert.Matches("\\|青川的商业提高了\\d+点!$", results[1]);
         Assert.Matches("\\|青川的防灾提高了\\d+点!$", results[2]);
         Assert.Matches("\\|青川的人口提高了\\d+!$", results[3]);
-        Assert.True(c.Farm > before[0] && c.Commerce > before[1] && c.AntiDisaster > before[2] && c.Population > before[3]);
-        Assert.True(c.Gold < gold);
+        Assert.True(qingchuan.Farm > before[0] && qingchuan.Commerce > before[1] && qingchuan.AntiDisaster > before[2] && qingchuan.Population > before[3]);
+        Assert.True(qingchuan.Gold < gold);
         Assert.Equal(1, Play.CommandCount);
         Assert.Equal("1", Text("Main/imgHeader/txtCommandNum"));
         // The order bar is back for the next order.
@@ -174,18 +174,18 @@ public class MapTurnTests : HostTest
     {
         StartMain();
         ToMyTurn();
-        var c = City(3);
-        var rule = c.Rule;
+        var qingchuan = City(3);
+        var rule = qingchuan.Rule;
         Order(3, 13, 15);
         Resources(10, 20);
         Assert.Matches("^是否确认以100两金、200石米分发给青川的百姓\\?.*\\|青川的统治上升\\d+!$", Confirm().Replace("\n", ""));
-        Assert.Equal(900, c.Gold);
-        Assert.Equal(1800, c.Food);
-        Assert.True(c.Rule > rule);
+        Assert.Equal(900, qingchuan.Gold);
+        Assert.Equal(1800, qingchuan.Food);
+        Assert.True(qingchuan.Rule > rule);
         Assert.Equal(2, Play.CommandCount);
 
         // Entrusting hands the rest of the turn to the city, with a plan of 2 farm commands.
-        var farm = c.Farm;
+        var farm = qingchuan.Farm;
         Order(3, 13, 16);
         Assert.Equal("3", Text("Main/palDomination/AttorneyController/TotalCommand"));
         Run("click Main/palDomination/AttorneyController/Commercial/Counter/Sub",
@@ -193,7 +193,7 @@ public class MapTurnTests : HostTest
         Assert.Equal(2, Play.Attorney.FarmCommand);
         Run("click Main/palDomination/AttorneyController/Confirm");
         Assert.Equal("是否委任我来执行青川本月的内政管理?\n该命令不消耗命令书.|青川在秦望舒的带领下,军民一心,蓬勃发展!", Confirm());
-        Assert.True(c.Farm > farm);
+        Assert.True(qingchuan.Farm > farm);
         Assert.Equal(0, Play.CommandCount);
         // The turn has passed on to the next kingdom.
         Assert.True(Play.CurrentKingdomIndex > 0);
